@@ -1,0 +1,5 @@
+using TouchScript.Gestures;
+using UnityEngine;
+
+public class EmptyMaster : MasterPower {
+}

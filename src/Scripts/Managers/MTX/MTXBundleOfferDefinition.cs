@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+public class MTXBundleOfferDefinition
+{
+	public int				numberOfLosses;
+	public string			bundleID;
+}

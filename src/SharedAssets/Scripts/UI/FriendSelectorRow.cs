@@ -1,0 +1,59 @@
+using System;
+using UnityEngine;
+
+public class FriendSelectorRow : MonoBehaviour
+{
+	public UILabel		friendName;
+	public UITexture	friendPic;
+	public UIToggle		checkbox;
+
+	public string		friendID;
+
+	public string		lowercaseFriendName;
+
+	private bool		_destroyed;
+	private FriendSelectorDialog _dialog;
+
+	void OnDestroy()
+	{
+		_destroyed = true; // blocks the FB callback from settings friendPic.mainTexture
+	}
+
+	public void SetFriend(string friendID, FriendSelectorDialog dialog)
+	{
+		this.friendID = friendID;
+		_dialog = dialog;
+
+		if(friendID != null)
+		{
+			SharedManagers.facebookManager.LoadFriendPicture(friendID, SetFriendPicTexture);
+			var name = SharedManagers.facebookManager.GetFBFriendName(friendID);
+			friendName.text = name;
+			lowercaseFriendName = name.ToLower();
+		}
+	}
+
+	public void SetFriendPicTexture(String fbid, Texture texture)
+	{
+		if (_destroyed) return;
+		friendPic.mainTexture = texture;
+	}
+
+	public bool GetSelected()
+	{
+		return checkbox.value;
+	}
+
+	public void SetSelected(bool value)
+	{
+		checkbox.value = value;
+	}
+
+	public void OnToggle()
+	{
+		if(_dialog != null)
+		{
+			_dialog.OnRowSelectChange(this, checkbox.value);
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class iMFSServerExecutable {
+    public string execute = "friends";
+    public string[] accounts;
+}
