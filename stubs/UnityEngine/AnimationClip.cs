@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.AnimationClip: a named clip with a length and a wrap mode (the host makes them; no curves).
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public float length { get; set; }
+        public WrapMode wrapMode { get; set; }
+    }
+
+    public enum WrapMode
+    {
+        Once = 1,
+        Loop = 2,
+        PingPong = 4,
+        Default = 0,
+        ClampForever = 8,
+        Clamp = 1
+    }
+}

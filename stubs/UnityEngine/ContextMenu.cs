@@ -1,0 +1,11 @@
+// Stand-in for UnityEngine.ContextMenu: an editor menu entry; no effect here.
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ContextMenu : Attribute
+    {
+        public ContextMenu(string name) { }
+    }
+}

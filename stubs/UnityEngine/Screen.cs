@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.Screen: the size of a portrait phone screen (640 x 1136 by default); the host may change it.
+namespace UnityEngine
+{
+    public static class Screen
+    {
+        private static int _width = 640;
+        private static int _height = 1136;
+
+        public static int width { get { return _width; } }
+        public static int height { get { return _height; } }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            _width = width;
+            _height = height;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for 2D Toolkit's tk2dTiledSprite: a sprite repeated over an area of the given dimensions (in pixels).
+using UnityEngine;
+
+public class tk2dTiledSprite : tk2dBaseSprite
+{
+    public Vector2 dimensions = new Vector2(50f, 50f);
+}
