@@ -49,7 +49,7 @@ public class EggHatcherObjective : LevelObjective, DroppableObjective
                     {
                         Managers.effectManager.PlayParticleEffect(highlightEffectPrefab, sprite.transform.position, null, sprite.gameObject.transform);
                     }
-                    Managers.effectManager.PunchSpriteScale(sprite, highlightGrowthScale, 0.2f, 0.2f);
+                    Managers.effectManager.PunchSpriteScale(sprite, highlightGrowthScale, 0.2f, 0.2f, iTween.EaseType.linear, iTween.EaseType.linear);
                 });
             }
             time += highlightLength / _hatchers.Count;

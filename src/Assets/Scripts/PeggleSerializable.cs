@@ -22,6 +22,7 @@ public abstract class PeggleSerializable : MonoBehaviour
 		ExplodingBarrel,
 		ToggleButton,
 		FirePit,
+		NonCollideLine,
 		Warp = 12,
 		AutoCannon,
 	}

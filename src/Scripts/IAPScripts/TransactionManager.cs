@@ -135,7 +135,7 @@ public class TransactionManager : MonoBehaviour
 
             if (SharedManagers.boostManager != null && bundle != null)
             {
-                SharedManagers.boostManager.GrantBundleContents(bundle);
+                SharedManagers.boostManager.GrantBundleContents(bundle, null);
             }
             else
             {

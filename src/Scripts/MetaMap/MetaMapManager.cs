@@ -437,7 +437,7 @@ public class MetaMapManager : MonoBehaviour
                 indicatorTransform.position = focusNodePosition;
             }
             else if (PersistedDataManager.instance.GetUnlimitedLivesActive() &&
-                LifeManager.instance.GetMasterHeartRemainingLevelCount() <= masterHeartWarningLevels)
+                LifeManager.instance.GetMasterHeartRemainingLevelCount(false) <= masterHeartWarningLevels)
             {
                 uiController.ShowMasterHeartWarningDialog();
             }

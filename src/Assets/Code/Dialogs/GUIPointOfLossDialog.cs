@@ -101,7 +101,7 @@ public class GUIPointOfLossDialog : MonoBehaviour, ABTestable
     public void Activate(LossType lossType, System.Action acceptUpsellCallback, System.Action declineUpsellCallback, string productIdentifier)
     {
         TransactionDecider transactionDecider = SharedManagers.transactionDecider;
-        CatalogManager catalogManager = SharedManagers.catalogManager;
+        IACCatalogManager catalogManager = SharedManagers.catalogManager;
 
         bool preferCoins = transactionDecider.PreferCoins() && catalogManager.showCoinPriceOnButtons;
 

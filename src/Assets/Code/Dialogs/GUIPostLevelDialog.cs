@@ -108,7 +108,7 @@ public class GUIPostLevelDialog : MonoBehaviour
             
         }
 
-        if (Managers.masterPowersManager.currentMasterPower.masterPowerID == MasterPowersConfigs.Id.None)
+        if (Managers.masterPowersManager.currentMasterPower.masterPowerID == MasterPowersManager.MasterPowerID.NONE)
         {
             closedMasterFrame.SetActive(true);
         }

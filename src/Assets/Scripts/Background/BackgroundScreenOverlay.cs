@@ -82,7 +82,7 @@ public class BackgroundScreenOverlay : MonoBehaviour {
 
             if (peg.transform.position.y > yPos) {
                 peg.SetVisible(true);
-                peg.SpawnPulse(playSound: false);
+                peg.SpawnPulse();
                 _hiddenPegs.RemoveAt(0);
             } else {
                 break;
@@ -93,7 +93,7 @@ public class BackgroundScreenOverlay : MonoBehaviour {
     private void SlideInComplete() {
         foreach (Peg peg in _hiddenPegs) {
             peg.SetVisible(true);
-            peg.SpawnPulse(playSound: false);
+            peg.SpawnPulse();
         }
 
         _hiddenPegs.Clear();

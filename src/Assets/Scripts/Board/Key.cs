@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
-using PeggleOptional;
 
 public class Key : PegglePhysicsComponent {
 	public float restitution = 0.0f;

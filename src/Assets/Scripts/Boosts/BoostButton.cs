@@ -166,7 +166,7 @@ public class BoostButton : MonoBehaviour
                 {
                     _boostManager.ActivateBoost(boostType);
                     _boostActive = true;
-                });
+                }, null, null, null);
             }
             else if (!_boostActive && boostCanActivate)
             {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using PeggleOptional;
 using SmoothMoves;
 
 public class LifeManager : ABTestable

@@ -20,6 +20,7 @@ public class Peg: PegglePhysicsComponent {
         Green,
         Purple,
         Bonus,
+        Bucket,
     }
 
     public enum PegGroup

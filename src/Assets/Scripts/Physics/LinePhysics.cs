@@ -1,4 +1,3 @@
-using PeggleOptional;
 using UnityEngine;
 using System.IO;
 

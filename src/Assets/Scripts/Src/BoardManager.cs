@@ -3,8 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using BKNetworkPlugin;
-using OtherDeveloper;
 using SmoothMoves;
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -170,7 +168,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
 	{
 		if (Time.timeScale != 0.0f && Application.loadedLevel != 0)
 		{
-			if (Managers.feverManager.state == FeverManager.State.Charging || Managers.feverManager.state == FeverManager.State.Fevering)
+			if (Managers.feverManager.state == FeverManager.State.Default || Managers.feverManager.state == FeverManager.State.Fevering)
 			{
 				Managers.boardManager.ShowPauseMenuDialog();
 			}
@@ -644,7 +642,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
 		
 		var coinFlip = Managers.objectRegistry.coinFlip;
 		coinFlip.onCompleteCallback = CoinFlipComplete;
-		coinFlip.Activate();
+		coinFlip.Activate(true);
 
 		Managers.gameTextManager.ActivateGameText(SharedManagers.localizationManager.GetLocalizedString("TotalMissID"), 
 			coinFlip.textPlacement.transform.position, 
@@ -920,7 +918,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
 		pdm.Save();
 	}
 
-	public void ReturnToMetaMap(bool showNextLevel, bool autoloadNextLevel = false)
+	public void ReturnToMetaMap(bool showNextLevel = false, bool autoloadNextLevel = false)
 	{
 		string nextLevel = null;
 		string currentLevel = null;

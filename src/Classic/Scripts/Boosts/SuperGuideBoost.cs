@@ -24,7 +24,7 @@ public class SuperGuideBoost : Boost
 		_activated = true;
 		
 		MasterPower masterPower = Managers.masterPowersManager.GetMasterPower(MasterPowersManager.MasterPowerID.BJORN);
-		masterPower.ActivatePower();
+		masterPower.ActivatePower(null, null);
 		masterPower.SetTurnsLeft(numberOfTurns);
 		masterPower.OnShotSetup();
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PerformanceMonitoring;
 
 public class BossBattleManager : MonoBehaviour, ABTestable
 {
@@ -193,8 +192,8 @@ public class BossBattleManager : MonoBehaviour, ABTestable
 				-percentReduction, 
 				Managers.boardManager.gameTextPosition, 
 				Color.red, 
-				startAnimImmediately: true, 
-				alwaysDisplay: false);
+				displayTextAndPoints: true, 
+				allCaps: false);
 
 			score.ResetBallScore();
 			score.score = runningTotalScore - percentReduction;
@@ -504,7 +503,7 @@ public class BossBattleManager : MonoBehaviour, ABTestable
 	{
 		if(isBossControllingShooter)
 		{
-			Managers.objectRegistry.activeShooter.Shoot(held: false);
+			Managers.objectRegistry.activeShooter.Shoot(force: false);
 		}
 	}
 	

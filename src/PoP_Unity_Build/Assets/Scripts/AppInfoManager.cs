@@ -94,7 +94,7 @@ public class AppInfoManager : MonoBehaviour
 
     private void OpenAppUpdateURL(string param)
     {
-        string appUpdateURL = ServerTunablesManager.QueryString(KeyAppUpdateURL_RestOfWorld);
+        string appUpdateURL = ServerTunablesManager.QueryString(KeyAppUpdateURL_RestOfWorld, null);
 
         if (!string.IsNullOrEmpty(appUpdateURL))
         {

@@ -134,7 +134,7 @@ public class EffectManager : MonoBehaviour
 		return th;
 	}
 	
-	public static TweenHelper PunchScale(GameObject go, float scaleMultiplier, float durationIn, float durationOut, iTween.EaseType easeIn, iTween.EaseType easeOut, MonoBehaviour parentMB = null, Action onComplete = null)
+	public static TweenHelper PunchScale(GameObject go, float scaleMultiplier, float durationIn, float durationOut, iTween.EaseType easeIn = iTween.EaseType.linear, iTween.EaseType easeOut = iTween.EaseType.linear, MonoBehaviour parentMB = null, Action onComplete = null)
 	{
 		TweenHelper th = new TweenHelper();
 		
@@ -294,7 +294,7 @@ public class EffectManager : MonoBehaviour
 
 	// This blows up the pegs that we pass in at the same time, it is potentially very dangerous. activationDelay is 
 	// so that the first explosion can be delayed to align with pusle or something.
-	public void ExplodePegs(List<Peg> pegs, float activationDelay, Action onBeginCallback, Action onEndCallback, int numbeOfCollisions = 2)
+	public void ExplodePegs(List<Peg> pegs, float activationDelay, Action onBeginCallback = null, Action onEndCallback = null, int numbeOfCollisions = 2)
 	{
 		StartCoroutine(ExplodePegsCoroutine(pegs, activationDelay, onBeginCallback, onEndCallback, numbeOfCollisions));
 	}

@@ -502,7 +502,7 @@ public class FeverManager : MonoBehaviour {
 
 	bool WillBallCollideWithTargets(GameObject closestBall, List<MonoBehaviour> targets, bool lookForNearMiss = false) {
 		bool isColliding = false;
-		PhysWorldLib.PhysWorld world = Managers.physLibManager.GetWorld();
+		PhysWorld world = Managers.physLibManager.GetWorld();
 		PhysShapeCircle ballShape = null;
 
 		int count = targets.Count;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using PegLibImports;
 
 public class EggHatcher : PegglePhysicsComponent
 {
@@ -141,7 +140,7 @@ public class EggHatcher : PegglePhysicsComponent
 
     public void YouDroppedTheEggYouIdiot()
     {
-        EggNet eggNet = (EggNet)SharedManagers.boostManager.boosts[(int)BoostManager.BoostType.EggNet];
+        EggNet eggNet = (EggNet)SharedManagers.boostManager.boosts[(int)Boost.BoostType.EggNet];
         if (eggNet.IsActivated())
         {
             eggNet.RescueEgg(this);

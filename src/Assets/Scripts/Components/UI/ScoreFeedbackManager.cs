@@ -53,7 +53,7 @@ public class ScoreFeedbackManager : MonoBehaviour
 		if (prefab != null) {
 			var masterPowerMgr = Managers.masterPowersManager;
 			Managers.effectManager.DisplayFeedbackImage(prefab, prefab.transform.position, feedbackDuration, false, 0.65f);
-			if (!masterPowerMgr.currentMasterPower.IsActive() && masterPowerMgr.defaultMasterPowerID != MasterPowersManager.PowerID.None) {
+			if (!masterPowerMgr.currentMasterPower.IsActive() && masterPowerMgr.defaultMasterPowerID != MasterPowersManager.MasterPowerID.NONE) {
 				Managers.objectRegistry.primaryShooter.character.PlayAnimationState(CharacterAnimation.State.ShooterExcited, false);
 			}
 		}

@@ -499,7 +499,7 @@ public class SoundManager : MonoBehaviour
 			AkSoundEngine.SetRTPCValue("ObjectPan", peg.transform.position.x);
 			AkSoundEngine.PostEvent("Play_Peg_Hit", peg.gameObject);
 			
-			if (peg.armorType == Peg.ArmorType.PraetorianKarmor) {
+			if (peg.armorType == Peg.ArmorType.Goop) {
 				AkSoundEngine.PostEvent("Play_Break_Peg_Goo", peg.gameObject);
 			}
 			else if (peg.armorType == Peg.ArmorType.FullArmor) {

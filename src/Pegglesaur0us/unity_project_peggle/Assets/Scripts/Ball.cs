@@ -99,7 +99,7 @@ public class Ball : PegglePhysicsComponent
 	{
 		if (_physShape == null)
 		{
-			PhysShapeCircle circle = world.CreateShape_Circle();
+			PhysShapeCircle circle = world.CreateShape_Circle(true);
 			SetPhysicsProperties(circle);
 			_physShape = circle;
 		}
@@ -460,7 +460,7 @@ public class Ball : PegglePhysicsComponent
 		{
 			_timeAtPosition += Time.deltaTime * Managers.physLibManager.timeStepModifier;
 			if (_timeAtPosition >= Managers.boardManager.ballStuckTimeout) {
-				Managers.boardManager.DoCrumbleBoard();
+				Managers.boardManager.DoCrumbleBoard(false);
 				_timeAtPosition = 0;
 				if (OnBallStuckTimeout != null) {
 					OnBallStuckTimeout();
@@ -497,7 +497,7 @@ public class Ball : PegglePhysicsComponent
         {
 			Managers.logManager.log ("stuck ball failsafe");
 			Managers.boardManager.PreventCoinFlip();
-			Managers.boardManager.GrantFreeBall(false, null, "stuck_ball_failsafe");
+			Managers.boardManager.GrantFreeBall(false, null, "stuck_ball_failsafe", -1);
 			Managers.boardManager.BallFinished(this);
 			Managers.objectRegistry.ballReturnedPrompt.Activate(_transform.position);
 		}

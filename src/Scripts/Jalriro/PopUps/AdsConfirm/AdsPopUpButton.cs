@@ -1,5 +1,4 @@
 using UnityEngine;
-using MediatorEnums;
 
 public class AdsPopUpButton : MonoBehaviour 
 {

@@ -234,13 +234,13 @@ public class AdsMediatorManager : MonoBehaviour
 			if (useInterstitials)
 			{
 				_ssam.OnInterstitialStatusChanged += SSAInterstitialStatusChanged;
-				_ssam.InitInterstitial(appKey, extraUserID);
+				_ssam.InitInterstitial(appKey, extraUserID, null);
 			}
 			
 			if (useRewardVideos)
 			{
 				_ssam.OnRewardVideoResultChanged += SSARewardVideoResultChanged;
-				_ssam.InitRewardVideo(appKey, extraUserID);
+				_ssam.InitRewardVideo(appKey, extraUserID, null);
 			}
 		}
 		

@@ -107,7 +107,7 @@ public class CoinStoreFrontRow : MonoBehaviour {
 
             if (onSale)
             {
-                string onSaleSkuId = iapProduct.GetSkuIdentifierUnsafe(withOverrides: false, includeOnSale: true);
+                string onSaleSkuId = iapProduct.GetSkuIdentifierUnsafe(useVirtual: false, onSale: true);
                 MTXBundle originalBundle = SharedManagers.mtxBundleManager.GetMTXBundleForSKU(onSaleSkuId);
 
                 UILabel oldPriceLabel = oldPriceObject.GetComponent<UILabel>();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RSG;
 
 public class StarMeter : LinearMeter
 {

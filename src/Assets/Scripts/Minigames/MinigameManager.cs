@@ -1,0 +1,56 @@
+using System;
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Runs the bonus minigame that follows a fever when a bonus peg was hit (Peg calls SetShouldActivateMinigame).
+/// Once the fever score tally is showing, it puts up the master's prompt and one of the minigame prefabs
+/// (blueberries, bubble organ), whose taps add points through ScoreManager.AddMinigamePoints. After
+/// minigameDuration it takes the prompt down and raises OnMinigameComplete; the tally then adds the minigame
+/// points to the total. The minigame itself stays: one that must finish first holds back the level's completion
+/// (BlueberryGameManager.CanLevelComplete).
+/// </summary>
+public class MinigameManager : MonoBehaviour
+{
+    public GameObject[] minigamePrefabs;
+    public MinigamePrompt minigamePrompt;
+    public float minigameDuration = 10f;
+
+    public event Action OnMinigameComplete;
+
+    private bool _shouldActivateMinigame;
+    private bool _minigameStarted;
+
+    public bool shouldActivateMinigame
+    {
+        get { return _shouldActivateMinigame; }
+    }
+
+    public void SetShouldActivateMinigame(bool shouldActivate)
+    {
+        _shouldActivateMinigame = shouldActivate;
+    }
+
+    void Update()
+    {
+        if (_shouldActivateMinigame && !_minigameStarted && Managers.objectRegistry.feverScoreTally.gameObject.activeSelf)
+        {
+            _minigameStarted = true;
+            StartCoroutine(RunMinigame());
+        }
+    }
+
+    private IEnumerator RunMinigame()
+    {
+        minigamePrompt.Activate();
+        Instantiate(minigamePrefabs[UnityEngine.Random.Range(0, minigamePrefabs.Length)]);
+
+        yield return new WaitForSeconds(minigameDuration);
+
+        minigamePrompt.gameObject.SetActive(false);
+        if (OnMinigameComplete != null)
+        {
+            OnMinigameComplete();
+        }
+    }
+}

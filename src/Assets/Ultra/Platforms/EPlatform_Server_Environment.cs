@@ -1,0 +1,5 @@
+public enum EPlatform_Server_Environment
+{
+	Server_Environment_Live,
+	Server_Environment_Stage,
+}

@@ -1,0 +1,6 @@
+public interface IDataPersistor
+{
+	bool Load();
+	bool Save();
+	void Delete();
+}
