@@ -3,6 +3,7 @@
 // frame, then OnVideoFinished(true) and, for V4VC, OnV4VCResult(true, currency, amount) on the frame after.
 // Test switch: AdColony.AdsAvailable = false makes no ad available.
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class AdColony
 {
@@ -73,13 +74,13 @@ public static class AdColony
         {
             return false;
         }
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (OnVideoStarted != null)
             {
                 OnVideoStarted();
             }
-            AdsLaterFrame.Run(() =>
+            EngineLoop.NextFrame(() =>
             {
                 if (OnVideoFinished != null)
                 {

@@ -4,6 +4,7 @@
 // the player, the offer wall credits the player (offline: its credits could not be fetched).
 // Test switch: Supersonic.AdsAvailable = false makes no ad available.
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class Supersonic
 {
@@ -26,7 +27,7 @@ public static class Supersonic
 
     public static void initInterstitial(string appKey, string userId, Dictionary<string, object> parameters)
     {
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (!_initialized || !AdsLaterFrame.Online)
             {
@@ -39,7 +40,7 @@ public static class Supersonic
 
     public static void initRewardedVideo(string appKey, string userId, Dictionary<string, object> parameters)
     {
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (!_initialized || !AdsLaterFrame.Online)
             {
@@ -63,7 +64,7 @@ public static class Supersonic
 
     public static void loadInterstitial()
     {
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             _interstitialLoaded = AdsAvailable && AdsLaterFrame.Online;
             if (_interstitialLoaded)
@@ -89,7 +90,7 @@ public static class Supersonic
 
     public static void showRewardedVideo()
     {
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (AdsAvailable && AdsLaterFrame.Online)
             {
@@ -104,7 +105,7 @@ public static class Supersonic
 
     public static void showOfferWall(string appKey, string userId, Dictionary<string, object> parameters)
     {
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (!AdsLaterFrame.Online)
             {

@@ -3,6 +3,7 @@
 // reward only when a test has set one (Upsight.NextReward, used once), sent through UpsightManager.unlockedRewardEvent.
 // Read-back: Upsight.ContentRequests lists the placements requested. Test switch: Upsight.AdsAvailable = false shows nothing.
 using System.Collections.Generic;
+using UnityEngine;
 
 public static class Upsight
 {
@@ -13,7 +14,7 @@ public static class Upsight
     public static void sendContentRequest(string placementID)
     {
         ContentRequests.Add(placementID);
-        AdsLaterFrame.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (!AdsAvailable || !AdsLaterFrame.Online || NextReward == null)
             {

@@ -13,7 +13,6 @@ namespace Endure
     internal static class EndureServer
     {
         private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
-        private static List<Action> _pending = new List<Action>();
 
         public static bool Online
         {
@@ -53,24 +52,6 @@ namespace Endure
         public static T FromJson<T>(string json) where T : class
         {
             return json == null ? null : JsonSerializer.Deserialize<T>(json, _jsonOptions);
-        }
-
-        public static void Later(Action action)
-        {
-            _pending.Add(action);
-            EngineLoop.BeforeUpdate -= RunPending;
-            EngineLoop.BeforeUpdate += RunPending;
-        }
-
-        private static void RunPending()
-        {
-            List<Action> due = _pending;
-            _pending = new List<Action>();
-            EngineLoop.BeforeUpdate -= RunPending;
-            foreach (Action action in due)
-            {
-                action();
-            }
         }
     }
 }

@@ -3,6 +3,7 @@
 // offline it answers NetworkError with nothing.
 using System;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Endure
 {
@@ -24,7 +25,7 @@ namespace Endure
         public void load(string[] accountIds, Action<EndureResponseStatus, IDictionary<string, T>> callback)
         {
             string[] ids = (string[])accountIds.Clone();
-            EndureServer.Later(() =>
+            EngineLoop.NextFrame(() =>
             {
                 var found = new Dictionary<string, T>();
                 EndureResponseStatus status = EndureResponseStatus.NetworkError;

@@ -37,7 +37,7 @@ namespace Endure
         public void save(Account account, T data, Action<EndureResponseStatus> callback)
         {
             string attemptedJson = EndureServer.ToJson(data);
-            EndureServer.Later(() =>
+            EngineLoop.NextFrame(() =>
             {
                 EndureResponseStatus status = Send(account, attemptedJson);
                 if (callback != null)

@@ -28,12 +28,11 @@ public static class FB
     private const string SessionFileName = "FacebookSession.txt";
     private static JsonObject _player;
     private static long _nextRequestId = 300000000000001;
-    private static List<Action> _pending = new List<Action>();
     private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public static void Init(InitDelegate onInitComplete, string appId, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests, HideUnityDelegate onHideUnity)
     {
-        Later(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (status && !IsLoggedIn && File.Exists(SessionPath))
             {
@@ -54,7 +53,7 @@ public static class FB
     {
         LoginResult result = NextLoginResult;
         NextLoginResult = LoginResult.Success;
-        Later(() =>
+        EngineLoop.NextFrame(() =>
         {
             string error = null;
             if (Offline)
@@ -99,7 +98,7 @@ public static class FB
 
     public static void API(string query, HttpMethod method, FacebookDelegate callback)
     {
-        Later(() =>
+        EngineLoop.NextFrame(() =>
         {
             string error;
             string text = AnswerGraph(query, method, out error);
@@ -112,7 +111,7 @@ public static class FB
 
     public static void AppRequest(string message, string[] to, string filters, string[] excludeIds, int? maxRecipients, string data, string title, FacebookDelegate callback)
     {
-        Later(() =>
+        EngineLoop.NextFrame(() =>
         {
             FBResult result;
             if (Offline || !IsLoggedIn)
@@ -144,7 +143,7 @@ public static class FB
     public static void GetDeepLink(FacebookDelegate callback)
     {
         string link = DeepLink;
-        Later(() => callback(new FBResult(link, null)));
+        EngineLoop.NextFrame(() => callback(new FBResult(link, null)));
     }
 
     // Answers "me", "me/friends", "me/apprequests" (GET, with an optional "vX.Y/" prefix and "?fields=a,b") and DELETE of
@@ -260,23 +259,5 @@ public static class FB
     private static bool Offline
     {
         get { return Application.internetReachability == NetworkReachability.NotReachable; }
-    }
-
-    private static void Later(Action action)
-    {
-        _pending.Add(action);
-        EngineLoop.BeforeUpdate -= RunPending;
-        EngineLoop.BeforeUpdate += RunPending;
-    }
-
-    private static void RunPending()
-    {
-        List<Action> due = _pending;
-        _pending = new List<Action>();
-        EngineLoop.BeforeUpdate -= RunPending;
-        foreach (Action action in due)
-        {
-            action();
-        }
     }
 }

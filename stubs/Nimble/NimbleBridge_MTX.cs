@@ -60,7 +60,7 @@ public class NimbleBridge_MTX
 
     public void RefreshAvailableCatalogItems()
     {
-        NimbleLater.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             string error = null;
             NimbleBridge_MTXCatalogItem[] catalog = null;
@@ -102,7 +102,7 @@ public class NimbleBridge_MTX
         NimbleBridge_MTXTransaction transaction = new NimbleBridge_MTXTransaction((++_lastTransactionId).ToString(), sku);
         _transactions[transaction.GetTransactionId()] = transaction;
 
-        NimbleLater.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             if (outcome == PurchaseOutcome.Succeeded)
             {
@@ -134,7 +134,7 @@ public class NimbleBridge_MTX
         {
             return new NimbleBridge_Error(ErrorFailed, "No transaction " + transactionId + " waiting for grant");
         }
-        NimbleLater.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             transaction.state = NimbleBridge_MTXTransaction.TransactionState.WAITING_FOR_FINALIZE;
             itemGrantedCallback(transaction);
@@ -150,7 +150,7 @@ public class NimbleBridge_MTX
             return new NimbleBridge_Error(ErrorFailed, "No transaction " + transactionId + " waiting for finalize");
         }
         _transactions.Remove(transactionId);
-        NimbleLater.Run(() =>
+        EngineLoop.NextFrame(() =>
         {
             transaction.state = NimbleBridge_MTXTransaction.TransactionState.COMPLETE;
             finalizeCallback(transaction);

@@ -45,6 +45,7 @@ namespace UnityEngine
         static readonly Dictionary<string, GameObject> _prefabAssets = new Dictionary<string, GameObject>();
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
         static int _building;
+        static List<Action> _nextFrame = new List<Action>();
 
         /// Raised each frame after input is read and before Update.
         public static event Action BeforeUpdate;
@@ -67,6 +68,13 @@ namespace UnityEngine
                 CallAll("FixedUpdate");
                 ResumeCoroutines(typeof(WaitForFixedUpdate));
                 Time._inFixedStep = false;
+            }
+            List<Action> due = _nextFrame;
+            _nextFrame = new List<Action>();
+            foreach (Action work in due)
+            {
+                try { work(); }
+                catch (Exception e) { Debug.LogException(e); }
             }
             BeforeUpdate?.Invoke();
             RunStarts();
@@ -96,6 +104,7 @@ namespace UnityEngine
             _coroutines.Clear(); _destroys.Clear(); _sceneNames.Clear(); _scenes.Clear(); _prefabs.Clear(); _prefabAssets.Clear();
             _building = 0;
             BeforeUpdate = null;
+            _nextFrame.Clear();
             OpenedUrls.Clear();
             Time._time = Time._fixedTime = Time._realtime = Time._levelLoadTime = 0;
             Time._deltaTime = 0f;
@@ -114,6 +123,13 @@ namespace UnityEngine
         {
             go._destroyed = true;
             foreach (Component c in go._components) c._destroyed = true;
+        }
+
+        /// Work that a service stand-in answers on a later frame: run at the start of the next frame, before
+        /// BeforeUpdate; work queued while it runs waits for the frame after.
+        internal static void NextFrame(Action work)
+        {
+            _nextFrame.Add(work);
         }
 
         /// Queues a touch (screen pixels) for the next frame: one event per finger a frame; a finger held without a new

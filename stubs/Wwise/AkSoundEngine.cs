@@ -19,7 +19,6 @@ public static class AkSoundEngine
     public static bool IsSuspended { get; private set; }
 
     private static uint _lastPlayingID;
-    private static List<Action> _pending = new List<Action>();
 
     public static uint PostEvent(string eventName, GameObject gameObject)
     {
@@ -34,7 +33,7 @@ public static class AkSoundEngine
         if (callback != null && (flags & (uint)AkCallbackType.AK_EndOfEvent) != 0)
         {
             var info = new AkCallbackManager.AkEventCallbackInfo { playingID = playingID, eventID = GetIDFromString(eventName) };
-            Later(() => callback(cookie, AkCallbackType.AK_EndOfEvent, info));
+            EngineLoop.NextFrame(() => callback(cookie, AkCallbackType.AK_EndOfEvent, info));
         }
         return playingID;
     }
@@ -101,23 +100,5 @@ public static class AkSoundEngine
             hash = unchecked(hash * 16777619) ^ (byte)c;
         }
         return hash;
-    }
-
-    private static void Later(Action action)
-    {
-        _pending.Add(action);
-        EngineLoop.BeforeUpdate -= RunPending;
-        EngineLoop.BeforeUpdate += RunPending;
-    }
-
-    private static void RunPending()
-    {
-        List<Action> due = _pending;
-        _pending = new List<Action>();
-        EngineLoop.BeforeUpdate -= RunPending;
-        foreach (Action action in due)
-        {
-            action();
-        }
     }
 }
