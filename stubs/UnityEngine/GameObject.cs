@@ -2,6 +2,8 @@
 // the life-cycle messages (see EngineLoop); Find/FindWithTag look at the active objects of the loaded scenes.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine
 {
@@ -53,10 +55,12 @@ namespace UnityEngine
             if (addRequired)
                 foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
                     if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
-            Component c;
-            try { c = (Component)Activator.CreateInstance(type, true); }
-            catch (MissingMethodException) { c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type); }
+            // The component knows its object before its constructor runs (a constructor may read gameObject).
+            Component c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             c._gameObject = this;
+            ConstructorInfo ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+            try { ctor?.Invoke(c, null); }
+            catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
             _components.Add(c);
             if (c is MonoBehaviour b) EngineLoop.Added(b);
             return c;

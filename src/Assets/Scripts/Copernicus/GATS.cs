@@ -10,7 +10,7 @@ public class GATS
 	private String mGameThrottleFile;
 	private Copernicus.IJson mJson;
 
-	private Hashtable mThrottleValues = null;
+	private IDictionary mThrottleValues = null;
 	private static readonly float GATS_REFRESH_TIME = 300f;
 	private float mRefreshCountdown;
 	private bool mIsInitialized = false;
@@ -33,12 +33,12 @@ public class GATS
 
 		float result = DEFAULT_THROTTLE_VALUE;
 
-		if (mThrottleValues != null && mThrottleValues.ContainsKey (key))
+		if (mThrottleValues != null && mThrottleValues.Contains (key))
 		{
-			Hashtable throttle = mThrottleValues[key] as Hashtable;
-			if (throttle.ContainsKey ("value"))
+			IDictionary throttle = mThrottleValues[key] as IDictionary;
+			if (throttle.Contains ("value"))
 			{
-				result = (float)(double)throttle["value"];
+				result = Convert.ToSingle(throttle["value"]);
 			}
 		}
 		return result;
@@ -73,12 +73,12 @@ public class GATS
 			String gatsJson = www.text;
 			
 			// Attempt to parse the json string input
-			Hashtable result = mJson.jsonDecode(gatsJson) as Hashtable;
+			IDictionary result = mJson.jsonDecode(gatsJson) as IDictionary;
 
 			// Pull the throttle values we're interested in
 			if (result != null)
 			{
-				mThrottleValues = result ["Throttles"] as Hashtable;
+				mThrottleValues = result ["Throttles"] as IDictionary;
 			}
 		}
 		else

@@ -1,0 +1,80 @@
+// Test support: each test gets an empty engine world, its own data folder (PEGGLE_DATA_PATH) and a record of the
+// exceptions and errors that the game logged (the engine logs exceptions from game methods instead of throwing them).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public sealed class TestWorld : IDisposable
+{
+    public readonly string DataPath;
+    public readonly List<string> Exceptions = new List<string>();
+    public readonly List<string> Errors = new List<string>();
+    private readonly List<string> _folders = new List<string>();
+
+    public TestWorld()
+    {
+        EngineLoop.Reset();
+        DataPath = NewTempFolder("data");
+        Environment.SetEnvironmentVariable("PEGGLE_DATA_PATH", DataPath);
+        Application.RegisterLogCallback(OnLog);
+    }
+
+    /// Ends the program's world and starts an empty one on the same data folder, as a restarted game would.
+    public void Restart()
+    {
+        EngineLoop.Reset();
+        Application.RegisterLogCallback(OnLog);
+    }
+
+    /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.
+    public string UseServerCopy()
+    {
+        string copy = NewTempFolder("server");
+        string source = RepoFolder("stubs/Server");
+        foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(copy, Path.GetRelativePath(source, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+        Environment.SetEnvironmentVariable("PEGGLE_SERVER_ROOT", copy);
+        return copy;
+    }
+
+    /// A folder of the repository, found from the test run's folders or else from this source file's place.
+    public static string RepoFolder(string relative, [CallerFilePath] string thisFile = "")
+    {
+        string found = EngineLoop.FindRepoFolder(relative);
+        if (found != null) return found;
+        for (DirectoryInfo dir = new DirectoryInfo(Path.GetDirectoryName(thisFile)); dir != null; dir = dir.Parent)
+            if (Directory.Exists(Path.Combine(dir.FullName, relative))) return Path.Combine(dir.FullName, relative);
+        throw new DirectoryNotFoundException(relative);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Environment.SetEnvironmentVariable("PEGGLE_DATA_PATH", null);
+        Environment.SetEnvironmentVariable("PEGGLE_SERVER_ROOT", null);
+        foreach (string folder in _folders)
+        {
+            try { Directory.Delete(folder, true); } catch (IOException) { }
+        }
+    }
+
+    private void OnLog(string text, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception) Exceptions.Add(text + "\n" + stackTrace);
+        else if (type == LogType.Error || type == LogType.Assert) Errors.Add(text);
+    }
+
+    private string NewTempFolder(string kind)
+    {
+        string path = Path.Combine(Path.GetTempPath(), "peggle-tests", kind + "-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(path);
+        _folders.Add(path);
+        return path;
+    }
+}
