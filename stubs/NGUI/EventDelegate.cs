@@ -5,13 +5,15 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 
+// Serialized as NGUI does (target and method name), so a copied prefab's buttons call the copy's methods.
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
-    private readonly Callback _callback;
-    private readonly MonoBehaviour _target;
-    private readonly string _methodName;
+    [NonSerialized] private Callback _callback;
+    [SerializeField] private MonoBehaviour _target;
+    [SerializeField] private string _methodName;
 
     public EventDelegate(Callback call)
     {

@@ -1,14 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// The platform on an Android device: the game's Java plug-in does the native work, and the Ultra ads
-/// plug-in is bound to the activity here (every UltraInterfaceAndroid call gets the platform first).
+/// The platform on an Android device: the game's Java plug-in does the native work.
 /// </summary>
 public class AndroidPlatform : IPlatform
 {
 	private const string UnityPlayerClassName = "com.unity3d.player.UnityPlayer";
 	private const string PlatformPluginClassName = "com.ea.peggle.PlatformPlugin";
-	private const string UltraPluginClassName = "com.ea.ultra.UltraPlugin";
 
 	private AndroidJavaObject _activity;
 	private AndroidJavaClass _plugin;
@@ -18,8 +16,6 @@ public class AndroidPlatform : IPlatform
 		AndroidJavaClass unityPlayer = new AndroidJavaClass(UnityPlayerClassName);
 		_activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 		_plugin = new AndroidJavaClass(PlatformPluginClassName);
-
-		UltraInterfaceAndroid.Init(_activity, new AndroidJavaClass(UltraPluginClassName));
 	}
 
 	public bool DeviceHasGoogleAccount()

@@ -32,6 +32,9 @@ public static class Platform
 		if (_platform == null)
 		{
 			_platform = new PlatformDecider().Decide();
+			// Every UltraInterfaceAndroid call gets the platform first: the Ultra ads plug-in is bound here, on any platform.
+			AndroidJavaObject activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+			UltraInterfaceAndroid.Init(activity, new AndroidJavaClass("com.ea.ultra.UltraPlugin"));
 		}
 		return _platform;
 	}
