@@ -9,29 +9,24 @@ public class MinigameTests
     public void ABonusPegHitStartsTheMinigameWhenTheFeverTallyShows()
     {
         using TestWorld test = new TestWorld();
-        GameObject managers = LevelRig.Build(out _);
-        GameObject masters = new GameObject("Masters");
-        masters.tag = "masters";
-        masters.AddComponent<EmptyMaster>().promptString = "Tap the organ!";
-        managers.AddComponent<MasterPowersManager>();
-        MinigameManager minigames = managers.AddComponent<MinigameManager>();
-        minigames.minigameDuration = 5f;
-        minigames.minigamePrompt = LevelRig.Child("MinigamePrompt", managers).AddComponent<MinigamePrompt>();
-        minigames.minigamePrompt.minigameText = LevelRig.Text("PromptText", minigames.minigamePrompt.gameObject);
         EngineLoop.RegisterPrefab("Test/BubbleOrgan", BubbleOrganPrefab);
-        minigames.minigamePrefabs = new[] { Resources.Load<GameObject>("Test/BubbleOrgan") };
-        // The fever score tally (its tweens wait out the test, so the minigame text is all it shows).
-        FeverScoreTally tally = new GameObject("FeverScoreTally").AddComponent<FeverScoreTally>();
-        tally.delayTime = 60f;
-        tally.textUpper = LevelRig.Text("Upper", tally.gameObject);
-        tally.textLower1 = LevelRig.Text("Lower1", tally.gameObject);
-        tally.textLower2 = LevelRig.Text("Lower2", tally.gameObject);
-        tally.textMinigame = LevelRig.Text("Minigame", tally.gameObject);
-        managers.GetComponent<ObjectRegistry>().feverScoreTally = tally;
-        managers.SetActive(true);
+        MinigameManager minigames = null;
+        FeverScoreTally tally = null;
+        TestLevel.Load(test, TestLevel.Row(2), managers =>
+        {
+            minigames = managers.GetComponent<MinigameManager>();
+            minigames.minigameDuration = 5f;
+            minigames.minigamePrompt = Child("MinigamePrompt", managers).AddComponent<MinigamePrompt>();
+            minigames.minigamePrompt.minigameText = Child("PromptText", minigames.minigamePrompt.gameObject).AddComponent<tk2dTextMesh>();
+            minigames.minigamePrefabs = new[] { Resources.Load<GameObject>("Test/BubbleOrgan") };
+            // The level's master (Bjorn) gives the prompt; the tally's tweens wait out the test, so the minigame text
+            // is all it shows.
+            GameObject.Find("Masters").GetComponent<SuperGuide>().promptString = "Tap the organ!";
+            tally = managers.GetComponent<ObjectRegistry>().feverScoreTally;
+            tally.delayTime = 60f;
+        });
         int completed = 0;
         minigames.OnMinigameComplete += () => completed++;
-        EngineLoop.Step(1f / 60f);
 
         // Peg.OnCollision on a bonus peg; the minigame waits for the tally (FeverManager's end of the fever).
         Managers.minigameManager.SetShouldActivateMinigame(true);
@@ -58,16 +53,22 @@ public class MinigameTests
     static GameObject BubbleOrganPrefab()
     {
         GameObject go = new GameObject("BubbleOrgan");
-        GameObject bubble = new GameObject("Bubble");
-        bubble.transform.parent = go.transform;
+        GameObject bubble = Child("Bubble", go);
         bubble.SetActive(false);
         bubble.AddComponent<BubbleOrganBubble>();
-        GameObject key = LevelRig.Child("Key", go);
+        GameObject key = Child("Key", go);
         key.AddComponent<BoxCollider>();
-        LevelRig.Child("SpawnPoint", key);
+        Child("SpawnPoint", key);
         BubbleOrgan organ = go.AddComponent<BubbleOrgan>();
         organ.bubblePrefab = bubble;
         organ.buttons = new[] { key.AddComponent<tk2dUIItem>() };
+        return go;
+    }
+
+    static GameObject Child(string name, GameObject parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
         return go;
     }
 }

@@ -1,6 +1,8 @@
 // The level objectives of issue 6 (StyleShotObjective, DropTheThingObjective, ClearBoardObjective), each counted
-// through the calls the game makes: StyleShotsManager.AddStyleShot, a droppable thing falling off the board, pegs touched.
-using System.Reflection;
+// through the calls the game makes: StyleShotsManager.AddStyleShot, a droppable thing falling off the board, pegs touched,
+// on a level of Host's level scene.
+using System;
+using Host;
 using UnityEngine;
 using Xunit;
 
@@ -10,14 +12,15 @@ public class ObjectiveTests
     public void AStyleShotObjectiveCountsOnlyItsStyleShot()
     {
         using TestWorld test = new TestWorld();
-        GameObject managers = LevelRig.Build(out GameObject objectives);
-        StyleShotObjective objective = objectives.AddComponent<StyleShotObjective>();
-        objective.styleShot = StyleShotsManager.StyleShot.DropIntoBucket;
-        objective.styleShotCount = 2;
+        StyleShotObjective objective = null;
         int changes = 0;
-        objective.OnSatisfiedChanged += () => changes++;
-        managers.SetActive(true);
-        EngineLoop.Step(1f / 60f);
+        TestLevel.Load(test, TestLevel.Row(2), managers =>
+        {
+            objective = managers.GetComponentInChildren<StyleShotObjective>();
+            objective.styleShot = StyleShotsManager.StyleShot.DropIntoBucket;
+            objective.styleShotCount = 2;
+            objective.OnSatisfiedChanged += () => changes++;
+        });
         StyleShotsManager styleShots = Managers.styleShotsManager;
 
         // As StyleShotsManager.OnEggOrGemInBucket: an egg caught in the bucket is EggBasket, a gem DropIntoBucket.
@@ -38,24 +41,20 @@ public class ObjectiveTests
     public void ADropTheThingObjectiveIsSatisfiedWhenEveryThingOnTheBoardHasDropped()
     {
         using TestWorld test = new TestWorld();
-        GameObject managers = LevelRig.Build(out GameObject objectives);
-        objectives.AddComponent<StyleShotObjective>();
-        DropTheThingObjective objective = objectives.AddComponent<DropTheThingObjective>();
-        managers.SetActive(true);
-        DroppableThing[] things = { Thing(-1f), Thing(1f) };
-        LevelRig.Raise(Managers.boardManager, "OnBoardStart");
-        EngineLoop.Step(1f / 60f);
+        DroppableThing[] things = null;
+        TestLevel.Load(test, TestLevel.Row(2), managers => things = new[] { Thing(-1f), Thing(1f) });
+        DropTheThingObjective objective = Managers.objectivesManager.GetComponent<DropTheThingObjective>();
         Assert.True(objective.IsActive());
 
         // Below the floor (BoardManager.floorY), a thing is dropped: it counts and leaves the board.
-        things[0].transform.position = new Vector3(-1f, -1f, 0f);
+        things[0].transform.position = new Vector3(-1f, Managers.boardManager.floorY - 1f, 0f);
         EngineLoop.RunFor(0.1f);
         Assert.Equal(1, objective.GetCurrentValue());
         Assert.False(objective.IsSatisfied());
         Assert.Equal(1, objective.GetRemainingThingsCount());
         Assert.True(things[0] == null);
 
-        things[1].transform.position = new Vector3(1f, -1f, 0f);
+        things[1].transform.position = new Vector3(1f, Managers.boardManager.floorY - 1f, 0f);
         EngineLoop.RunFor(0.1f);
         Assert.True(objective.IsSatisfied());
         Assert.Equal(0, objective.GetRemainingThingsCount());
@@ -67,43 +66,29 @@ public class ObjectiveTests
     public void AClearBoardObjectiveIsSatisfiedWhenEveryPegThatCanBeClearedWasTouched()
     {
         using TestWorld test = new TestWorld();
-        Peg[] pegs = { Peg("peg", 0f), Peg("peg", 1f), Peg("brick", 2f) };
-        Peg("brick", 3f).isIndestructible = true;
-        GameObject managers = LevelRig.Build(out GameObject objectives);
-        ClearBoardObjective objective = objectives.AddComponent<ClearBoardObjective>();
-        managers.SetActive(true);
-        EngineLoop.Step(1f / 60f);
-        LevelRig.Raise(Managers.boardManager, "OnBoardStart");
-        Assert.Equal(3, objective.GetGoalValue());
+        // Three pegs and two bricks, the last brick indestructible: four to clear.
+        Board board = TestLevel.Row(3);
+        board.pegs.Add(new PegSpot { x = 1f, y = 0f, brick = true });
+        board.pegs.Add(new PegSpot { x = 2f, y = 0f, brick = true });
+        ClearBoardObjective objective = null;
+        TestLevel.Load(test, board, managers =>
+        {
+            GameObject.Find("Brick5").GetComponent<Peg>().isIndestructible = true;
+            objective = managers.transform.Find("Objectives").gameObject.AddComponent<ClearBoardObjective>();
+        });
+        Assert.Equal(4, objective.GetGoalValue());
 
-        LevelRig.Raise(Managers.pegManager, "OnPegTouched", pegs[0], null);
-        LevelRig.Raise(Managers.pegManager, "OnPegTouched", pegs[2], null);
+        // As Peg.OnCollision does on a ball's first hit.
+        Peg[] pegs = Managers.pegManager.allPegsAndBricks.ToArray();
+        for (int i = 0; i < 3; i++)
+        {
+            Managers.pegManager.PegTouched(pegs[i], null);
+        }
         Assert.False(objective.IsSatisfied());
-        LevelRig.Raise(Managers.pegManager, "OnPegTouched", pegs[1], null);
+        Managers.pegManager.PegTouched(pegs[3], null);
         Assert.True(objective.IsSatisfied());
         Assert.True(test.Exceptions.Count == 0, string.Join("\n----\n", test.Exceptions));
         Assert.Empty(test.Errors);
-    }
-
-    // A peg or a brick of the level (tagged as PegManager finds them), as the Host's boards build them.
-    static Peg Peg(string tag, float x)
-    {
-        GameObject go = new GameObject(tag);
-        go.tag = tag;
-        go.transform.position = new Vector3(x, 0f, 0f);
-        if (tag == "brick")
-        {
-            go.AddComponent<BoxCollider>().size = new Vector3(1f, 0.3f, 0.2f);
-        }
-        else
-        {
-            go.AddComponent<SphereCollider>().radius = 0.25f;
-        }
-        go.AddComponent<MeshFilter>();
-        go.AddComponent<MeshRenderer>();
-        go.AddComponent<tk2dSprite>();
-        go.AddComponent<tk2dSpriteAnimator>();
-        return go.AddComponent<Peg>();
     }
 
     // A gem on the board (SerializableType.DroppableThing): it registers with the objective when it wakes.
@@ -116,93 +101,41 @@ public class ObjectiveTests
     }
 }
 
-/// The board scene's Managers object with the managers that the objectives and the minigame reach, and the shared
-/// managers they use. The managers whose Start needs the whole board scene (walls, shooter, cameras) are disabled.
-internal static class LevelRig
+/// A level of Host's level scene (LevelScene.Build) on a made-up board, loaded as the game loads a level.
+internal static class TestLevel
 {
-    public static GameObject Build(out GameObject objectives)
+    public const string SceneName = "level001";
+
+    /// A board of a row of pegs, the first of them orange.
+    public static Board Row(int pegs)
     {
-        GameObject shared = new GameObject("SharedManagers");
-        shared.SetActive(false);
-        shared.AddComponent<ServerTunablesManager>();
-        shared.AddComponent<SharedManagers>().csvFiles = new TextAsset[0];
-        Child("ABTestManager", shared).AddComponent<ABTestManager>().enabled = false;
-        shared.SetActive(true);
-
-        GameObject camera = new GameObject("Main Camera");
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
-
-        GameObject managers = new GameObject("Managers");
-        managers.SetActive(false);
-        managers.AddComponent<Managers>();
-        managers.AddComponent<SerializationManager>();
-        managers.AddComponent<PhysLibManager>();
-        managers.AddComponent<SoundManager>().enabled = false;
-        BoardManager board = managers.AddComponent<BoardManager>();
-        board.stageRemixParams = new StageRemixParameters();
-        board.enabled = false;
-        managers.AddComponent<StyleShotsManager>().enabled = false;
-        PegManager pegManager = managers.AddComponent<PegManager>();
-        pegManager.AGroupParameters = new PegGroupParams();
-        pegManager.BGroupParameters = new PegGroupParams();
-        pegManager.CGroupParameters = new PegGroupParams();
-        pegManager.DGroupParameters = new PegGroupParams();
-        managers.AddComponent<CuratedRandomnessManager>();
-        managers.AddComponent<BossBattleManager>();
-        managers.AddComponent<ScoreManager>().enabled = false;
-        ScoreManager bossScore = managers.AddComponent<ScoreManager>();
-        bossScore.isPlayerScoreManager = false;
-        bossScore.enabled = false;
-        managers.AddComponent<GameTextManager>();
-        ObjectPoolManager pools = managers.AddComponent<ObjectPoolManager>();
-        pools.pools = new ObjectPoolManager.ObjectPool[(int)ObjectPoolManager.PoolType.GameText_FreeBall + 1];
-        GameObject gameText = new GameObject("GameText");
-        gameText.SetActive(false);
-        gameText.AddComponent<MeshFilter>();
-        gameText.AddComponent<MeshRenderer>();
-        gameText.AddComponent<tk2dTextMesh>();
-        gameText.AddComponent<GameTextController>();
-        pools.pools[(int)ObjectPoolManager.PoolType.GameText_FreeBall] = new ObjectPoolManager.ObjectPool { prefab = gameText };
-        ObjectRegistry registry = managers.AddComponent<ObjectRegistry>();
-        registry.scoreUI = ScoreUI("ScoreUI");
-        registry.bossScoreUI = ScoreUI("BossScoreUI");
-        registry.bossScoreMeter = new GameObject("BossScoreMeter");
-        registry.yourBallCounterText = Text("YourBallCounter", new GameObject("YourBallCounterRoot"));
-        registry.bossBallCounterText = Text("BossBallCounter", new GameObject("BossBallCounterRoot"));
-
-        objectives = Child("Objectives", managers);
-        return managers;
+        Board board = new Board { sceneName = SceneName, descriptiveName = "Level001", orangePegs = 1, greenPegs = 0, purplePegs = 0 };
+        for (int i = 0; i < pegs; i++)
+        {
+            board.pegs.Add(new PegSpot { x = i - 2f, y = 0f, orange = i == 0 ? Peg.AllowedState.Forced : Peg.AllowedState.Disallowed });
+        }
+        return board;
     }
 
-    static ScoreUIController ScoreUI(string name)
+    /// Loads the level (its web calls answered by a copy of stubs/Server); setup gets the scene's Managers object to add
+    /// to it what a test needs before the scene's scripts wake. Returns once the board has started (OnBoardStart).
+    public static void Load(TestWorld test, Board board, Action<GameObject> setup)
     {
-        ScoreUIController ui = new GameObject(name).AddComponent<ScoreUIController>();
-        ui.scoreTotal = Text("ScoreTotal", ui.gameObject);
-        ui.scoreTallyUpper = Text("ScoreTallyUpper", ui.gameObject);
-        ui.scoreTallyLower = Text("ScoreTallyLower", ui.gameObject);
-        ui.scoreTallyStyle = Text("ScoreTallyStyle", ui.gameObject);
-        return ui;
-    }
-
-    /// Raises a manager's event as the manager does: BoardManager.OnBoardStart when its start-up coroutine ends (after
-    /// the A/B tests; the intro dialog comes next), PegManager.OnPegTouched from PegTouched (which then hands the peg
-    /// to FeverManager, whose last-peg path starts the fever): both need the whole board scene.
-    public static void Raise(object manager, string name, params object[] args)
-    {
-        FieldInfo field = manager.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-        ((System.Delegate)field.GetValue(manager))?.DynamicInvoke(args);
-    }
-
-    public static GameObject Child(string name, GameObject parent)
-    {
-        GameObject go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go;
-    }
-
-    public static tk2dTextMesh Text(string name, GameObject parent)
-    {
-        return Child(name, parent).AddComponent<tk2dTextMesh>();
+        bool started = false;
+        test.UseServerCopy();
+        Scenes.RegisterAll();
+        EngineLoop.RegisterScene(SceneName, () =>
+        {
+            LevelScene.Build(board);
+            GameObject managers = GameObject.Find("Managers");
+            managers.GetComponent<BoardManager>().OnBoardStart += () => started = true;
+            setup(managers);
+        });
+        Application.LoadLevel(SceneName);
+        for (int frame = 0; !started && frame < 600; frame++)
+        {
+            EngineLoop.Step(1f / 60f);
+        }
+        Assert.True(started, "the board did not start");
     }
 }
