@@ -88,13 +88,18 @@ namespace Host
                     case "wait":
                         EngineLoop.RunFor(ParseFloat(rest));
                         break;
+                    case "link":
+                        // The device opens the app through a link, e.g. "pegglex://facebook".
+                        if (!Platform.OpenDeepLink(rest)) Console.WriteLine("? no deep link for " + rest);
+                        RunUntilIdle();
+                        break;
                     case "screen":
                         Console.WriteLine(ScreenPrinter.Describe());
                         break;
                     case "quit":
                         return false;
                     default:
-                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, screen, quit");
+                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, link URL, screen, quit");
                         break;
                 }
             }

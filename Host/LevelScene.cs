@@ -51,6 +51,7 @@ namespace Host
             BoardManager boardManager = go.AddComponent<BoardManager>();
             boardManager.levelDescriptiveName = board.descriptiveName;
             boardManager.ballCount = board.ballCount;
+            boardManager.ballStuckTimeout = 1f;
             boardManager.gameTextPosition = new Vector3(0f, 2f, -1f);
             boardManager.stageRemixParams = new StageRemixParameters();
             boardManager.postLevelDialogPrefab = Host.Build.Prefab(LevelPrefabs.PostLevelDialog);

@@ -1,8 +1,5 @@
-// Stand-in for EA Nimble's NimbleBridge_Callback: what NimbleBridge_CallbackHelper holds for a native callback id;
-// the native side answers an id through Callback(id).
-using System;
-
+// Stand-in for EA Nimble's NimbleBridge_Callback: what the bridge files hand NimbleBridge_CallbackHelper for a native
+// callback id (the stand-in native side answers none).
 public interface NimbleBridge_Callback
 {
-    void Callback(IntPtr id);
 }

@@ -11,12 +11,10 @@ namespace TouchScript.Gestures
     {
         public enum GestureState
         {
-            Possible,
             Began,
             Changed,
             Ended,
             Cancelled,
-            Failed,
             Recognized = Ended
         }
 

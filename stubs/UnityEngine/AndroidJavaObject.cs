@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class AndroidJavaObject
     {
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             this.className = className;
         }

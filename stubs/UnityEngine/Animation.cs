@@ -20,23 +20,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isPlaying
-        {
-            get
-            {
-                foreach (AnimationState state in _states)
-                    if (state.IsRunning()) return true;
-                return false;
-            }
-        }
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            AnimationState old = this[newName];
-            if (old != null) _states.Remove(old);
-            _states.Add(new AnimationState(newName, clip));
-        }
-
         public bool Play(string animation, PlayMode mode)
         {
             AnimationState state = this[animation];
@@ -48,8 +31,6 @@ namespace UnityEngine
             state.Start();
             return true;
         }
-
-        public bool Play(string animation) { return Play(animation, PlayMode.StopSameLayer); }
 
         public bool IsPlaying(string name)
         {

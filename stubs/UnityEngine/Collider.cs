@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Collider: keeps enabled and isTrigger; bounds is the world box of the shape (no physics engine here).
+// Stand-in for UnityEngine.Collider: keeps enabled; bounds is the world box of the shape (no physics engine here).
 namespace UnityEngine
 {
     public class Collider : Component
@@ -10,8 +10,6 @@ namespace UnityEngine
             get { return _enabled; }
             set { _enabled = value; }
         }
-
-        public bool isTrigger { get; set; }
 
         public virtual Bounds bounds
         {

@@ -8,7 +8,7 @@ namespace UnityEngine
     {
         [ThreadStatic] static bool _inCallback;
 
-        public static void Log(object message, Object context = null) { Write(LogType.Log, message, ""); }
+        public static void Log(object message) { Write(LogType.Log, message, ""); }
         public static void LogWarning(object message, Object context = null) { Write(LogType.Warning, message, ""); }
         public static void LogError(object message, Object context = null) { Write(LogType.Error, message, ""); }
         public static void LogException(Exception exception, Object context = null)

@@ -25,11 +25,6 @@ namespace UnityEngine
             EngineLoop._objects.Add(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         public Transform transform { get { return _transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get; set; } = "Untagged";
@@ -117,7 +112,6 @@ namespace UnityEngine
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
         {

@@ -17,7 +17,6 @@ namespace UnityEngine
 
         public void StopCoroutine(string methodName) { EngineLoop.StopCoroutines(this, c => c._methodName == methodName); }
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutines(this, c => c._routine == routine); }
-        public void StopCoroutine(Coroutine routine) { EngineLoop.StopCoroutines(this, c => c == routine); }
         public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, c => true); }
 
         // Invokes go on while the object is inactive or the script disabled, as in Unity.

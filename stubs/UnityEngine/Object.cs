@@ -38,7 +38,7 @@ namespace UnityEngine
         // Destroy happens at the end of the frame (or t seconds of game time later), as in Unity.
         public static void Destroy(Object obj, float t = 0f) { if (obj) EngineLoop.QueueDestroy(obj, t); }
 
-        public static void DestroyObject(Object obj, float t = 0f) { Destroy(obj, t); }
+        public static void DestroyObject(Object obj) { Destroy(obj); }
 
         public static void DestroyImmediate(Object obj) { EngineLoop.DestroyNow(obj); }
 

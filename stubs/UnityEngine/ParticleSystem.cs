@@ -14,7 +14,6 @@ namespace UnityEngine
         }
 
         private readonly List<Particle> _particles = new List<Particle>();
-        private bool _isPlaying;
         private int _maxParticles = 1000;
 
         public float duration { get; set; } = 5f;
@@ -35,11 +34,10 @@ namespace UnityEngine
             }
         }
 
-        public bool isPlaying { get { return _isPlaying; } }
         public int particleCount { get { return _particles.Count; } }
 
-        public void Play() { _isPlaying = true; }
-        public void Stop() { _isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { _particles.Clear(); }
 
         public void Emit(int count)

@@ -37,8 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * (float)Math.Pow(_random.NextDouble(), 1.0 / 3.0); } }
-
         public static Vector3 onUnitSphere
         {
             get

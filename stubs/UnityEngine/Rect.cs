@@ -20,20 +20,11 @@ namespace UnityEngine
         public float width { get { return _width; } set { _width = value; } }
         public float height { get { return _height; } set { _height = value; } }
 
-        public Vector2 center { get { return new Vector2(_xMin + _width * 0.5f, _yMin + _height * 0.5f); } }
-
         // Setting a min keeps the opposite edge in place; setting a max keeps the min.
         public float xMin { get { return _xMin; } set { float oldMax = xMax; _xMin = value; _width = oldMax - _xMin; } }
         public float yMin { get { return _yMin; } set { float oldMax = yMax; _yMin = value; _height = oldMax - _yMin; } }
         public float xMax { get { return _width + _xMin; } set { _width = value - _xMin; } }
         public float yMax { get { return _height + _yMin; } set { _height = value - _yMin; } }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
-        public bool Contains(Vector3 point) { return Contains(new Vector2(point.x, point.y)); }
 
         public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }

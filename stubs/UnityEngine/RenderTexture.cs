@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.RenderTexture: a texture a camera could render into (size, depth and format kept; no pixels).
+// Stand-in for UnityEngine.RenderTexture: a texture a camera could render into (size kept; no pixels).
 namespace UnityEngine
 {
     public class RenderTexture : Texture
@@ -7,22 +7,11 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
-
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
-        Default = 7
+        ARGB32 = 0
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen: the size of a portrait phone screen (640 x 1136 by default); the host may change it.
+// Stand-in for UnityEngine.Screen: the size of a portrait phone screen (640 x 1136).
 namespace UnityEngine
 {
     public static class Screen
@@ -8,11 +8,5 @@ namespace UnityEngine
 
         public static int width { get { return _width; } }
         public static int height { get { return _height; } }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            _width = width;
-            _height = height;
-        }
     }
 }

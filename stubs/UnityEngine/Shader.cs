@@ -9,14 +9,6 @@ namespace UnityEngine
 
         private Shader() { }
 
-        // Every name finds a shader here (there are no shader files).
-        public static Shader Find(string name)
-        {
-            Shader shader = new Shader();
-            shader.name = name;
-            return shader;
-        }
-
         // The same name always gives the same id.
         public static int PropertyToID(string name)
         {

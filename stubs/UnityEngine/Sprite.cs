@@ -5,14 +5,12 @@ namespace UnityEngine
     {
         private Sprite() { }
 
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Rect textureRect { get { return rect; } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             Sprite sprite = new Sprite();
-            sprite.texture = texture;
             sprite.rect = rect;
             return sprite;
         }

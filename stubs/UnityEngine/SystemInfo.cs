@@ -32,8 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public static string deviceModel { get { return "Peggle stand-in device"; } }
-        public static string operatingSystem { get { return "Peggle stand-in OS"; } }
         public static string graphicsDeviceName { get { return "Peggle stand-in graphics"; } }
     }
 }

@@ -12,13 +12,6 @@ namespace UnityEngine
             _bytes = bytes ?? new byte[0];
         }
 
-        public TextAsset(string text)
-        {
-            _bytes = Encoding.UTF8.GetBytes(text ?? "");
-        }
-
-        public byte[] bytes { get { return (byte[])_bytes.Clone(); } }
-
         // UTF-8 without a byte-order mark.
         public string text
         {

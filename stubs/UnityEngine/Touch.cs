@@ -5,7 +5,6 @@ namespace UnityEngine
     {
         public int fingerId { get; internal set; }
         public Vector2 position { get; internal set; }
-        public Vector2 deltaPosition { get; internal set; }
         public TouchPhase phase { get; internal set; }
         public int tapCount { get; internal set; }
     }

@@ -5,8 +5,6 @@ public static class AkCallbackManager
 
     public class AkEventCallbackInfo
     {
-        public uint playingID;
-        public uint eventID;
     }
 
     public class AkMusicSyncCallbackInfo

@@ -32,7 +32,7 @@ public static class AkSoundEngine
         // Nothing plays, so an event ends at once; music sync callbacks (beats, user cues) never come.
         if (callback != null && (flags & (uint)AkCallbackType.AK_EndOfEvent) != 0)
         {
-            var info = new AkCallbackManager.AkEventCallbackInfo { playingID = playingID, eventID = GetIDFromString(eventName) };
+            var info = new AkCallbackManager.AkEventCallbackInfo();
             EngineLoop.NextFrame(() => callback(cookie, AkCallbackType.AK_EndOfEvent, info));
         }
         return playingID;

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -15,7 +16,7 @@ public sealed class TestWorld : IDisposable
 
     public TestWorld()
     {
-        EngineLoop.Reset();
+        NewProgram();
         DataPath = NewTempFolder("data");
         Environment.SetEnvironmentVariable("PEGGLE_DATA_PATH", DataPath);
         Application.RegisterLogCallback(OnLog);
@@ -24,8 +25,16 @@ public sealed class TestWorld : IDisposable
     /// Ends the program's world and starts an empty one on the same data folder, as a restarted game would.
     public void Restart()
     {
-        EngineLoop.Reset();
+        NewProgram();
         Application.RegisterLogCallback(OnLog);
+    }
+
+    // A new program starts with an empty engine and without the game's static singletons: LifeManager keeps the
+    // PersistedDataManager of the world it was made in.
+    private static void NewProgram()
+    {
+        EngineLoop.Reset();
+        typeof(LifeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.

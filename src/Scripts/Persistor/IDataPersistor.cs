@@ -1,6 +1,3 @@
 public interface IDataPersistor
 {
-	bool Load();
-	bool Save();
-	void Delete();
 }

@@ -1,0 +1,122 @@
+// The losing path of a level, played through the Host: a new player fires every ball of level000 away from the orange
+// pegs and the point-of-loss dialog offers more balls. The store stand-in answers unpaid (the purchase ends cancelled,
+// nothing granted), ending the game costs a life and a second start finds it lost; when a test makes the store pay,
+// the bundle's balls are granted and used and play goes on.
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class PointOfLossTests
+{
+    [Fact]
+    public void AnUnpaidPurchaseGrantsNothingAndEndingTheGameCostsALifeThatStaysLost()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BoardManager board = LoseAllBalls();
+
+            Game.Execute("click PointOfLossDialog/BuyButton");
+            Assert.Contains("Result: \"Purchase canceled.\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Assert.Equal(0, board.ballCount);
+            Assert.Equal(BoardManager.State.ShotComplete, board.state);
+            Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBallsPointOfLoss));
+
+            Game.Execute("click PointOfLossDialog/EndGameButton");
+            Assert.Equal(new[] { "PostLevelDialog" }, DialogNames());
+            Assert.Contains("Outcome: \"Level Failed\"", ScreenPrinter.DialogLines(Dialog("PostLevelDialog")));
+            Assert.Equal(4, PersistedDataManager.instance.GetLifeCount());
+
+            // The second program start.
+            test.Restart();
+            Game.Boot();
+            Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
+            Assert.Equal(4, PersistedDataManager.instance.GetLifeCount());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void APaidPurchaseGrantsTheBallsAndPlayGoesOn()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BoardManager board = LoseAllBalls();
+            try
+            {
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Succeeded;
+                Game.Execute("click PointOfLossDialog/BuyButton");
+            }
+            finally
+            {
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Cancelled;
+            }
+            Assert.Contains("Result: \"Purchase complete!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Game.Execute("click PointOfLossDialog/OkButton");
+
+            Assert.Empty(DialogNames());
+            Assert.Equal(BoardManager.State.ReadyToShoot, board.state);
+            Assert.True(board.ballCount > 0, "balls left: " + board.ballCount);
+            // The bundle's extra balls were granted and used at once, not left in the inventory.
+            Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBallsPointOfLoss));
+            Assert.Equal(5, PersistedDataManager.instance.GetLifeCount());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // Boots a new player, accepts the terms and fires every ball of level000 far to the left until the point-of-loss
+    // dialog shows.
+    static BoardManager LoseAllBalls()
+    {
+        Game.Boot();
+        Game.Execute("click AcceptButton");
+        Assert.Equal(Scenes.TutorialLevel, Application.loadedLevelName);
+        BoardManager board = Managers.boardManager;
+        Game.Execute("drag GuideHit 40 300");
+        Game.Execute("drag GuideHit 40 300");
+        for (int taps = 0; DialogNames().Length == 0 && taps < 40; taps++)
+        {
+            Game.Execute("tap TouchTarget");
+        }
+        Assert.Equal(new[] { "PointOfLossDialog" }, DialogNames());
+        Assert.Contains("Header: \"Out of Balls!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+        Assert.Equal(0, board.ballCount);
+        Assert.True(Managers.pegManager.GetNumberOfRedPegsLeft() > 0);
+        Assert.Equal(5, PersistedDataManager.instance.GetLifeCount());
+        return board;
+    }
+
+    // Runs the play with the game's output captured (Game.Boot resets the engine and with it TestWorld's log callback)
+    // and returns the exception and error lines that the game wrote.
+    static string[] Play(Action play)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
+    }
+
+    static GameObject Dialog(string name)
+    {
+        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
+    }
+
+    static string[] DialogNames()
+    {
+        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
+    }
+}
