@@ -66,6 +66,30 @@ public class PointOfLossTests
             // The bundle's extra balls were granted and used at once, not left in the inventory.
             Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBallsPointOfLoss));
             Assert.Equal(5, PersistedDataManager.instance.GetLifeCount());
+            Assert.True(PersistedDataManager.instance.GetBoughtPOLPurchase());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void AFailedPurchaseIsNotRecordedAsBought()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            LoseAllBalls();
+            try
+            {
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Failed;
+                Game.Execute("click PointOfLossDialog/BuyButton");
+            }
+            finally
+            {
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Cancelled;
+            }
+            Assert.Contains("Result: \"Purchase failed.\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Assert.False(PersistedDataManager.instance.GetBoughtPOLPurchase());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }

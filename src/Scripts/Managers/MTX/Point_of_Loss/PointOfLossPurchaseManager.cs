@@ -146,7 +146,6 @@ public class PointOfLossPurchaseManager : MonoBehaviour
 			_pointOfLossDialog.ResultError(reason);
 		} // dialog may have been sent away with the purchase manager if task is done
 		
-		PersistedDataManager.instance.RecordPOLPurchase();
 		PersistedDataManager.instance.SaveImmediate(true);
 	}
 
