@@ -34,7 +34,7 @@ namespace Host
         public static readonly List<Board> All = new List<Board>
         {
             Tutorial(),
-            Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f),
+            Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
             Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
         };
@@ -71,6 +71,25 @@ namespace Host
                     Add(board, x, y, Peg.AllowedState.Allowed, Peg.AllowedState.Allowed);
                 }
             }
+            return board;
+        }
+
+        // level001: its orange pegs are forced, in the two top rows, and one of its green pegs, in the middle of the top
+        // row (Peg72, at 310 641 on screen, where the player aims to start the master's power): it plays the same way
+        // each time.
+        private static Board Force(Board board, int[] orange, int green)
+        {
+            foreach (int index in orange)
+            {
+                PegSpot spot = board.pegs[index];
+                spot.orange = Peg.AllowedState.Forced;
+                spot.green = Peg.AllowedState.Disallowed;
+                board.pegs[index] = spot;
+            }
+            PegSpot greenSpot = board.pegs[green];
+            greenSpot.orange = Peg.AllowedState.Disallowed;
+            greenSpot.green = Peg.AllowedState.Forced;
+            board.pegs[green] = greenSpot;
             return board;
         }
 

@@ -1,6 +1,6 @@
 // The "GlobalObjects" prefab (Resources.Load("GlobalObjects"), instantiated once by LevelMonitor.CreateGlobalObjects and
-// kept across scenes): the SharedManagers object with its child managers, the MessageManager object and the sound
-// engine object (tag "SoundEngine").
+// kept across scenes): the SharedManagers object with its child managers (UIHelper opens the coin store), the
+// MessageManager object (it opens the message center) and the sound engine object (tag "SoundEngine").
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -63,7 +63,7 @@ namespace Host
             Host.Build.Obj("AdsMissionControl", shared).AddComponent<AdsMissionControl>();
             Host.Build.Obj("IACCatalogManager", shared).AddComponent<IACCatalogManager>();
             Host.Build.Obj("TransactionDecider", shared).AddComponent<TransactionDecider>();
-            Host.Build.Obj("UIHelper", shared).AddComponent<UIHelper>();
+            Host.Build.Obj("UIHelper", shared).AddComponent<UIHelper>().storeFrontPrefab = Host.Build.Prefab(MapPrefabs.CoinStorePath);
             Host.Build.Obj("EventManager", shared).AddComponent<EventManager>();
         }
 
@@ -103,7 +103,7 @@ namespace Host
         private static void BuildMessageManager(GameObject root)
         {
             GameObject go = Host.Build.Obj("MessageManager", root);
-            go.AddComponent<MessageManager>();
+            go.AddComponent<MessageManager>().msgCenterDialogPrefab = Host.Build.Prefab(MapPrefabs.MessageCenterDialogPath);
             MessageLimitManager limits = go.AddComponent<MessageLimitManager>();
             limits.messageCaps = new List<MessageTypeValueEntry>();
             limits.messageExpirations = new List<MessageTypeValueEntry>();

@@ -1,5 +1,5 @@
 // Prefabs of the global objects and the meta map: the loading spinner (LevelManager's scene transition), the map HUDs,
-// the player indicator and the age gate / terms dialogs.
+// the player indicator, the age gate / terms dialogs, the Facebook login dialog, the message center and the coin store.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -61,6 +61,8 @@ namespace Host
             lifeUI.lifeCountText = Build.Label(lives, "LifeCount");
             lifeUI.extraLifeEffectPrefab = Build.Prefab(Prefabs.NodeEffect);
             Build.Button(lives, "LifeButton", lifeUI, "OnLifeButtonRelease");
+            // Facebook connect / disconnect beside the hearts (MetaMapUIController.FacebookLogin).
+            Build.Button(lives, "FacebookButton", lifeUI, "OnFacebookButtonRelease");
             HeartUIHelper heartHelper = lives.AddComponent<HeartUIHelper>();
             heartHelper.heartUI = hearts;
             heartHelper.masterHeartUI = Build.Obj("MasterHeart", lives);
@@ -88,6 +90,157 @@ namespace Host
             MetaMapIndicator indicator = go.AddComponent<MetaMapIndicator>();
             indicator.profilePicPlaceholder = Build.Sprite(go, "ProfilePic").gameObject;
             indicator.youText = Build.Text(go, "You", "YOU").gameObject;
+            return go;
+        }
+
+        public const string FacebookLoginDialogPath = "Host/FacebookLoginDialog";
+        public const string MessageCenterDialogPath = "Host/MessageCenterDialog";
+        public const string MessageCenterRowPath = "Host/MessageCenterRow";
+        public const string FriendIndicatorPath = "Host/FriendIndicator";
+        public const string CoinStorePath = "Host/CoinStore";
+        public const string CoinStoreRowPath = "Host/CoinStoreRow";
+        public const string CoinPurchaseSuccessPath = "Host/CoinPurchaseSuccess";
+        public const string CoinPurchaseFailedPath = "Host/CoinPurchaseFailed";
+
+        public static void RegisterAll()
+        {
+            Prefabs.Register(FacebookLoginDialogPath, FacebookLoginDialog);
+            Prefabs.Register(MessageCenterDialogPath, MessageCenterDialog);
+            Prefabs.Register(MessageCenterRowPath, MessageCenterRow);
+            Prefabs.Register(FriendIndicatorPath, FriendIndicator);
+            Prefabs.Register(CoinStorePath, CoinStore);
+            Prefabs.Register(CoinStoreRowPath, CoinStoreRow);
+            Prefabs.Register(CoinPurchaseSuccessPath, CoinPurchaseSuccess);
+            Prefabs.Register(CoinPurchaseFailedPath, CoinPurchaseFailed);
+        }
+
+        // "Connect to Facebook" (from the map's HUD button): the title, the reward line, Connect and Close.
+        public static GameObject FacebookLoginDialog()
+        {
+            GameObject go = Prefabs.DialogRoot("FacebookLoginDialog");
+            GUIFacebookLoginDialog dialog = go.AddComponent<GUIFacebookLoginDialog>();
+            dialog.dialogTitle = Build.Label(go, "Title");
+            dialog.contentLines = new[] { Build.Label(go, "Reward", "Connect to Facebook and get an extra life!") };
+            dialog.fbButton = Build.Button(go, "ConnectButton", dialog, "OnFacebookButtonRelease");
+            dialog.buttonText = Build.Label(dialog.fbButton.gameObject, "ConnectLabel", "Connect");
+            dialog.closeButton = Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");
+            return go;
+        }
+
+        // A friend's picture on the node of the furthest level they played (a tap fans the stack out), or the
+        // "+N more" text of the friends beyond the node's maximum.
+        public static GameObject FriendIndicator()
+        {
+            GameObject go = Build.Obj("FriendIndicator", null, 0.6f, 0.6f, -0.2f);
+            MetaMapFriendIndicator indicator = go.AddComponent<MetaMapFriendIndicator>();
+            tk2dUIItem pic = Build.Item(go, "FriendPic", 0f, 0f, 0.6f, 0.6f);
+            Build.AddQuad(pic.gameObject, 0.6f, 0.6f);
+            indicator.picPlaceholder = pic.gameObject;
+            indicator.text = Build.Text(go, "MoreFriends");
+            indicator.text.gameObject.SetActive(false);
+            return go;
+        }
+
+        // The message center: a list of the friends' requests (a grid in a scroll view) that opens with a scale tween,
+        // select all / accept, a status line with OK, and Close.
+        public static GameObject MessageCenterDialog()
+        {
+            GameObject go = Prefabs.DialogRoot("MessageCenterDialog");
+            MessageCenterDialog dialog = go.AddComponent<MessageCenterDialog>();
+            dialog.closeButton = Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease").gameObject;
+            dialog.listContainer = Build.Obj("MessageList", go);
+            dialog.listContainer.AddComponent<UIGrid>();
+            dialog.listContainer.AddComponent<UIScrollView>();
+            dialog.selectAllButton = Build.Button(go, "SelectAllButton", dialog, "OnSelectAllButtonRelease");
+            dialog.selectAllButtonText = Build.Label(dialog.selectAllButton.gameObject, "SelectAllLabel");
+            dialog.acceptButton = Build.Button(go, "AcceptButton", dialog, "OnAcceptButtonRelease");
+            dialog.confirmButton = Build.Button(go, "OkButton", dialog, "OnConfirmButtonRelease");
+            dialog.statusText = Build.Label(go, "Status");
+            dialog.messageRowPrefab = Build.Prefab(MessageCenterRowPath);
+            TweenScale open = go.AddComponent<TweenScale>();
+            open.from = new Vector3(0.1f, 0.1f, 1f);
+            open.duration = 0.2f;
+            open.onFinished.Add(new EventDelegate(dialog, "OnScaleTweenFinished"));
+            return go;
+        }
+
+        public static GameObject MessageCenterRow()
+        {
+            GameObject go = Build.Obj("MessageRow");
+            MessageCenterRow row = go.AddComponent<MessageCenterRow>();
+            row.titleText = Build.Label(go, "MessageTitle");
+            row.descriptionText = Build.Label(go, "MessageText");
+            row.icon = Build.UISprite(go, "MessageIcon");
+            row.friendPic = Build.Obj("FriendPic", go).AddComponent<UITexture>();
+            GameObject checkbox = Build.Obj("MessageCheckbox", go);
+            Build.Box(checkbox, 50f, 50f);
+            row.checkbox = checkbox.AddComponent<UIToggle>();
+            row.checkbox.onChange.Add(new EventDelegate(row, "OnToggle"));
+            return go;
+        }
+
+        // The coin store (UIHelper.storeFrontPrefab): the balance, five rows of coin packs (the tunables' storeItems,
+        // else these product ids) and Close.
+        public static GameObject CoinStore()
+        {
+            GameObject go = Prefabs.DialogRoot("CoinStore");
+            CoinStoreFront store = go.AddComponent<CoinStoreFront>();
+            store.balanceText = Build.Label(go, "Balance");
+            store.balanceIcon = Build.UISprite(go, "BalanceIcon");
+            store._rowContainer = Build.Obj("Rows", go);
+            store.productIdentifiers = new[] { "Coins_Pack1", "Coins_Pack2", "Coins_Pack3", "Coins_Pack4", "Coins_Pack5" };
+            store.currencyRowPrefab = Build.Prefab(CoinStoreRowPath);
+            store.closeButton = Build.Button(go, "CloseButton", store, "OnCloseButtonClosed");
+            return go;
+        }
+
+        // A row of the coin store: the coin amount (or the old and new amounts of a sale), a sale badge, the buy button
+        // with the price, and one icon per pack size.
+        public static GameObject CoinStoreRow()
+        {
+            GameObject go = Build.Obj("CoinRow");
+            CoinStoreFrontRow row = go.AddComponent<CoinStoreFrontRow>();
+            row.priceObject = Build.Label(go, "Coins").gameObject;
+            row.oldPriceObject = Build.Label(go, "OldCoins").gameObject;
+            row.newPriceObject = Build.Label(go, "NewCoins").gameObject;
+            row.onSaleBadge = Build.Obj("SaleBadge", go);
+            row.saleBadgeLine1 = Build.Label(row.onSaleBadge, "SaleBadge1");
+            row.saleBadgeLine2 = Build.Label(row.onSaleBadge, "SaleBadge2");
+            row.buyButton = Build.Button(go, "BuyCoinsButton", row, "OnBuyButtonClicked");
+            row.buyButtonText = Build.Label(row.buyButton.gameObject, "Price");
+            row.tweenScale = row.buyButton.gameObject.AddComponent<TweenScale>();
+            row.tweenScale.style = TweenScale.Style.PingPong;
+            row.tweenScale.to = new Vector3(1.1f, 1.1f, 1f);
+            row.tweenScale.enabled = false;
+            row.normalBackground = Build.UISprite(go, "Background").gameObject;
+            row.highlightedBackground = Build.UISprite(go, "HighlightedBackground").gameObject;
+            row.icons = new GameObject[5];
+            for (int i = 0; i < row.icons.Length; i++)
+            {
+                row.icons[i] = Build.UISprite(go, "CoinIcon" + (i + 1)).gameObject;
+            }
+            row.coinPurchaseSuccessPrefab = Build.Prefab(CoinPurchaseSuccessPath);
+            row.coinPurchaseFailedPrefab = Build.Prefab(CoinPurchaseFailedPath);
+            return go;
+        }
+
+        public static GameObject CoinPurchaseSuccess()
+        {
+            GameObject go = Prefabs.DialogRoot("CoinPurchaseSuccess");
+            CoinPurchaseSuccess success = go.AddComponent<CoinPurchaseSuccess>();
+            success.coinLabel = Build.Label(go, "CoinsBought");
+            success.coinSprite = Build.UISprite(go, "CoinIcon");
+            success.coinEffectPrefab = Build.Prefab(Prefabs.NodeEffect);
+            Build.Button(go, "ContinueButton", success, "OnContinueButtonClicked");
+            return go;
+        }
+
+        public static GameObject CoinPurchaseFailed()
+        {
+            GameObject go = Prefabs.DialogRoot("CoinPurchaseFailed");
+            CoinPurchaseFailed failed = go.AddComponent<CoinPurchaseFailed>();
+            failed.label = Build.Label(go, "Reason");
+            Build.Button(go, "CloseButton", failed, "OnCloseButtonClicked");
             return go;
         }
 

@@ -40,6 +40,7 @@ namespace Host
             uiController.hudPrefabWithoutCoins = Host.Build.Prefab(Prefabs.MapHud);
             uiController.hudPrefabWithCoins = Host.Build.Prefab(Prefabs.MapHudWithCoins);
             uiController.lifeBankDialogPrefab = Host.Build.Prefab(DialogPrefabs.LifeBankDialog);
+            uiController.facebookLoginDialogPrefab = Host.Build.Prefab(MapPrefabs.FacebookLoginDialogPath);
 
             Host.Build.Obj("DeepLinkController").AddComponent<DeepLinkController>();
 
@@ -65,7 +66,7 @@ namespace Host
 
         // A level node: its locked sprite (tap and pan gestures, disabled by the node), its unlocked button (the
         // 2D Toolkit item that MetaMapClickable listens to, named after the level so that "click level001" plays it),
-        // the level number and three stars.
+        // the level number, three stars and the friends' pictures.
         private static void Node(GameObject mapRoot, string scene, float y, bool alwaysUnlocked)
         {
             GameObject go = Host.Build.Obj("Node " + scene, mapRoot, 0f, y);
@@ -94,6 +95,9 @@ namespace Host
                 node.starSprites[i] = Host.Build.Inactive(Host.Build.Sprite(go, scene + " star " + (i + 1), -0.5f + 0.5f * i, -0.9f).gameObject);
             }
             node.nodeButtons = new MetaMapNodeButton[0];
+            node.friendPicPrefab = Host.Build.Prefab(MapPrefabs.FriendIndicatorPath);
+            node.expandedFriendPicPrefab = node.friendPicPrefab;
+            node.maxFriendsDisplayed = 3;
         }
     }
 }

@@ -29,6 +29,7 @@ namespace Host
             Register(NodeEffect, () => Build.Effect("NodeEffect"));
             Register(AgeGateCoppa, () => MapPrefabs.AgeGate(true));
             Register(AgeGateTerms, () => MapPrefabs.AgeGate(false));
+            MapPrefabs.RegisterAll();
             LevelPrefabs.RegisterAll();
             DialogPrefabs.RegisterAll();
         }

@@ -69,6 +69,11 @@ namespace Host
                         sb.Append(Mathf.RoundToInt(p.x * 10f)).Append(',').Append(Mathf.RoundToInt(p.y * 10f)).Append('|');
                     }
                 }
+                // So is a finished shot with no dialog up (the pegs crumbling, the fever and its score tally).
+                if (Managers.boardManager.state == BoardManager.State.ShotComplete && Dialogs().Length == 0)
+                {
+                    sb.Append(Time.frameCount).Append('|');
+                }
             }
             return sb.ToString();
         }
@@ -150,6 +155,12 @@ namespace Host
                 {
                     float angle = shooter.rotationPoint.transform.localRotation.eulerAngles.z;
                     sb.Append(", cannon ").Append((angle > 180f ? angle - 360f : angle).ToString("0.0", CultureInfo.InvariantCulture)).Append(" deg");
+                }
+                // The master on the cannon and, while its power is on, the turns left that the cannon's counter shows.
+                MasterPower master = Managers.masterPowersManager != null ? Managers.masterPowersManager.currentMasterPower : null;
+                if (master != null)
+                {
+                    sb.Append(", master ").Append(master.masterName).Append(master.IsActive() ? " (power on, " + master.GetNumberOfTurnsLeftActive() + " turns)" : "");
                 }
                 sb.AppendLine();
                 // The floating texts ("Free Ball!", "Last Ball", style shots) on screen now.

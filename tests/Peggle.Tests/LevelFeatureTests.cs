@@ -1,0 +1,216 @@
+// The features of level001, played through the Host as a player reaches them: the intro dialog's boost slots (a boost
+// that costs coins the player does not have opens the coin store and grants nothing), the master's power started by
+// hitting the green peg, fever from the last orange peg with the bonus buckets and the score tally, and the pause menu
+// (pause, resume, retry at the cost of a life).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class LevelFeatureTests
+{
+    [Fact]
+    public void ABoostThatCostsMoreCoinsThanThePlayerHasOpensTheCoinStoreAndGrantsNothing()
+    {
+        using TestWorld test = new TestWorld();
+        string server = test.UseServerCopy();
+        // The A/B test that sells boosts for coins.
+        foreach (string file in Directory.GetFiles(server, "abTestData.json", SearchOption.AllDirectories))
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
+        }
+        // The store's catalog (stubs/Nimble) is found from the current folder, as when the host runs in the repository,
+        // wherever the tests were built.
+        string folder = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Directory.GetParent(TestWorld.RepoFolder("stubs")).FullName);
+        string[] logged;
+        try
+        {
+            logged = Play(() =>
+            {
+                StartLevel001();
+                Assert.True(SharedManagers.transactionDecider.PreferCoins());
+                Game.Execute("click BoostButton1");
+                Assert.Equal(new[] { "IntroDialog", "CoinStore" }, DialogNames());
+                Assert.Contains("Balance: \"10\"", ScreenPrinter.DialogLines(Dialog("CoinStore")));
+                Game.Execute("click CoinStore/CloseButton");
+                Game.Execute("click PlayButton");
+
+                Assert.Empty(DialogNames());
+                Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+                Assert.Equal(10, Managers.boardManager.ballCount);
+                Assert.Equal(10, PersistedDataManager.instance.GetCoinBalance());
+                Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBalls));
+            });
+        }
+        finally
+        {
+            Directory.SetCurrentDirectory(folder);
+        }
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void HittingTheGreenPegTurnsTheMastersPowerOnForItsTurns()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            StartLevel001();
+            Game.Execute("click PlayButton");
+            MasterPower master = Managers.masterPowersManager.currentMasterPower;
+            Assert.Equal(MasterPowersManager.MasterPowerID.BJORN, master.masterPowerID);
+            Assert.False(master.IsActive());
+
+            // The forced green peg in the middle of the top row.
+            Game.Execute("drag GuideHit 310 641");
+            Game.Execute("drag GuideHit 310 641");
+            Game.Execute("tap TouchTarget");
+            Assert.True(master.IsActive());
+            // Two turns a green peg (one more when the other green peg is hit while the power is on).
+            int turns = master.GetNumberOfTurnsLeftActive();
+            Assert.True(turns >= 2, "turns: " + turns);
+            // Each shot uses a turn, and the power goes off when none are left.
+            bool countedDown = false;
+            for (int shots = 0; master.IsActive() && shots < 10; shots++)
+            {
+                Game.Execute("tap TouchTarget");
+                countedDown |= master.GetNumberOfTurnsLeftActive() == turns - 1;
+                turns = master.GetNumberOfTurnsLeftActive();
+            }
+            Assert.True(countedDown);
+            Assert.False(master.IsActive());
+            Assert.Equal(0, master.GetNumberOfTurnsLeftActive());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void ThePauseMenuResumesAndARetryAfterAShotCostsALife()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            StartLevel001();
+            Game.Execute("click PlayButton");
+            Game.Execute("tap TouchTarget");
+            Game.Execute("click SettingsButton");
+            Assert.Equal(new[] { "PauseDialog" }, DialogNames());
+            Assert.Equal(0f, Time.timeScale);
+            Game.Execute("click ResumeButton");
+            Assert.Empty(DialogNames());
+            Assert.NotEqual(0f, Time.timeScale);
+
+            Game.Execute("click SettingsButton");
+            Game.Execute("click ReplayButton");
+            Assert.Equal(new[] { "QuitConfirmationDialog" }, DialogNames());
+            Game.Execute("click QuitButton");
+            Assert.Equal("level001", Application.loadedLevelName);
+            Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+            Assert.Equal(4, PersistedDataManager.instance.GetLifeCount());
+            Game.Execute("click PlayButton");
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+            Assert.Equal(10, Managers.boardManager.ballCount);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // Boots a new player, wins level000 (aiming at each orange peg left) and opens level001 from the map: its intro
+    // dialog shows.
+    static void StartLevel001()
+    {
+        Game.Boot();
+        Game.Execute("click AcceptButton");
+        BoardManager board = Managers.boardManager;
+        PlayToTheEnd(board);
+        Game.Execute("click PostLevelDialog/CloseButton");
+        Game.Execute("click level001");
+        Assert.Equal("level001", Application.loadedLevelName);
+        Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+    }
+
+    // Fires at the orange pegs until the level is won; when the balls run out, a purchase that the test makes succeed
+    // brings more.
+    static void PlayToTheEnd(BoardManager board)
+    {
+        for (int turns = 0; board.state != BoardManager.State.LevelFinished && turns < 40; turns++)
+        {
+            if (DialogNames().Contains("PointOfLossDialog"))
+            {
+                try
+                {
+                    NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Succeeded;
+                    Game.Execute("click PointOfLossDialog/BuyButton");
+                }
+                finally
+                {
+                    NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Cancelled;
+                }
+                Game.Execute("click PointOfLossDialog/OkButton");
+            }
+            else if (board.state == BoardManager.State.ReadyToShoot && board.ballCount > 0)
+            {
+                FireAtAnOrangePeg();
+            }
+            else
+            {
+                // The fever's bonus shots and tally may still be going on.
+                Game.Execute("wait 5");
+            }
+        }
+        Assert.True(board.state == BoardManager.State.LevelFinished, ScreenPrinter.Describe());
+    }
+
+    // Aims at the orange pegs left, nearest the cannon first, and fires at the first one that the guide shows the ball
+    // will hit.
+    static void FireAtAnOrangePeg()
+    {
+        GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
+        foreach (Peg target in Managers.pegManager.redPegsAndBricks.Where(peg => peg != null && !peg.IsTouched())
+            .OrderByDescending(peg => peg.transform.position.y).ToArray())
+        {
+            Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
+            string aim = FormattableString.Invariant($"drag GuideHit {point.x:0} {point.y:0}");
+            Game.Execute(aim);
+            Game.Execute(aim);
+            if (Vector2.Distance(guideHit.transform.position, target.transform.position) < 0.6f)
+            {
+                break;
+            }
+        }
+        Game.Execute("tap TouchTarget");
+    }
+
+    // Runs the play with the game's output captured (Game.Boot resets the engine and with it TestWorld's log callback)
+    // and returns the exception and error lines that the game wrote.
+    static string[] Play(Action play)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
+    }
+
+    static GameObject Dialog(string name)
+    {
+        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
+    }
+
+    static string[] DialogNames()
+    {
+        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
+    }
+}

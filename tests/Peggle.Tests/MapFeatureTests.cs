@@ -1,0 +1,118 @@
+// The meta map's own jobs, played through the Host from a new player's start: the player loses level000 and goes back
+// to the map. With no life left the map's level node opens the life bank instead of the level, and a life comes back
+// when the (real-clock) refill time has passed; the coin store opens from the map's coin button and the store stand-in
+// answers unpaid, so the balance stays.
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+public class MapFeatureTests
+{
+    [Fact]
+    public void WithoutALifeTheNodeOpensTheLifeBankAndALifeComesBackAfterTheRefillTime()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            LoseLevelAndGoToTheMap();
+            PersistedDataManager pdm = PersistedDataManager.instance;
+            pdm.RecordLifeData(0, DateTime.UtcNow.AddMinutes(10));
+
+            Game.Execute("click " + Scenes.TutorialLevel);
+            Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
+            Assert.Equal(new[] { "LifeBankDialog" }, DialogNames());
+            Game.Execute("click LifeBankDialog/BuyLivesButton");
+            // Unpaid: the store ends the purchase cancelled (or failed), nothing is granted.
+            Assert.Contains(ScreenPrinter.DialogLines(Dialog("LifeBankDialog")), line => line == "Result: \"Purchase canceled.\"" || line == "Result: \"Purchase failed.\"");
+            Assert.Equal(0, pdm.GetLifeCount());
+            Game.Execute("click LifeBankDialog/CloseButton");
+
+            // Regeneration reads the device's UTC clock, not game time: the next-life time is put in the past.
+            pdm.RecordLifeData(0, DateTime.UtcNow.AddSeconds(-1));
+            Game.Execute("wait 1");
+            Assert.Equal(1, pdm.GetLifeCount());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheCoinStoreOpensFromTheMapAndAnUnpaidPurchaseKeepsTheBalance()
+    {
+        using TestWorld test = new TestWorld();
+        string server = test.UseServerCopy();
+        // The A/B test that shows coins (TransactionDecider.PreferCoins) and with them the map's coin button.
+        foreach (string file in Directory.GetFiles(server, "abTestData.json", SearchOption.AllDirectories))
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
+        }
+        string[] logged = Play(() =>
+        {
+            LoseLevelAndGoToTheMap();
+            long balance = PersistedDataManager.instance.GetCoinBalance();
+
+            Game.Execute("click AddCoinsButton");
+            Assert.Equal(new[] { "CoinStore" }, DialogNames());
+            string[] store = ScreenPrinter.DialogLines(Dialog("CoinStore")).ToArray();
+            Assert.Equal(5, store.Count(line => line.Contains("[BuyCoinsButton]")));
+            Assert.Contains("Price: \"$0.99\"", store);
+
+            Game.Execute("click BuyCoinsButton");
+            Assert.Single(DialogNames(), name => name == "CoinPurchaseFailed");
+            Assert.Equal(balance, PersistedDataManager.instance.GetCoinBalance());
+            Game.Execute("click CoinPurchaseFailed/CloseButton");
+            Game.Execute("click CoinStore/CloseButton");
+            Assert.Empty(DialogNames());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // Boots a new player, accepts the terms, fires every ball of level000 far to the left, ends the game and closes the
+    // post-level dialog: back on the map.
+    static void LoseLevelAndGoToTheMap()
+    {
+        Game.Boot();
+        Game.Execute("click AcceptButton");
+        Assert.Equal(Scenes.TutorialLevel, Application.loadedLevelName);
+        Game.Execute("drag GuideHit 40 300");
+        Game.Execute("drag GuideHit 40 300");
+        for (int taps = 0; DialogNames().Length == 0 && taps < 40; taps++)
+        {
+            Game.Execute("tap TouchTarget");
+        }
+        Game.Execute("click PointOfLossDialog/EndGameButton");
+        Game.Execute("click PostLevelDialog/CloseButton");
+        Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
+        Assert.Empty(DialogNames());
+    }
+
+    // Runs the play with the game's output captured and returns the exception and error lines that the game wrote.
+    static string[] Play(Action play)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
+    }
+
+    static GameObject Dialog(string name)
+    {
+        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
+    }
+
+    static string[] DialogNames()
+    {
+        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
+    }
+}
