@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Host;
+using static HostSession;
 using UnityEngine;
 using Xunit;
 
@@ -77,10 +78,5 @@ public class FirstSessionTests
         Assert.Equal(score, data.GetLevelMaxScore(Scenes.TutorialLevel));
         Assert.False(data.IsLevelLocked("level001"));
         Assert.True(data.IsLevelLocked("level002"));
-    }
-
-    static string[] DialogNames()
-    {
-        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
     }
 }

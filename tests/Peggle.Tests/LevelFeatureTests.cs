@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Host;
+using static HostSession;
 using UnityEngine;
 using Xunit;
 
@@ -184,33 +185,5 @@ public class LevelFeatureTests
             }
         }
         Game.Execute("tap TouchTarget");
-    }
-
-    // Runs the play with the game's output captured (Game.Boot resets the engine and with it TestWorld's log callback)
-    // and returns the exception and error lines that the game wrote.
-    static string[] Play(Action play)
-    {
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            play();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
-    }
-
-    static GameObject Dialog(string name)
-    {
-        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
-    }
-
-    static string[] DialogNames()
-    {
-        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
     }
 }

@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Host;
+using static HostSession;
 using UnityEngine;
 using Xunit;
 
@@ -87,32 +88,5 @@ public class MapFeatureTests
         Game.Execute("click PostLevelDialog/CloseButton");
         Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
         Assert.Empty(DialogNames());
-    }
-
-    // Runs the play with the game's output captured and returns the exception and error lines that the game wrote.
-    static string[] Play(Action play)
-    {
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            play();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
-    }
-
-    static GameObject Dialog(string name)
-    {
-        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
-    }
-
-    static string[] DialogNames()
-    {
-        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
     }
 }

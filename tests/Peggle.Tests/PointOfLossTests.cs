@@ -3,9 +3,9 @@
 // nothing granted), ending the game costs a life and a second start finds it lost; when a test makes the store pay,
 // the bundle's balls are granted and used and play goes on.
 using System;
-using System.IO;
 using System.Linq;
 using Host;
+using static HostSession;
 using UnityEngine;
 using Xunit;
 
@@ -114,33 +114,5 @@ public class PointOfLossTests
         Assert.True(Managers.pegManager.GetNumberOfRedPegsLeft() > 0);
         Assert.Equal(5, PersistedDataManager.instance.GetLifeCount());
         return board;
-    }
-
-    // Runs the play with the game's output captured (Game.Boot resets the engine and with it TestWorld's log callback)
-    // and returns the exception and error lines that the game wrote.
-    static string[] Play(Action play)
-    {
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            play();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
-    }
-
-    static GameObject Dialog(string name)
-    {
-        return ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
-    }
-
-    static string[] DialogNames()
-    {
-        return ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
     }
 }

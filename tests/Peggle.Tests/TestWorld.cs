@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -85,5 +86,37 @@ public sealed class TestWorld : IDisposable
         Directory.CreateDirectory(path);
         _folders.Add(path);
         return path;
+    }
+}
+
+/// What the tests that drive the Host share: the game's printed output and the dialogs on screen.
+public static class HostSession
+{
+    // Runs the play with the game's output captured (Game.Boot resets the engine and with it TestWorld's log callback)
+    // and returns the exception and error lines that the game wrote.
+    public static string[] Play(Action play)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            play();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString().Split('\n').Where(line => line.StartsWith("Exception:") || line.StartsWith("Error:")).ToArray();
+    }
+
+    public static GameObject Dialog(string name)
+    {
+        return Host.ScreenPrinter.Dialogs().Single(go => go.name.Replace("(Clone)", "") == name);
+    }
+
+    public static string[] DialogNames()
+    {
+        return Host.ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
     }
 }
