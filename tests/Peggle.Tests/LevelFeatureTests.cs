@@ -4,7 +4,6 @@
 // (pause, resume, retry at the cost of a life).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Host;
 using static HostSession;
@@ -17,40 +16,23 @@ public class LevelFeatureTests
     public void ABoostThatCostsMoreCoinsThanThePlayerHasOpensTheCoinStoreAndGrantsNothing()
     {
         using TestWorld test = new TestWorld();
-        string server = test.UseServerCopy();
-        // The A/B test that sells boosts for coins.
-        foreach (string file in Directory.GetFiles(server, "abTestData.json", SearchOption.AllDirectories))
+        test.UseServerCopyWithCoins();
+        string[] logged = Play(() =>
         {
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
-        }
-        // The store's catalog (stubs/Nimble) is found from the current folder, as when the host runs in the repository,
-        // wherever the tests were built.
-        string folder = Directory.GetCurrentDirectory();
-        Directory.SetCurrentDirectory(Directory.GetParent(TestWorld.RepoFolder("stubs")).FullName);
-        string[] logged;
-        try
-        {
-            logged = Play(() =>
-            {
-                StartLevel001();
-                Assert.True(SharedManagers.transactionDecider.PreferCoins());
-                Game.Execute("click BoostButton1");
-                Assert.Equal(new[] { "IntroDialog", "CoinStore" }, DialogNames());
-                Assert.Contains("Balance: \"10\"", ScreenPrinter.DialogLines(Dialog("CoinStore")));
-                Game.Execute("click CoinStore/CloseButton");
-                Game.Execute("click PlayButton");
+            StartLevel001();
+            Assert.True(SharedManagers.transactionDecider.PreferCoins());
+            Game.Execute("click BoostButton1");
+            Assert.Equal(new[] { "IntroDialog", "CoinStore" }, DialogNames());
+            Assert.Contains("Balance: \"10\"", ScreenPrinter.DialogLines(Dialog("CoinStore")));
+            Game.Execute("click CoinStore/CloseButton");
+            Game.Execute("click PlayButton");
 
-                Assert.Empty(DialogNames());
-                Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
-                Assert.Equal(10, Managers.boardManager.ballCount);
-                Assert.Equal(10, PersistedDataManager.instance.GetCoinBalance());
-                Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBalls));
-            });
-        }
-        finally
-        {
-            Directory.SetCurrentDirectory(folder);
-        }
+            Assert.Empty(DialogNames());
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+            Assert.Equal(10, Managers.boardManager.ballCount);
+            Assert.Equal(10, PersistedDataManager.instance.GetCoinBalance());
+            Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBalls));
+        });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 

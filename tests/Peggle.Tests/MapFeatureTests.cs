@@ -3,7 +3,6 @@
 // when the (real-clock) refill time has passed; the coin store opens from the map's coin button and the store stand-in
 // answers unpaid, so the balance stays.
 using System;
-using System.IO;
 using System.Linq;
 using Host;
 using static HostSession;
@@ -44,12 +43,8 @@ public class MapFeatureTests
     public void TheCoinStoreOpensFromTheMapAndAnUnpaidPurchaseKeepsTheBalance()
     {
         using TestWorld test = new TestWorld();
-        string server = test.UseServerCopy();
-        // The A/B test that shows coins (TransactionDecider.PreferCoins) and with them the map's coin button.
-        foreach (string file in Directory.GetFiles(server, "abTestData.json", SearchOption.AllDirectories))
-        {
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
-        }
+        // Coins shown (the A/B test), and with them the map's coin button.
+        test.UseServerCopyWithCoins();
         string[] logged = Play(() =>
         {
             LoseLevelAndGoToTheMap();

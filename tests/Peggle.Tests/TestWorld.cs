@@ -53,6 +53,15 @@ public sealed class TestWorld : IDisposable
         return copy;
     }
 
+    /// The server copy with the A/B test that sells for coins (TransactionDecider.PreferCoins) switched on.
+    public void UseServerCopyWithCoins()
+    {
+        foreach (string file in Directory.GetFiles(UseServerCopy(), "abTestData.json", SearchOption.AllDirectories))
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
+        }
+    }
+
     /// A folder of the repository, found from the test run's folders or else from this source file's place.
     public static string RepoFolder(string relative, [CallerFilePath] string thisFile = "")
     {
