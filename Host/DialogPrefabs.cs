@@ -51,6 +51,7 @@ namespace Host
             dialog.targetWidgets = new UIWidget[] { Build.UISprite(go, "Background") };
             Build.Label(Build.Button(go, "PlayButton", dialog, "OnPlayButtonRelease").gameObject, "PlayLabel", "Play");
             Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");
+            Tutorials.AddHandler(go);
             return go;
         }
 
@@ -130,6 +131,7 @@ namespace Host
             dialog.coinBuyButton = Build.Button(go, "CoinBuyLivesButton", dialog, "OnMoreLivesButtonRelease").gameObject;
             dialog.coinAmount = Build.Label(dialog.coinBuyButton, "CoinAmount");
             dialog.askButton = Build.Button(go, "AskFriendsButton", dialog, "OnAskFriendsButtonRelease").gameObject;
+            dialog.facebookDialogPrefab = Build.Prefab(MapPrefabs.FacebookLoginDialogPath);
             dialog.closeButton = Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");
             GameObject checkbox = Build.Obj("LivesNotifications", go);
             Build.Box(checkbox, 50f, 50f);

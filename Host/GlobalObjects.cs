@@ -31,7 +31,7 @@ namespace Host
             LevelManager levelManager = Host.Build.Obj("LevelManager", shared).AddComponent<LevelManager>();
             levelManager.loadingSpinnerPrefab = Host.Build.Prefab(Prefabs.LoadingSpinner);
             levelManager.levelNames = Scenes.LevelInfos();
-            levelManager.crewGateLevels = new CrewGateDefinition[0];
+            levelManager.crewGateLevels = MapExtras.CrewGateLevels();
             levelManager.endOfGameDialogList = new List<MasterDialogData>();
 
             Host.Build.Obj("ABTestManager", shared).AddComponent<ABTestManager>();

@@ -178,10 +178,10 @@ namespace Host
             Build.Button(go, "HomeButton", dialog, "OnHomeButtonRelease");
             Build.Button(go, "HelpButton", dialog, "OnHelpButtonRelease");
             dialog.facebookButton = Build.Button(go, "FacebookButton", dialog, "OnFacebookButtonRelease").gameObject;
-            dialog.musicBtn = Build.Button(go, "MusicButton", dialog, "OnToggleMusicButtonRelease");
+            dialog.musicBtn = MapExtras.MixButton(go, "MusicButton", "ToggleMusicMute", dialog, "OnToggleMusicButtonRelease");
             dialog.musicOnIcon = Build.UISprite(dialog.musicBtn.gameObject, "MusicOn").gameObject;
             dialog.musicOffIcon = Build.UISprite(dialog.musicBtn.gameObject, "MusicOff").gameObject;
-            UIButton sfx = Build.Button(go, "SoundFXButton", dialog, "OnToggleSoundFXButtonRelease");
+            UIButton sfx = MapExtras.MixButton(go, "SoundFXButton", "ToggleSFXMute", dialog, "OnToggleSoundFXButtonRelease");
             dialog.soundFXOnIcon = Build.UISprite(sfx.gameObject, "SoundFXOn").gameObject;
             dialog.soundFXOffIcon = Build.UISprite(sfx.gameObject, "SoundFXOff").gameObject;
             return go;

@@ -62,13 +62,15 @@ namespace Host
             lifeUI.extraLifeEffectPrefab = Build.Prefab(Prefabs.NodeEffect);
             Build.Button(lives, "LifeButton", lifeUI, "OnLifeButtonRelease");
             // Facebook connect / disconnect beside the hearts (MetaMapUIController.FacebookLogin).
-            Build.Button(lives, "FacebookButton", lifeUI, "OnFacebookButtonRelease");
+            lifeUI.facebookButton = Build.Button(lives, "FacebookButton", lifeUI, "OnFacebookButtonRelease").gameObject;
             HeartUIHelper heartHelper = lives.AddComponent<HeartUIHelper>();
             heartHelper.heartUI = hearts;
             heartHelper.masterHeartUI = Build.Obj("MasterHeart", lives);
             MasterHeartHUD masterHeart = heartHelper.masterHeartUI.AddComponent<MasterHeartHUD>();
             masterHeart.expireLevelTextID = "MasterHeartExpireLevel";
             masterHeart.expireLevelText = Build.Label(heartHelper.masterHeartUI, "MasterHeartExpire");
+            Build.Button(heartHelper.masterHeartUI, "MasterHeartHelpButton", masterHeart, "OnHelpButtonClicked");
+            Build.Button(go, "SettingsButton", hud, "OnSettingsButtonRelease");
 
             if (withCoins)
             {

@@ -41,6 +41,7 @@ namespace Host
             uiController.hudPrefabWithCoins = Host.Build.Prefab(Prefabs.MapHudWithCoins);
             uiController.lifeBankDialogPrefab = Host.Build.Prefab(DialogPrefabs.LifeBankDialog);
             uiController.facebookLoginDialogPrefab = Host.Build.Prefab(MapPrefabs.FacebookLoginDialogPath);
+            MapExtras.Build(mapRoot, uiController);
 
             Host.Build.Obj("DeepLinkController").AddComponent<DeepLinkController>();
 

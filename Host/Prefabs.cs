@@ -32,6 +32,8 @@ namespace Host
             MapPrefabs.RegisterAll();
             LevelPrefabs.RegisterAll();
             DialogPrefabs.RegisterAll();
+            MapExtras.RegisterAll();
+            Tutorials.RegisterAll();
         }
 
         public static void Register(string path, Func<GameObject> build)

@@ -26,6 +26,7 @@ public class FirstSessionTests
             Game.Boot();
             Assert.Equal(new[] { "TermsDialog" }, DialogNames());
             Game.Execute("click AcceptButton");
+            PassFirstLevelIntro();
             Assert.Equal(Scenes.TutorialLevel, Application.loadedLevelName);
 
             // Fire at the first orange peg still to hit, aiming with the guide as the example session does, until the

@@ -109,6 +109,7 @@ public class LevelFeatureTests
     {
         Game.Boot();
         Game.Execute("click AcceptButton");
+        PassFirstLevelIntro();
         BoardManager board = Managers.boardManager;
         PlayToTheEnd(board);
         Game.Execute("click PostLevelDialog/CloseButton");

@@ -72,6 +72,7 @@ public class MapFeatureTests
     {
         Game.Boot();
         Game.Execute("click AcceptButton");
+        PassFirstLevelIntro();
         Assert.Equal(Scenes.TutorialLevel, Application.loadedLevelName);
         Game.Execute("drag GuideHit 40 300");
         Game.Execute("drag GuideHit 40 300");

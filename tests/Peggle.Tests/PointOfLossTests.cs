@@ -100,6 +100,7 @@ public class PointOfLossTests
     {
         Game.Boot();
         Game.Execute("click AcceptButton");
+        PassFirstLevelIntro();
         Assert.Equal(Scenes.TutorialLevel, Application.loadedLevelName);
         BoardManager board = Managers.boardManager;
         Game.Execute("drag GuideHit 40 300");

@@ -36,6 +36,7 @@ public sealed class TestWorld : IDisposable
     {
         EngineLoop.Reset();
         typeof(LifeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(MasterDialogManager).GetField("_lastLevelShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.
@@ -127,5 +128,15 @@ public static class HostSession
     public static string[] DialogNames()
     {
         return Host.ScreenPrinter.Dialogs().Select(go => go.name.Replace("(Clone)", "")).ToArray();
+    }
+
+    /// Clicks through what level000 shows a new player before play: the welcome, Bjorn's and the instruction dialogs
+    /// and the first-level tutorial's two steps.
+    public static void PassFirstLevelIntro()
+    {
+        foreach (string button in new[] { "WelcomeDialog/CloseButton", "MasterDialog/OkButton", "InstructionsDialog/OkButton", "SwipeToAimTutorial/NextButton", "TapToFireTutorial/NextButton" })
+        {
+            Host.Game.Execute("click " + button);
+        }
     }
 }

@@ -29,7 +29,7 @@ public class PersistedData
 	public string playerFBID;
 	public int roundID = 0;
 	public int maxLevelPlayed = 0;
-	public bool crewGateIsCompleted = false;
+	public bool crewGateIsCompleted = true;
 	public List<string> crewGateFacebookIDs = new List<string>();
 	public string lastReturnFlowTime = string.Empty;
 	public List<string> acceptedRewards = new List<string>();

@@ -171,6 +171,7 @@ public class CrewGateManager : MonoBehaviour , ABTestable
 					_pdm.SetUnlimitedLivesActive(false);
 
 					_pdm.ActivateCrewGate(newLevelDef.unlockedLevelName, GetDurationForCrewGate(newLevelDef.unlockedLevelName));
+					_map.UpdateAllNodes();
 
 					if (_pdm.HasCompletedAllAvailableContent ()) {
 						PDebug.Log ("UpdateCrewGateState: previously completed all available content, completing crew gate for free");
