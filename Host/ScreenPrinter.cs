@@ -214,6 +214,13 @@ namespace Host
                         sb.Append(" open, stars ").Append(pdm.GetLevelMaxStars(name)).Append(", best ").Append(pdm.GetLevelMaxScore(name)).Append(';');
                     }
                 }
+                // The crew gates shown, with how their level's node is drawn.
+                foreach (GameObject gate in GameObject.FindGameObjectsWithTag("meta_map_crew_gate"))
+                {
+                    MetaMapCrewGate g = gate.GetComponent<MetaMapCrewGate>();
+                    sb.Append(" crew gate to ").Append(g.unlockedLevelName).Append(g.unlockedGateSprite.activeSelf ? " ready" : g.lockedGateSprite.activeSelf ? " locked" : " open")
+                        .Append(", node ").Append(MetaMapManager.instance.GetNodeForLevel(g.unlockedLevelName).lockedSprite.activeSelf ? "locked;" : "open;");
+                }
                 sb.AppendLine();
             }
         }
