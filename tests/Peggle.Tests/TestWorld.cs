@@ -30,13 +30,15 @@ public sealed class TestWorld : IDisposable
         Application.RegisterLogCallback(OnLog);
     }
 
-    // A new program starts with an empty engine and without the game's static singletons: LifeManager keeps the
-    // PersistedDataManager of the world it was made in.
+    // A new program starts with an empty engine and without the game's static singletons and statics (LifeManager keeps
+    // the PersistedDataManager of the world it was made in) or the Facebook SDK's login in memory.
     private static void NewProgram()
     {
         EngineLoop.Reset();
         typeof(LifeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(MasterDialogManager).GetField("_lastLevelShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
+        MessageLimitManager.PersistedDataFile = null;
+        typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false);
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.
