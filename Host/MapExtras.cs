@@ -24,6 +24,8 @@ namespace Host
         public const string FacebookWarningPath = "Host/FacebookWarningDialog";
         public const string NotificationsDialogPath = "Host/NotificationsDialog";
         public const string UsageSharingDialogPath = "Host/UsageSharingDialog";
+        public const string EndOfGameDialogPath = "Host/EndOfGameDialog";
+        public const string ReturningPlayerDialogPath = "Host/ReturningPlayerDialog";
 
         public static void RegisterAll()
         {
@@ -38,6 +40,8 @@ namespace Host
             Prefabs.Register(FacebookWarningPath, FacebookWarning);
             Prefabs.Register(NotificationsDialogPath, NotificationsDialog);
             Prefabs.Register(UsageSharingDialogPath, UsageSharingDialog);
+            Prefabs.Register(EndOfGameDialogPath, EndOfGameDialog);
+            Prefabs.Register(ReturningPlayerDialogPath, ReturningPlayerDialog);
         }
 
         /// LevelManager.crewGateLevels: one gate, opened after level002 is beaten, in front of level003.
@@ -77,6 +81,8 @@ namespace Host
             ui.masterHeartExpireDialogPrefab = Host.Build.Prefab(MasterHeartWarningPath);
             ui.masterHeartConfirmationDialogPrefab = Host.Build.Prefab(MasterHeartInfoPath);
             ui.pauseDialogPrefab = Host.Build.Prefab(SettingsDialogPath);
+            ui.endOfGameDialogPrefab = Host.Build.Prefab(EndOfGameDialogPath);
+            ui.returningPlayerDialog = Host.Build.Prefab(ReturningPlayerDialogPath);
         }
 
         // The gate's dialog: title and description, the friends' pictures, the unlock (buy) button with its price or
@@ -239,6 +245,29 @@ namespace Host
             dialog.message = Host.Build.Label(go, "Message");
             dialog.yesButton = Host.Build.Label(Host.Build.Button(go, "YesButton", dialog, "OnYesButtonRelease").gameObject, "YesLabel", "Yes");
             dialog.noButton = Host.Build.Label(Host.Build.Button(go, "NoButton", dialog, "OnCloseRelease").gameObject, "NoLabel", "No");
+            return go;
+        }
+
+        // After the last level, with no gate after it: the end of the content so far.
+        private static GameObject EndOfGameDialog()
+        {
+            GameObject go = Prefabs.DialogRoot("EndOfGameDialog");
+            GenericAlertDialog dialog = go.AddComponent<GenericAlertDialog>();
+            dialog.title = Host.Build.Label(go, "Title");
+            dialog.content = Host.Build.Label(go, "Content");
+            dialog.buttonLabel = Host.Build.Label(Host.Build.Button(go, "OkButton", dialog, "OnButtonPress").gameObject, "OkLabel");
+            return go;
+        }
+
+        // A player who had finished everything finds a new gate: it opens for free.
+        private static GameObject ReturningPlayerDialog()
+        {
+            GameObject go = Prefabs.DialogRoot("ReturningPlayerDialog");
+            ReturningPlayerDialog dialog = go.AddComponent<ReturningPlayerDialog>();
+            dialog.endOfGameNextMasterID = "MasterNameBjorn";
+            dialog.title = Host.Build.Label(go, "Title");
+            dialog.content = Host.Build.Label(go, "Content");
+            dialog.buttonLabel = Host.Build.Label(Host.Build.Button(go, "PlayButton", dialog, "OnButtonPress").gameObject, "PlayLabel");
             return go;
         }
     }
