@@ -61,6 +61,25 @@ public class MapGateAndTutorialTests
     }
 
     [Fact]
+    public void AnUnusedCrewGateCreditOpensTheGate()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        StartOnTheMap(test, () => PersistedDataManager.instance.ModifyInventoryItemCount(BoostManager.BoostInventoryCategory, "CrewGateDeferred", 1), "level000", "level001", "level002");
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click CrewGate");
+            Assert.Equal("You have an unused crew gate unlock. It will open the next crew gate.", NativeAlertHelper.Pending.message);
+            Game.Execute("alert ok");
+            Game.Execute("click CrewGateTimerDialog/UnlockButton");
+            Assert.Contains("Description: \"Bjorn let you through the gate!\"", ScreenPrinter.DialogLines(Dialog("CrewGateConfirmation")));
+            Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.CrewGateDeferred));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
     public void WithFullLivesNotificationsOnAndNoGateYetTheMapStarts()
     {
         using TestWorld test = new TestWorld();
