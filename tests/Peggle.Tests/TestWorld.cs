@@ -31,7 +31,7 @@ public sealed class TestWorld : IDisposable
     }
 
     // A new program starts with an empty engine and without the game's static singletons and statics (LifeManager keeps
-    // the PersistedDataManager of the world it was made in) or the Facebook SDK's login in memory.
+    // the PersistedDataManager of the world it was made in), the Facebook SDK's login in memory or an alert on screen.
     private static void NewProgram()
     {
         EngineLoop.Reset();
@@ -39,6 +39,7 @@ public sealed class TestWorld : IDisposable
         typeof(MasterDialogManager).GetField("_lastLevelShown", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, string.Empty);
         MessageLimitManager.PersistedDataFile = null;
         typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false);
+        typeof(NativeAlertHelper).GetField("_alerts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Queue<NativeAlertHelper.Alert>());
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.
