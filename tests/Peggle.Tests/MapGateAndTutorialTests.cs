@@ -109,6 +109,8 @@ public class MapGateAndTutorialTests
             Assert.Equal(0f, AkSoundEngine.RTPCValues["Options_Music_Volume"]);
             Assert.Equal(0f, AkSoundEngine.RTPCValues["Options_SFX_Volume"]);
             Assert.Contains("shown: MusicOff, SoundOff", ScreenPrinter.DialogLines(Dialog("SettingsDialog")));
+            Game.Execute("click SettingsDialog/EulaButton");
+            Assert.Contains("http://terms.example/legalapp/mobileeula/US/en/GM/", EngineLoop.OpenedUrls);
 
             Game.Execute("click SettingsDialog/FacebookButton");
             Game.Execute("click FacebookLogOutDialog/YesButton");
