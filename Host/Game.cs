@@ -9,6 +9,7 @@
 //   click NAME                click the NGUI button / 2D Toolkit UI item on the object
 //   alert ok|cancel           answer the native alert box on screen
 //   wait SECONDS              let SECONDS of game time pass
+//   device pause|resume       the device puts the game in the background and brings it back
 //   screen                    print what the screen shows
 //   quit                      end the program
 // Blank lines and lines starting with '#' are skipped. tap, drag, click and alert then run until the game waits.
@@ -93,13 +94,19 @@ namespace Host
                         if (!Platform.OpenDeepLink(rest)) Console.WriteLine("? no deep link for " + rest);
                         RunUntilIdle();
                         break;
+                    case "device":
+                        // The device puts the game in the background (pause) or brings it back (resume).
+                        if (rest != "pause" && rest != "resume") throw new FormatException("device pause|resume");
+                        EngineLoop.Pause(rest == "pause");
+                        RunUntilIdle();
+                        break;
                     case "screen":
                         Console.WriteLine(ScreenPrinter.Describe());
                         break;
                     case "quit":
                         return false;
                     default:
-                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, link URL, screen, quit");
+                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, link URL, device pause|resume, screen, quit");
                         break;
                 }
             }
@@ -271,6 +278,10 @@ namespace Host
             if (go == null && slash > 0)
             {
                 go = GameObject.Find(name.Substring(0, slash) + "(Clone)" + name.Substring(slash));
+            }
+            if (go == null)
+            {
+                go = Services.FindItem(name);
             }
             if (go == null)
             {

@@ -35,7 +35,10 @@ namespace Host
             levelManager.endOfGameDialogList = new List<MasterDialogData>();
 
             Host.Build.Obj("ABTestManager", shared).AddComponent<ABTestManager>();
-            Host.Build.Obj("AppInfoManager", shared).AddComponent<AppInfoManager>();
+            // The "update required" alert's string keys (en.xml).
+            AppInfoManager appInfo = Host.Build.Obj("AppInfoManager", shared).AddComponent<AppInfoManager>();
+            appInfo.forceUpdateDialogTitle = "FORCE_UPDATE_TITLE";
+            appInfo.forceUpdateDialogText = "FORCE_UPDATE_TEXT";
             Host.Build.Obj("TransactionManager", shared).AddComponent<TransactionManager>();
             Host.Build.Obj("iMFSManager", shared).AddComponent<iMFSManager>();
 

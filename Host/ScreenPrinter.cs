@@ -36,6 +36,7 @@ namespace Host
                 }
             }
             AppendNumbers(sb);
+            Services.AppendScreen(sb);
             return sb.ToString().TrimEnd();
         }
 

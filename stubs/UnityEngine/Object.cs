@@ -48,6 +48,14 @@ namespace UnityEngine
             if (go) go.transform.root.gameObject._dontDestroyOnLoad = true;
         }
 
+        /// The components of type T on active objects, in the order the objects were made.
+        public static T[] FindObjectsOfType<T>() where T : Component
+        {
+            var found = new System.Collections.Generic.List<T>();
+            foreach (GameObject go in EngineLoop._objects) if (go.activeInHierarchy) found.AddRange(go.GetComponents<T>());
+            return found.ToArray();
+        }
+
         public static Object Instantiate(Object original) { return Clone(original, null, null); }
 
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, position, rotation); }

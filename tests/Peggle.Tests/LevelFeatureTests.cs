@@ -16,7 +16,7 @@ public class LevelFeatureTests
     public void ABoostThatCostsMoreCoinsThanThePlayerHasOpensTheCoinStoreAndGrantsNothing()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopyWithCoins();
+        test.UseServerCopy();
         string[] logged = Play(() =>
         {
             StartLevel001();

@@ -15,7 +15,7 @@ public class MapFeatureTests
     public void WithoutALifeTheNodeOpensTheLifeBankAndALifeComesBackAfterTheRefillTime()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         string[] logged = Play(() =>
         {
             LoseLevelAndGoToTheMap();
@@ -24,7 +24,7 @@ public class MapFeatureTests
 
             Game.Execute("click " + Scenes.TutorialLevel);
             Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
-            Assert.Equal(new[] { "LifeBankDialog" }, DialogNames());
+            Assert.Equal(new[] { "LifeBankDialog", "AdsPopUpButton" }, DialogNames());
             Game.Execute("click LifeBankDialog/BuyLivesButton");
             // Unpaid: the store ends the purchase cancelled (or failed), nothing is granted.
             Assert.Contains(ScreenPrinter.DialogLines(Dialog("LifeBankDialog")), line => line == "Result: \"Purchase canceled.\"" || line == "Result: \"Purchase failed.\"");
@@ -43,8 +43,8 @@ public class MapFeatureTests
     public void TheCoinStoreOpensFromTheMapAndAnUnpaidPurchaseKeepsTheBalance()
     {
         using TestWorld test = new TestWorld();
-        // Coins shown (the A/B test), and with them the map's coin button.
-        test.UseServerCopyWithCoins();
+        // Coins shown (the A/B test, on in the server data), and with them the map's coin button.
+        test.UseServerCopy();
         string[] logged = Play(() =>
         {
             LoseLevelAndGoToTheMap();

@@ -15,7 +15,7 @@ public class PointOfLossTests
     public void AnUnpaidPurchaseGrantsNothingAndEndingTheGameCostsALifeThatStaysLost()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         string[] logged = Play(() =>
         {
             BoardManager board = LoseAllBalls();
@@ -44,7 +44,7 @@ public class PointOfLossTests
     public void APaidPurchaseGrantsTheBallsAndPlayGoesOn()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         string[] logged = Play(() =>
         {
             BoardManager board = LoseAllBalls();
@@ -75,7 +75,7 @@ public class PointOfLossTests
     public void AFailedPurchaseIsNotRecordedAsBought()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         string[] logged = Play(() =>
         {
             LoseAllBalls();
@@ -108,7 +108,8 @@ public class PointOfLossTests
         {
             Game.Execute("tap TouchTarget");
         }
-        Assert.Equal(new[] { "PointOfLossDialog" }, DialogNames());
+        // With the rewarded video's button beside it (the ads A/B test is on in the server data).
+        Assert.Equal(new[] { "PointOfLossDialog", "AdsPopUpButton" }, DialogNames());
         Assert.Contains("Header: \"Out of Balls!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
         Assert.Equal(0, board.ballCount);
         Assert.True(Managers.pegManager.GetNumberOfRedPegsLeft() > 0);

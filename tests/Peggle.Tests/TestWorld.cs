@@ -53,13 +53,19 @@ public sealed class TestWorld : IDisposable
         return copy;
     }
 
-    /// The server copy with the A/B test that sells for coins (TransactionDecider.PreferCoins) switched on.
-    public void UseServerCopyWithCoins()
+    /// The server copy with a text changed in its data files of that name (e.g. an A/B switch in abTestData.json).
+    public void UseServerCopyWith(string fileName, string from, string to)
     {
-        foreach (string file in Directory.GetFiles(UseServerCopy(), "abTestData.json", SearchOption.AllDirectories))
+        foreach (string file in Directory.GetFiles(UseServerCopy(), fileName, SearchOption.AllDirectories))
         {
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
+            File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
         }
+    }
+
+    /// The server copy with the A/B test that sells for coins (TransactionDecider.PreferCoins) switched off.
+    public void UseServerCopyWithoutCoins()
+    {
+        UseServerCopyWith("abTestData.json", "\"enable_currency\": \"true\"", "\"enable_currency\": \"false\"");
     }
 
     /// A folder of the repository, found from the test run's folders or else from this source file's place.

@@ -61,6 +61,7 @@ public class LifeManager : ABTestable
 		_persistedDataManager = PersistedDataManager.instance;
 		UpdateLocalNotification();
 		CalculateLifeRefillTime(DefaultLifeRefillTimeMinutes); // initialize with default test time, until we hear otherwise
+		SharedManagers.abTestManager.RegisterTestable(this);
 	}
 
 	public void ClampLifeCount ()
