@@ -48,8 +48,8 @@ namespace Host
             }
         }
 
-        /// NAME#n: the n-th active object of that name (an instantiated one too); else the active button or UI item whose
-        /// label starts with the text.
+        /// NAME#n: the n-th active object of that name (an instantiated one too); else NAME(Clone); else the active button
+        /// or UI item whose label starts with the text.
         public static GameObject FindItem(string name)
         {
             int hash = name.LastIndexOf('#');
@@ -59,6 +59,11 @@ namespace Host
                 string plain = name.Substring(0, hash);
                 return Object.FindObjectsOfType<Transform>().Select(t => t.gameObject)
                     .Where(go => go.name == plain || go.name == plain + "(Clone)").Skip(n - 1).FirstOrDefault();
+            }
+            GameObject clone = GameObject.Find(name + "(Clone)");
+            if (clone != null)
+            {
+                return clone;
             }
             foreach (Transform t in Object.FindObjectsOfType<Transform>())
             {

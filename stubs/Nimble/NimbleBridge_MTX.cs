@@ -2,7 +2,9 @@
 // comes from stubs/Nimble/catalog.json; a catalog refresh posts "nimble.notification.mtx.refreshcatalogfinished" on a
 // later frame; every purchase ends on a later frame cancelled by the player (code 20003), unless a test has set
 // TestNextPurchase to Deferred (20018), Failed (20000) or Succeeded (receipt, then a paid transaction). Grant and
-// finalize answer on a later frame too. No transaction outlives the process, so none is ever recovered.
+// finalize answer on a later frame too. A paid transaction not yet finalized is kept in NimbleMTX.txt under
+// Application.persistentDataPath: the next program start recovers it (the transactions-recovered notification on a
+// later frame, GetRecoveredTransactions, ResumeTransaction carrying it on from its purchase callback).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +35,13 @@ public class NimbleBridge_MTX
     private NimbleBridge_MTXCatalogItem[] _catalog;
     private readonly Dictionary<string, NimbleBridge_MTXTransaction> _transactions = new Dictionary<string, NimbleBridge_MTXTransaction>();
     private int _lastTransactionId;
+    private readonly List<NimbleBridge_MTXTransaction> _recovered = new List<NimbleBridge_MTXTransaction>();
+    private readonly Dictionary<string, MTXTransactionCallback> _resumedFinalize = new Dictionary<string, MTXTransactionCallback>();
+
+    private static string KeptPath
+    {
+        get { return Path.Combine(Application.persistentDataPath, "NimbleMTX.txt"); }
+    }
 
     private NimbleBridge_MTX()
     {
@@ -43,6 +52,7 @@ public class NimbleBridge_MTX
         if (_component == null)
         {
             _component = new NimbleBridge_MTX();
+            _component.RecoverKept();
         }
         return _component;
     }
@@ -87,7 +97,36 @@ public class NimbleBridge_MTX
 
     public NimbleBridge_MTXTransaction[] GetRecoveredTransactions()
     {
-        return new NimbleBridge_MTXTransaction[0];
+        return _recovered.ToArray();
+    }
+
+    // The paid transactions that an earlier run left unfinished, waiting for their grant.
+    private void RecoverKept()
+    {
+        if (!File.Exists(KeptPath))
+        {
+            return;
+        }
+        foreach (string line in File.ReadAllLines(KeptPath))
+        {
+            string[] parts = line.Split(' ');
+            NimbleBridge_MTXTransaction transaction = new NimbleBridge_MTXTransaction(parts[0], parts[1]);
+            transaction.state = NimbleBridge_MTXTransaction.TransactionState.WAITING_FOR_GRANT;
+            _recovered.Add(transaction);
+            _lastTransactionId = Math.Max(_lastTransactionId, int.Parse(parts[0]));
+        }
+        if (_recovered.Count > 0)
+        {
+            EngineLoop.NextFrame(() => NimbleBridge_NotificationCenter.Post("nimble.notification.mtx.transactionsrecovered", new Dictionary<string, object>()));
+        }
+    }
+
+    private static void Unkeep(string transactionId)
+    {
+        if (File.Exists(KeptPath))
+        {
+            File.WriteAllLines(KeptPath, Array.FindAll(File.ReadAllLines(KeptPath), line => !line.StartsWith(transactionId + " ")));
+        }
     }
 
     public NimbleBridge_Error PurchaseItem(string sku, MTXTransactionCallback receiptCallback, MTXTransactionCallback purchaseCallback)
@@ -107,6 +146,7 @@ public class NimbleBridge_MTX
             if (outcome == PurchaseOutcome.Succeeded)
             {
                 transaction.state = NimbleBridge_MTXTransaction.TransactionState.WAITING_FOR_GRANT;
+                File.AppendAllLines(KeptPath, new[] { transaction.GetTransactionId() + " " + transaction.GetItemSku() });
                 receiptCallback(transaction);
             }
             else
@@ -124,7 +164,16 @@ public class NimbleBridge_MTX
     public NimbleBridge_Error ResumeTransaction(string transactionId, MTXTransactionCallback receiptCallback, MTXTransactionCallback purchaseCallback,
         MTXTransactionCallback itemGrantedCallback, MTXTransactionCallback finalizeCallback)
     {
-        return new NimbleBridge_Error(ErrorFailed, "No recovered transaction " + transactionId);
+        NimbleBridge_MTXTransaction transaction = _recovered.Find(t => t.GetTransactionId() == transactionId);
+        if (transaction == null)
+        {
+            return new NimbleBridge_Error(ErrorFailed, "No recovered transaction " + transactionId);
+        }
+        _recovered.Remove(transaction);
+        _transactions[transactionId] = transaction;
+        _resumedFinalize[transactionId] = finalizeCallback;
+        EngineLoop.NextFrame(() => purchaseCallback(transaction));
+        return new NimbleBridge_Error();
     }
 
     public NimbleBridge_Error ItemGranted(string transactionId, NimbleBridge_MTXCatalogItem.Type itemType, MTXTransactionCallback itemGrantedCallback)
@@ -150,6 +199,14 @@ public class NimbleBridge_MTX
             return new NimbleBridge_Error(ErrorFailed, "No transaction " + transactionId + " waiting for finalize");
         }
         _transactions.Remove(transactionId);
+        Unkeep(transactionId);
+        MTXTransactionCallback resumed;
+        if (_resumedFinalize.TryGetValue(transactionId, out resumed))
+        {
+            // A resumed transaction ends through the callback given when it was resumed.
+            _resumedFinalize.Remove(transactionId);
+            finalizeCallback = resumed;
+        }
         EngineLoop.NextFrame(() =>
         {
             transaction.state = NimbleBridge_MTXTransaction.TransactionState.COMPLETE;

@@ -31,11 +31,16 @@ public sealed class TestWorld : IDisposable
     }
 
     // A new program starts with an empty engine and without the game's static singletons: LifeManager keeps the
-    // PersistedDataManager of the world it was made in.
+    // PersistedDataManager of the world it was made in, the store stand-in its transactions.
     private static void NewProgram()
     {
         EngineLoop.Reset();
         typeof(LifeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(NimbleBridge_MTX).GetField("_component", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        // Nor with the ad SDKs' static events still held by an earlier program's mediators.
+        foreach (Type sdk in new[] { typeof(SupersonicEvents), typeof(AdColony) })
+            foreach (FieldInfo field in sdk.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.

@@ -1,0 +1,220 @@
+// The services and settings as a new player meets them through the Host: the forced update, the A/B data, metrics,
+// local notifications, rewarded videos, coin buying and purchase recovery at the point of loss, the debug menu and
+// displays, and the device pausing the game.
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using static HostSession;
+using UnityEngine;
+using Xunit;
+
+public class ServiceTests
+{
+    [Fact]
+    public void TheForcedUpdateAlertShowsItsTextAndItsButtonOpensTheStore()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopyWith("tunableData.json", "\"appMinVersion_android\": \"1.0\"", "\"appMinVersion_android\": \"9.0\"");
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Assert.Contains("alert: Update Required | A new version of Peggle is available.", ScreenPrinter.Describe());
+            Game.Execute("alert ok");
+            Assert.Contains("opened: https://store.example/apps/details?id=com.example.peggle", ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheLifeRechargeOfTheABDataIsUsed()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopyWith("abTestData.json", "\"life_recharge\": \"30\"", "\"life_recharge\": \"2\"");
+        string[] logged = Play(() =>
+        {
+            QuitLevel000();
+            Assert.Equal(4, LifeManager.instance.GetLifeCount());
+            Assert.InRange(LifeManager.instance.GetTimeUntilNextLife().TotalMinutes, 1.5, 2.0);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheGamesCustomEventsArePosted()
+    {
+        using TestWorld test = new TestWorld();
+        string server = test.UseServerCopy();
+        string[] logged = Play(() => QuitLevel000());
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+        string posted = File.ReadAllText(Path.Combine(server, "copernicus.example", "metrics.posted"));
+        Assert.Contains("\"MetricsType\":\"PELBERIXCustomEvent\"", posted);
+    }
+
+    [Fact]
+    public void LosingALifeWithNotificationsOnSchedulesOneThatArrivesWhenDue()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopyWith("abTestData.json", "\"life_recharge\": \"30\"", "\"life_recharge\": \"1\"");
+        int received = 0;
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            // What the life bank's checkbox sets.
+            Preferences.SetPreference(Preferences.getLivesNotifications, true);
+            LocalNotificationManager.GetInstance().OnLocalNotifications += data => received = data.numericCategory;
+            QuitLevel000(false);
+            Assert.Matches("notification #1 in (5[0-9]|60) s \"Your lives are full!", ScreenPrinter.Describe());
+            Game.Execute("wait 61");
+            Assert.DoesNotContain("notification #1", ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+        Assert.Equal((int)LocalNotificationManager.NotificationCategory.LivesFull, received);
+    }
+
+    [Fact]
+    public void ARewardedVideoAtThePointOfLossPlaysAndGrantsBalls()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BoardManager board = LoseAllBalls();
+            Game.Execute("click AdsPopUpButton");
+            Assert.Contains("AdsConfirmation", DialogNames());
+            Game.Execute("click AdsConfirmation/OkButton");
+            Assert.Empty(DialogNames());
+            Assert.Equal(BoardManager.State.ReadyToShoot, board.state);
+            Assert.True(board.ballCount > 0);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void WithNoVideoReadyNoneIsOffered()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        Supersonic.AdsAvailable = AdColony.AdsAvailable = false;
+        try
+        {
+            string[] logged = Play(() => LoseAllBalls());
+            Assert.True(logged.Length == 0, string.Join("\n", logged));
+            Assert.Equal(new[] { "PointOfLossDialog" }, DialogNames());
+        }
+        finally
+        {
+            Supersonic.AdsAvailable = AdColony.AdsAvailable = true;
+        }
+    }
+
+    [Fact]
+    public void CoinBuyingAtThePointOfLossSpendsCoins()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BoardManager board = LoseAllBalls(100);
+            Game.Execute("click CoinBuyButton");
+            Assert.Equal(40, PersistedDataManager.instance.GetCoinBalance());
+            Assert.True(board.ballCount > 0);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void APaidTransactionLeftUnfinishedIsRecoveredOnTheNextStart()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopyWithoutCoins();
+        string[] logged = Play(() =>
+        {
+            LoseAllBalls();
+            try
+            {
+                // The game's own debug delay between payment and grant: the program ends before the grant.
+                TransactionManager.grantDelay = 1000f;
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Succeeded;
+                Game.Execute("click PointOfLossDialog/BuyButton");
+            }
+            finally
+            {
+                TransactionManager.grantDelay = 0f;
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Cancelled;
+            }
+            Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBallsPointOfLoss));
+
+            test.Restart();
+            Game.Boot();
+            Assert.True(BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBallsPointOfLoss) > 0);
+            Assert.Empty(NimbleBridge_MTX.GetComponent().GetRecoveredTransactions());
+            Assert.Empty(File.ReadAllLines(Path.Combine(test.DataPath, "NimbleMTX.txt")));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void EachDebugMenuItemIsReachedByItsLabelAndTheFramerateShows()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click AcceptButton");
+            Game.Execute("click Menu");
+            Assert.Contains("[Delete save data]", ScreenPrinter.Describe());
+            Game.Execute("click Show framerate");
+            Assert.True(Preferences.GetPreference(Preferences.showFramerate));
+            Assert.Matches("framerate: [0-9]+", ScreenPrinter.Describe());
+            Game.Execute("click Select Level");
+            Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheDevicePausingAndResumingTheGamePausesAndResumesItsSound()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click AcceptButton");
+            Game.Execute("device pause");
+            Assert.Equal("Pause_All_Global", AkSoundEngine.PostedEvents.Last());
+            Game.Execute("device resume");
+            Assert.Contains("Resume_All_Global", ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // A new player (with that many coins) in level000 fires every ball far to the left until the point-of-loss dialog shows.
+    static BoardManager LoseAllBalls(long coins = 0)
+    {
+        Game.Boot();
+        if (coins > 0) PersistedDataManager.instance.RecordCoinData(coins);
+        Game.Execute("click AcceptButton");
+        Game.Execute("drag GuideHit 40 300");
+        Game.Execute("drag GuideHit 40 300");
+        for (int taps = 0; DialogNames().Length == 0 && taps < 40; taps++)
+        {
+            Game.Execute("tap TouchTarget");
+        }
+        Assert.Contains("PointOfLossDialog", DialogNames());
+        return Managers.boardManager;
+    }
+
+    // A new player fires one ball in level000 and quits it from the pause menu: a life is lost.
+    static void QuitLevel000(bool boot = true)
+    {
+        if (boot) Game.Boot();
+        Game.Execute("click AcceptButton");
+        Game.Execute("tap TouchTarget");
+        Game.Execute("click SettingsButton");
+        Game.Execute("click ReplayButton");
+        Game.Execute("click QuitButton");
+    }
+}
