@@ -48,6 +48,8 @@ namespace Host
             }
             dialog.pyroBallBadge = Build.Inactive(Build.UISprite(go, "PyroBallBadge").gameObject);
             dialog.lifeUIPrefab = Build.Prefab(LevelPrefabs.LifeUI);
+            dialog.adsButtonPrefab = Build.Prefab(AdsPopUpButton);
+            dialog.adsConfirmationPrefab = Build.Prefab(AdsConfirmation);
             dialog.targetWidgets = new UIWidget[] { Build.UISprite(go, "Background") };
             Build.Label(Build.Button(go, "PlayButton", dialog, "OnPlayButtonRelease").gameObject, "PlayLabel", "Play");
             Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");

@@ -106,7 +106,9 @@ namespace Host
         private static void BuildMessageManager(GameObject root)
         {
             GameObject go = Host.Build.Obj("MessageManager", root);
-            go.AddComponent<MessageManager>().msgCenterDialogPrefab = Host.Build.Prefab(MapPrefabs.MessageCenterDialogPath);
+            MessageManager messages = go.AddComponent<MessageManager>();
+            messages.msgCenterDialogPrefab = Host.Build.Prefab(MapPrefabs.MessageCenterDialogPath);
+            messages.selectorDialogPrefab = messages.selectorWithSearchDialogPrefab = Host.Build.Prefab(Services.FriendSelectorPath);
             MessageLimitManager limits = go.AddComponent<MessageLimitManager>();
             limits.messageCaps = new List<MessageTypeValueEntry>();
             limits.messageExpirations = new List<MessageTypeValueEntry>();

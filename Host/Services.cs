@@ -1,7 +1,7 @@
 // The services and settings as the player meets them: what the screen shows of them (what the sound stand-in was told,
 // the last address the game opened, the Facebook login, the local notifications scheduled, the debug displays' text),
-// the level scene's debug displays (framerate, debug text), and reaching an item by NAME#n or by its label (the debug
-// menu's items are all "DebugButton(Clone)").
+// the level scene's debug displays (framerate, debug text), the friend selector prefab, and reaching an item by NAME#n or
+// by its label (the debug menu's items are all "DebugButton(Clone)").
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -12,6 +12,50 @@ namespace Host
 {
     public static class Services
     {
+        public const string FriendSelectorPath = "Host/FriendSelectorDialog";
+        public const string FriendRowPath = "Host/FriendSelectorRow";
+
+        public static void RegisterPrefabs()
+        {
+            Prefabs.Register(FriendSelectorPath, FriendSelectorDialog);
+            Prefabs.Register(FriendRowPath, FriendSelectorRow);
+        }
+
+        // The friend selector (MessageManager's selector prefabs; the stand-in's text field sends no change events, so the
+        // one with search has no search field): the title, the friends' rows in a grid of a scroll view, select all, send,
+        // a status line with OK, and Close.
+        private static GameObject FriendSelectorDialog()
+        {
+            GameObject go = Prefabs.DialogRoot("FriendSelectorDialog");
+            FriendSelectorDialog dialog = go.AddComponent<FriendSelectorDialog>();
+            dialog.titleText = Build.Label(go, "Title");
+            dialog.listContainer = Build.Obj("FriendList", go);
+            dialog.listContainer.AddComponent<UIGrid>();
+            dialog.listContainer.AddComponent<UIScrollView>();
+            dialog.selectAllButton = Build.Button(go, "SelectAllButton", dialog, "OnSelectAllButtonRelease");
+            dialog.selectAllButtonText = Build.Label(dialog.selectAllButton.gameObject, "SelectAllLabel");
+            dialog.sendButton = Build.Button(go, "SendButton", dialog, "OnSendButtonRelease");
+            dialog.confirmButton = Build.Button(go, "OkButton", dialog, "OnConfirmButtonRelease");
+            dialog.closeButton = Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");
+            dialog.statusText = Build.Label(go, "Status");
+            dialog.friendRowPrefab = Build.Prefab(FriendRowPath);
+            return go;
+        }
+
+        // A friend's row: the name, the picture and the checkbox (ticked: every friend starts selected).
+        private static GameObject FriendSelectorRow()
+        {
+            GameObject go = Build.Obj("FriendRow");
+            FriendSelectorRow row = go.AddComponent<FriendSelectorRow>();
+            row.friendName = Build.Label(go, "FriendName");
+            row.friendPic = Build.Obj("FriendPic", go).AddComponent<UITexture>();
+            GameObject checkbox = Build.Obj("FriendCheckbox", go);
+            Build.Box(checkbox, 50f, 50f);
+            row.checkbox = checkbox.AddComponent<UIToggle>();
+            row.checkbox.value = true;
+            row.checkbox.onChange.Add(new EventDelegate(row, "OnToggle"));
+            return go;
+        }
         public static void AppendScreen(StringBuilder sb)
         {
             if (AkSoundEngine.PostedEvents.Count > 0)
@@ -30,6 +74,12 @@ namespace Host
             foreach (string notification in LocalNotificationScheduler.Scheduled())
             {
                 sb.Append("  notification ").AppendLine(notification);
+            }
+            // The friends' faces on the map's nodes.
+            foreach (MetaMapFriendIndicator friend in Object.FindObjectsOfType<MetaMapFriendIndicator>())
+            {
+                sb.Append("  friend on ").Append(friend.transform.parent != null ? friend.transform.parent.name : "map")
+                    .AppendLine(friend.picPlaceholder.renderer.material.mainTexture != null ? ": picture shown" : ": no picture");
             }
             // The debug menu's items by their labels (click LABEL).
             string[] debugItems = Object.FindObjectsOfType<DebugMenuManager>().Length == 0 ? new string[0] : Object.FindObjectsOfType<tk2dUIItem>()

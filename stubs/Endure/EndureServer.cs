@@ -33,9 +33,16 @@ namespace Endure
             return FilePath(Path.Combine(Application.persistentDataPath, "EndureServer"), bucket, accountId);
         }
 
+        // The friends' saves shipped with the stand-in (stubs/Endure/server); null when that folder is not found.
+        public static string FriendFile(string bucket, string accountId)
+        {
+            string shipped = EngineLoop.FindRepoFolder("stubs/Endure/server");
+            return shipped == null ? null : FilePath(shipped, bucket, accountId);
+        }
+
         public static string ReadText(string path)
         {
-            return File.Exists(path) ? File.ReadAllText(path) : null;
+            return path != null && File.Exists(path) ? File.ReadAllText(path) : null;
         }
 
         public static void WriteText(string path, string text)

@@ -1,6 +1,7 @@
 // Stand-in for EA Endure's Loader<T>: loads one bucket of several accounts' data (e.g. friends' public data) from the
-// save server (a folder, see EndureServer); accounts the server has nothing for are left out. Answers on a later frame;
-// offline it answers NetworkError with nothing.
+// save server (a folder, see EndureServer), else from the saves the server already holds for the Facebook stand-in's
+// friends (stubs/Endure/server/<bucket>/<account id>.json); accounts with neither are left out. Answers on a later
+// frame; offline it answers NetworkError with nothing.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,7 +35,7 @@ namespace Endure
                     status = EndureResponseStatus.Success;
                     foreach (string id in ids)
                     {
-                        string json = EndureServer.ReadText(EndureServer.ServerFile(_bucket, id));
+                        string json = EndureServer.ReadText(EndureServer.ServerFile(_bucket, id)) ?? EndureServer.ReadText(EndureServer.FriendFile(_bucket, id));
                         if (json != null)
                         {
                             found[id] = EndureServer.FromJson<T>(json);

@@ -16,7 +16,7 @@ public class LevelFeatureTests
     public void ABoostThatCostsMoreCoinsThanThePlayerHasOpensTheCoinStoreAndGrantsNothing()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        UseServerCopyWithoutIntroVideo(test);
         string[] logged = Play(() =>
         {
             StartLevel001();
@@ -40,7 +40,7 @@ public class LevelFeatureTests
     public void HittingTheGreenPegTurnsTheMastersPowerOnForItsTurns()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        UseServerCopyWithoutIntroVideo(test);
         string[] logged = Play(() =>
         {
             StartLevel001();
@@ -76,7 +76,7 @@ public class LevelFeatureTests
     public void ThePauseMenuResumesAndARetryAfterAShotCostsALife()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        UseServerCopyWithoutIntroVideo(test);
         string[] logged = Play(() =>
         {
             StartLevel001();
@@ -103,6 +103,12 @@ public class LevelFeatureTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    // The intro dialog without its rewarded-video button (the ads A/B test names no level for it).
+    static void UseServerCopyWithoutIntroVideo(TestWorld test)
+    {
+        test.UseServerCopyWith("abTestData.json", "\"PreLvlLevel\": \"level000\", ", "");
+    }
+
     // Boots a new player, wins level000 (aiming at each orange peg left) and opens level001 from the map: its intro
     // dialog shows.
     static void StartLevel001()
@@ -119,7 +125,7 @@ public class LevelFeatureTests
 
     // Fires at the orange pegs until the level is won; when the balls run out, a purchase that the test makes succeed
     // brings more.
-    static void PlayToTheEnd(BoardManager board)
+    internal static void PlayToTheEnd(BoardManager board)
     {
         for (int turns = 0; board.state != BoardManager.State.LevelFinished && turns < 40; turns++)
         {

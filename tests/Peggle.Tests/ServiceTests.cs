@@ -19,7 +19,8 @@ public class ServiceTests
         string[] logged = Play(() =>
         {
             Game.Boot();
-            Assert.Contains("alert: Update Required | A new version of Peggle is available.", ScreenPrinter.Describe());
+            string screen = ScreenPrinter.Describe();
+            Assert.True(screen.Contains("alert: Update Required | A new version of Peggle is available."), screen);
             Game.Execute("alert ok");
             Assert.Contains("opened: https://store.example/apps/details?id=com.example.peggle", ScreenPrinter.Describe());
         });
@@ -86,6 +87,47 @@ public class ServiceTests
             Assert.Empty(DialogNames());
             Assert.Equal(BoardManager.State.ReadyToShoot, board.state);
             Assert.True(board.ballCount > 0);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheIntroDialogOffersARewardedVideo()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click AcceptButton");
+            LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
+            Game.Execute("click PostLevelDialog/CloseButton");
+            Game.Execute("click level001");
+            Assert.Equal(new[] { "IntroDialog", "AdsPopUpButton" }, DialogNames());
+            Game.Execute("click AdsPopUpButton");
+            Assert.Contains("AdsConfirmation", DialogNames());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheFriendSelectorOpensFromTheLifeBankAndSendsAndTheFriendsFacesShowOnTheMap()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            QuitLevel000();
+            Game.Execute("click SettingsButton");
+            Game.Execute("click HomeButton");
+            Game.Execute("link pegglex://facebook");
+            Assert.Contains("friend on Node level001: picture shown", ScreenPrinter.Describe());
+
+            Game.Execute("click LifeButton");
+            Game.Execute("click AskFriendsButton");
+            Assert.Contains("FriendName: \"Alex Friend\"", ScreenPrinter.DialogLines(Dialog("FriendSelectorDialog")));
+            Game.Execute("click SendButton");
+            Assert.Contains("Status: \"Sent!\"", ScreenPrinter.DialogLines(Dialog("FriendSelectorDialog")));
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }

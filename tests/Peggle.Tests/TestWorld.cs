@@ -31,13 +31,16 @@ public sealed class TestWorld : IDisposable
     }
 
     // A new program starts with an empty engine and without the game's static singletons: LifeManager keeps the
-    // PersistedDataManager of the world it was made in, the store stand-in its transactions.
+    // PersistedDataManager of the world it was made in, the store stand-in its transactions, the alert box its alerts.
     private static void NewProgram()
     {
         EngineLoop.Reset();
         typeof(LifeManager).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(NimbleBridge_MTX).GetField("_component", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        // Nor with the ad SDKs' static events still held by an earlier program's mediators.
+        ((System.Collections.Generic.Queue<NativeAlertHelper.Alert>)typeof(NativeAlertHelper).GetField("_alerts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        // Nor logged in to Facebook (a saved session logs in again at the game's FB.Init)...
+        typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false);
+        // ...nor with the ad SDKs' static events still held by an earlier program's mediators.
         foreach (Type sdk in new[] { typeof(SupersonicEvents), typeof(AdColony) })
             foreach (FieldInfo field in sdk.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
                 if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);

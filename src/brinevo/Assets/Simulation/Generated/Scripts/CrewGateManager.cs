@@ -204,7 +204,7 @@ public class CrewGateManager : MonoBehaviour , ABTestable
 		{
 			bool notificationsEnabled = Preferences.GetPreference("Get full lives notifications");
 
-			if(notificationsEnabled && !pdm.IsCrewGateCompleted() && ShouldUseCrewGateTimers())
+			if(notificationsEnabled && !pdm.IsCrewGateCompleted() && ShouldUseCrewGateTimers() && !string.IsNullOrEmpty(pdm.GetCrewGateTimerEndTime()))
 			{
 				DateTime endCrewGateTime = DateTime.Parse(pdm.GetCrewGateTimerEndTime());
 				TimeSpan diff = endCrewGateTime - DateTime.UtcNow;
