@@ -6,7 +6,8 @@
 //                             (after "up" the game runs until it waits)
 //   tap NAME                  a finger down and up on the object's collider (its centre on screen)
 //   drag NAME X Y             a finger down on the object, moved 2 pixels a frame to screen pixel X Y, then up
-//   click NAME                click the NGUI button / 2D Toolkit UI item on the object
+//   click NAME                click the NGUI button / 2D Toolkit UI item on the object (NAME#n: the n-th object of that
+//                             name; else NAME(Clone); else the button whose label starts with NAME)
 //   alert ok|cancel           answer the native alert box on screen
 //   wait SECONDS              let SECONDS of game time pass
 //   device pause|resume       the device puts the game in the background and brings it back

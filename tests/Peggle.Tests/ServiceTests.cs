@@ -46,10 +46,15 @@ public class ServiceTests
     {
         using TestWorld test = new TestWorld();
         string server = test.UseServerCopy();
-        string[] logged = Play(() => QuitLevel000());
+        string[] logged = Play(() =>
+        {
+            QuitLevel000();
+            Game.Execute("wait 5");
+        });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
         string posted = File.ReadAllText(Path.Combine(server, "copernicus.example", "metrics.posted"));
-        Assert.Contains("\"MetricsType\":\"PELBERIXCustomEvent\"", posted);
+        // The pause menu's "confirm restart" event, sent once the throttles are loaded (an unlisted type is then dropped).
+        Assert.Contains(posted.Split('}'), metric => metric.Contains("\"MetricsType\":\"PELBERIXCustomEvent\"") && metric.Contains("\"param2\":\"confirm_restart\""));
     }
 
     [Fact]
@@ -74,7 +79,7 @@ public class ServiceTests
     }
 
     [Fact]
-    public void ARewardedVideoAtThePointOfLossPlaysAndGrantsBalls()
+    public void ARewardedVideoAtThePointOfLossPlaysAndGrantsBallsWithinItsCap()
     {
         using TestWorld test = new TestWorld();
         test.UseServerCopy();
@@ -86,7 +91,15 @@ public class ServiceTests
             Game.Execute("click AdsConfirmation/OkButton");
             Assert.Empty(DialogNames());
             Assert.Equal(BoardManager.State.ReadyToShoot, board.state);
-            Assert.True(board.ballCount > 0);
+            Assert.Equal(AdsPopUpButton.EXTRA_BALLS_POL_NUM, board.ballCount);
+
+            // The point-of-loss cap (two videos): the second loss offers one more, the third none.
+            FireUntilADialogShows();
+            Assert.Equal(new[] { "PointOfLossDialog", "AdsPopUpButton" }, DialogNames());
+            Game.Execute("click AdsPopUpButton");
+            Game.Execute("click AdsConfirmation/OkButton");
+            FireUntilADialogShows();
+            Assert.Equal(new[] { "PointOfLossDialog" }, DialogNames());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
@@ -241,12 +254,17 @@ public class ServiceTests
         Game.Execute("click AcceptButton");
         Game.Execute("drag GuideHit 40 300");
         Game.Execute("drag GuideHit 40 300");
+        FireUntilADialogShows();
+        Assert.Contains("PointOfLossDialog", DialogNames());
+        return Managers.boardManager;
+    }
+
+    static void FireUntilADialogShows()
+    {
         for (int taps = 0; DialogNames().Length == 0 && taps < 40; taps++)
         {
             Game.Execute("tap TouchTarget");
         }
-        Assert.Contains("PointOfLossDialog", DialogNames());
-        return Managers.boardManager;
     }
 
     // A new player fires one ball in level000 and quits it from the pause menu: a life is lost.
