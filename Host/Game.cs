@@ -6,9 +6,11 @@
 //                             (after "up" the game runs until it waits)
 //   tap NAME                  a finger down and up on the object's collider (its centre on screen)
 //   drag NAME X Y             a finger down on the object, moved 2 pixels a frame to screen pixel X Y, then up
-//   click NAME                click the NGUI button / 2D Toolkit UI item on the object
+//   click NAME                click the NGUI button / 2D Toolkit UI item on the object (NAME#n: the n-th object of that
+//                             name; else NAME(Clone); else the button whose label starts with NAME)
 //   alert ok|cancel           answer the native alert box on screen
 //   wait SECONDS              let SECONDS of game time pass
+//   device pause|resume       the device puts the game in the background and brings it back
 //   screen                    print what the screen shows
 //   quit                      end the program
 // Blank lines and lines starting with '#' are skipped. tap, drag, click and alert then run until the game waits.
@@ -93,13 +95,19 @@ namespace Host
                         if (!Platform.OpenDeepLink(rest)) Console.WriteLine("? no deep link for " + rest);
                         RunUntilIdle();
                         break;
+                    case "device":
+                        // The device puts the game in the background (pause) or brings it back (resume).
+                        if (rest != "pause" && rest != "resume") throw new FormatException("device pause|resume");
+                        EngineLoop.Pause(rest == "pause");
+                        RunUntilIdle();
+                        break;
                     case "screen":
                         Console.WriteLine(ScreenPrinter.Describe());
                         break;
                     case "quit":
                         return false;
                     default:
-                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, link URL, screen, quit");
+                        Console.WriteLine("? unknown command; use touch down|move|up X Y, tap NAME, drag NAME X Y, click NAME, alert ok|cancel, wait SECONDS, link URL, device pause|resume, screen, quit");
                         break;
                 }
             }
@@ -271,6 +279,10 @@ namespace Host
             if (go == null && slash > 0)
             {
                 go = GameObject.Find(name.Substring(0, slash) + "(Clone)" + name.Substring(slash));
+            }
+            if (go == null)
+            {
+                go = Services.FindItem(name);
             }
             if (go == null)
             {

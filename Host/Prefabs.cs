@@ -34,6 +34,7 @@ namespace Host
             DialogPrefabs.RegisterAll();
             MapExtras.RegisterAll();
             Tutorials.RegisterAll();
+            Services.RegisterPrefabs();
         }
 
         public static void Register(string path, Func<GameObject> build)

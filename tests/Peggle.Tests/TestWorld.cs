@@ -31,7 +31,8 @@ public sealed class TestWorld : IDisposable
     }
 
     // A new program starts with an empty engine and without the game's static singletons and statics (LifeManager keeps
-    // the PersistedDataManager of the world it was made in), the Facebook SDK's login in memory or an alert on screen.
+    // the PersistedDataManager of the world it was made in), the Facebook SDK's login in memory, an alert on screen, the
+    // store stand-in's transactions.
     private static void NewProgram()
     {
         EngineLoop.Reset();
@@ -40,6 +41,11 @@ public sealed class TestWorld : IDisposable
         MessageLimitManager.PersistedDataFile = null;
         typeof(FB).GetProperty("IsLoggedIn").SetValue(null, false);
         typeof(NativeAlertHelper).GetField("_alerts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Queue<NativeAlertHelper.Alert>());
+        typeof(NimbleBridge_MTX).GetField("_component", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        // Nor with the ad SDKs' static events still held by an earlier program's mediators.
+        foreach (Type sdk in new[] { typeof(SupersonicEvents), typeof(AdColony) })
+            foreach (FieldInfo field in sdk.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static))
+                if (typeof(Delegate).IsAssignableFrom(field.FieldType)) field.SetValue(null, null);
     }
 
     /// A copy of stubs/Server in a temp folder, set as PEGGLE_SERVER_ROOT, so that POSTs do not write into the repo.
@@ -57,13 +63,19 @@ public sealed class TestWorld : IDisposable
         return copy;
     }
 
-    /// The server copy with the A/B test that sells for coins (TransactionDecider.PreferCoins) switched on.
-    public void UseServerCopyWithCoins()
+    /// The server copy with a text changed in its data files of that name (e.g. an A/B switch in abTestData.json).
+    public void UseServerCopyWith(string fileName, string from, string to)
     {
-        foreach (string file in Directory.GetFiles(UseServerCopy(), "abTestData.json", SearchOption.AllDirectories))
+        foreach (string file in Directory.GetFiles(UseServerCopy(), fileName, SearchOption.AllDirectories))
         {
-            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"false\"", "\"enable_currency\": \"true\""));
+            File.WriteAllText(file, File.ReadAllText(file).Replace(from, to));
         }
+    }
+
+    /// The server copy with the A/B test that sells for coins (TransactionDecider.PreferCoins) switched off.
+    public void UseServerCopyWithoutCoins()
+    {
+        UseServerCopyWith("abTestData.json", "\"enable_currency\": \"true\"", "\"enable_currency\": \"false\"");
     }
 
     /// A folder of the repository, found from the test run's folders or else from this source file's place.
