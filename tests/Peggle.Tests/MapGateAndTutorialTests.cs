@@ -14,7 +14,7 @@ public class MapGateAndTutorialTests
     public void TheGateOpensByFriendsHelpAndNotByAnUnpaidPurchase()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         StartOnTheMap(test, "level000", "level001", "level002");
         string[] logged = Play(() =>
         {
@@ -45,7 +45,7 @@ public class MapGateAndTutorialTests
     public void TheGateOpensWhenItsTimerEnds()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         StartOnTheMap(test, "level000", "level001", "level002");
         string[] logged = Play(() =>
         {
@@ -55,7 +55,8 @@ public class MapGateAndTutorialTests
             Game.Execute("wait 6");
             Assert.Contains("Description: \"Bjorn let you through the gate!\"", ScreenPrinter.DialogLines(Dialog("CrewGateConfirmation")));
             Game.Execute("click CrewGateConfirmation/OkButton");
-            Assert.Contains("crew gate to level003 open, node open;", ScreenPrinter.Describe());
+            Game.Execute("wait 5");
+            Assert.Equal("level003", Application.loadedLevelName);
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
@@ -64,7 +65,7 @@ public class MapGateAndTutorialTests
     public void AnUnusedCrewGateCreditOpensTheGate()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         StartOnTheMap(test, () => PersistedDataManager.instance.ModifyInventoryItemCount(BoostManager.BoostInventoryCategory, "CrewGateDeferred", 1), "level000", "level001", "level002");
         string[] logged = Play(() =>
         {

@@ -113,6 +113,7 @@ public class ServiceTests
         {
             Game.Boot();
             Game.Execute("click AcceptButton");
+            PassFirstLevelIntro();
             LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
             Game.Execute("click PostLevelDialog/CloseButton");
             Game.Execute("click level001");
@@ -218,6 +219,7 @@ public class ServiceTests
         {
             Game.Boot();
             Game.Execute("click AcceptButton");
+            PassFirstLevelIntro();
             Game.Execute("click Menu");
             Assert.Contains("[Delete save data]", ScreenPrinter.Describe());
             Game.Execute("click Show framerate");
@@ -238,6 +240,7 @@ public class ServiceTests
         {
             Game.Boot();
             Game.Execute("click AcceptButton");
+            PassFirstLevelIntro();
             Game.Execute("device pause");
             Assert.Equal("Pause_All_Global", AkSoundEngine.PostedEvents.Last());
             Game.Execute("device resume");
@@ -252,6 +255,7 @@ public class ServiceTests
         Game.Boot();
         if (coins > 0) PersistedDataManager.instance.RecordCoinData(coins);
         Game.Execute("click AcceptButton");
+        PassFirstLevelIntro();
         Game.Execute("drag GuideHit 40 300");
         Game.Execute("drag GuideHit 40 300");
         FireUntilADialogShows();
@@ -272,6 +276,7 @@ public class ServiceTests
     {
         if (boot) Game.Boot();
         Game.Execute("click AcceptButton");
+        PassFirstLevelIntro();
         Game.Execute("tap TouchTarget");
         Game.Execute("click SettingsButton");
         Game.Execute("click ReplayButton");
