@@ -124,6 +124,7 @@ namespace Host
             pegManager.redPegsCount = board.orangePegs;
             pegManager.greenPegsCount = board.greenPegs;
             pegManager.purplePegsCount = board.purplePegs;
+            pegManager.maxRandomSeed = board.maxRandomSeed;
             pegManager.minDistanceBetweenRedPegs = 0.5f;
             pegManager.minDistanceBetweenGreenPegs = 0.5f;
             pegManager.crumbleDelay = 0.05f;

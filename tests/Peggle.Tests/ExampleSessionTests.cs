@@ -1,0 +1,24 @@
+// The README's session (Host/example-session.txt) played as the program plays it: level000's board seed is fixed, so
+// the session's aims win the level with the same score every run.
+using System.IO;
+using Host;
+using static HostSession;
+using Xunit;
+
+public class ExampleSessionTests
+{
+    [Fact]
+    public void TheExampleSessionWinsLevel000WithTheSameScoreEachRun()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            foreach (string line in File.ReadAllLines(Path.Combine(TestWorld.RepoFolder("Host"), "example-session.txt")))
+                Game.Execute(line);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+        Assert.Equal(273070, PersistedDataManager.instance.GetLevelMaxScore(Scenes.TutorialLevel));
+    }
+}
