@@ -40,6 +40,8 @@ namespace Host
             BuildFever(levelPrefabs, registry);
             BuildBoard(levelObjects, registry, board);
             BuildTouchTarget(registry);
+            BoardPieces.Build(levelObjects, managersObject.transform.Find("Objectives").gameObject, board);
+            BoardPieces.Zoom(levelPrefabs, registry);
 
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
@@ -84,7 +86,7 @@ namespace Host
                 score.starThreshold1 = board.starThresholds[0];
                 score.starThreshold2 = board.starThresholds[1];
                 score.starThreshold3 = board.starThresholds[2];
-                score.multiplierThresholds = new[] { 10, 15, 19, 22 };
+                score.multiplierThresholds = BoardPieces.Multipliers(board.orangePegs);
                 score.freeBallThresholds = new[] { 25000, 75000, 125000 };
             }
 
@@ -258,7 +260,7 @@ namespace Host
             registry.floor = Host.Build.Obj("Floor", levelPrefabs, 0f, FloorY);
         }
 
-        private static GameObject Line(GameObject parent, string name, float x, float y, float x0, float y0, float x1, float y1, bool isWall)
+        public static GameObject Line(GameObject parent, string name, float x, float y, float x0, float y0, float x1, float y1, bool isWall)
         {
             GameObject go = Host.Build.Obj(name, parent, x, y);
             Host.Build.Obj("p0", go, x0, y0);
@@ -450,10 +452,10 @@ namespace Host
         // "ultra extreme" text.
         private static void BuildFever(GameObject levelPrefabs, ObjectRegistry registry)
         {
-            GameObject meterObject = Host.Build.Obj("FeverMeter", levelPrefabs, WallX, 0f, -1f);
+            GameObject meterObject = Host.Build.Obj("FeverMeter", levelPrefabs, 0f, FloorY + 0.5f, -1f);
             FeverMeter meter = meterObject.AddComponent<FeverMeter>();
             meter.filledMeter = Host.Build.Obj("FilledMeter", meterObject);
-            Host.Build.AddQuad(meter.filledMeter, 0.5f, 16f);
+            Host.Build.AddQuad(meter.filledMeter, 10f, 0.5f);
             meter.filledMeter.AddComponent<tk2dClippedSprite>();
             meter.multipliersFull = new GameObject[5];
             for (int i = 0; i < 5; i++)
@@ -461,8 +463,8 @@ namespace Host
                 meter.multipliersFull[i] = Host.Build.Sprite(meterObject, "Multiplier" + (i + 1)).gameObject;
             }
             meter.meterBar = Host.Build.Obj("MeterBar", meterObject);
-            meter.fillStartPlaceholder = Host.Build.Obj("FillStart", meterObject, 0f, -8f);
-            meter.fillEndPlaceholder = Host.Build.Obj("FillEnd", meterObject, 0f, 8f);
+            meter.fillStartPlaceholder = Host.Build.Obj("FillStart", meterObject, -5f, 0f);
+            meter.fillEndPlaceholder = Host.Build.Obj("FillEnd", meterObject, 5f, 0f);
             meter.orangePegEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);
             meter.multiplierEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);
             meter.shootParticles = false;

@@ -194,6 +194,8 @@ namespace Host
                     }
                     sb.AppendLine();
                 }
+                // The multiplier, the fever meter, the objective's count, the zoom and the board's other pieces.
+                BoardPieces.AppendScreen(sb);
             }
             PersistedDataManager pdm = PersistedDataManager.instance;
             sb.Append("  player: lives ").Append(pdm.GetLifeCount())

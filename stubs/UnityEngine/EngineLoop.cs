@@ -3,8 +3,8 @@
 // that the host registers by name.
 //
 // One frame, Step(dt): input -> FixedUpdate steps (each followed by WaitForFixedUpdate coroutines) -> BeforeUpdate event
-// -> Start of new scripts -> Update -> Invoke calls -> coroutines -> LateUpdate -> WaitForEndOfFrame coroutines ->
-// destroys -> scene loads. Awake+OnEnable run when a script's object is first active; while the host builds a scene or a
+// -> Start of new scripts -> Update -> Invoke calls -> coroutines -> LateUpdate -> OnWillRenderObject -> WaitForEndOfFrame
+// coroutines -> destroys -> scene loads. Awake+OnEnable run when a script's object is first active; while the host builds a scene or a
 // prefab (and while Instantiate copies), they wait until the build is complete.
 //
 // What a coroutine may yield: null or any other value (next frame, after Update); WaitForSeconds (game time);
@@ -83,6 +83,7 @@ namespace UnityEngine
             ResumeCoroutines(null);
             RunStarts();
             CallAll("LateUpdate");
+            RenderObjects();
             ResumeCoroutines(typeof(WaitForEndOfFrame));
             RunDestroys();
             RunLoads();
@@ -382,6 +383,15 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in _behaviours.ToArray())
                 if (b._started && b._onEnabled && FindMethod(b.GetType(), name) != null) Call(b, name, null);
+        }
+
+        // Rendering draws nothing, but the scripts of an object whose renderer is on hear OnWillRenderObject once a frame
+        // (curved bricks build their mesh there).
+        static void RenderObjects()
+        {
+            foreach (MonoBehaviour b in _behaviours.ToArray())
+                if (b._started && b._onEnabled && FindMethod(b.GetType(), "OnWillRenderObject") != null
+                    && b.GetComponent<Renderer>() is Renderer r && r.enabled && b._gameObject.activeInHierarchy) Call(b, "OnWillRenderObject", null);
         }
 
         // ---- Invoke
