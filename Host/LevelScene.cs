@@ -462,7 +462,7 @@ namespace Host
             {
                 meter.multipliersFull[i] = Host.Build.Sprite(meterObject, "Multiplier" + (i + 1)).gameObject;
             }
-            meter.meterBar = Host.Build.Obj("MeterBar", meterObject);
+            meter.meterBar = Host.Build.Obj("MeterBar", meterObject, -5f, 0f);
             meter.fillStartPlaceholder = Host.Build.Obj("FillStart", meterObject, -5f, 0f);
             meter.fillEndPlaceholder = Host.Build.Obj("FillEnd", meterObject, 5f, 0f);
             meter.orangePegEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);

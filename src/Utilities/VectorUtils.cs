@@ -21,6 +21,11 @@ public static class VectorUtils
     /// </summary>
     public static Vector3 ListLerp(List<Vector3> points, float t)
     {
+        // StyleShotsManager's slide wipe reads the ball's own slide positions, which the ball clears when its slide ends.
+        if (points.Count == 0)
+        {
+            return Vector3.zero;
+        }
         float position = Mathf.Clamp01(t) * (points.Count - 1);
         int index = Mathf.Min((int)position, points.Count - 1);
         if (index >= points.Count - 1)
