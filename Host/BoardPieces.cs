@@ -219,9 +219,11 @@ namespace Host
             sb.AppendLine();
             var pieces = new List<string>();
             Camera camera = Camera.main;
+            // On the clear-board level every peg is to hit: the untouched ones are listed too.
+            bool clear = !string.IsNullOrEmpty(objective) && Managers.objectivesManager.objectives[0] is ClearBoardObjective;
             foreach (PegglePhysicsComponent piece in registry.levelObjects.GetComponentsInChildren<PegglePhysicsComponent>())
             {
-                if (piece is Bucket || piece is Peg && !((Peg)piece).isBrick)
+                if (piece is Bucket || piece is Peg && !((Peg)piece).isBrick && (!clear || ((Peg)piece).IsTouched()))
                 {
                     continue;
                 }
