@@ -90,7 +90,7 @@ namespace Host
                     {
                         CurvedBrick(bowl, circle, angle, 1f);
                     }
-                    Bumper(levelObjects, -3.5f, 2f);
+                    BumperObject(levelObjects, -3.5f, 2f);
                     LevelScene.Line(levelObjects, "InnerWall", 3.5f, 2f, -1f, 0.6f, 1f, -0.6f, false);
                     break;
                 case "level005":
@@ -161,7 +161,7 @@ namespace Host
             go.AddComponent<DroppableThing>();
         }
 
-        private static void Bumper(GameObject parent, float x, float y)
+        private static void BumperObject(GameObject parent, float x, float y)
         {
             GameObject go = Host.Build.Sprite(parent, "Bumper", x, y).gameObject;
             Host.Build.Sphere(go, 0.5f);
