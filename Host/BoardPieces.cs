@@ -35,10 +35,11 @@ namespace Host
             return thresholds;
         }
 
-        // level004: a gem in a bowl of curved bricks, a bumper and an inner wall above two rows of pegs.
+        // level004: a gem in a bowl of curved bricks, a bumper and an inner wall above two rows of pegs (no green peg:
+        // the master's long guide would hide where a shot first hits).
         public static Board DropTheGem()
         {
-            var board = new Board { sceneName = "level004", descriptiveName = "Level004", orangePegs = 4, greenPegs = 1 };
+            var board = new Board { sceneName = "level004", descriptiveName = "Level004", orangePegs = 4, greenPegs = 0 };
             Rows(board, 8, -2f, -5f);
             return board;
         }

@@ -54,7 +54,8 @@ public class ScoringAndObjectiveTests
             };
             Fire(GameObject.Find("Bumper"));
             Assert.Contains("Bumper", hit);
-            Fire(GameObject.Find("InnerWall"));
+            // Its upper half (the bowl is in the way of the lower end's path).
+            Fire(GameObject.Find("InnerWall"), new Vector3(-0.4f, 0.25f, 0f));
             Assert.Contains("InnerWall", hit);
             // The bowl: the bricks the ball hits are cleared when the shot ends.
             Fire(GameObject.Find("CurvedBrick3"));
@@ -145,14 +146,20 @@ public class ScoringAndObjectiveTests
         Game.Execute("click PlayButton");
     }
 
-    // Aims the guide at the object (twice: the first drag turns the cannon by the finger's sweep) and fires.
-    static void Fire(GameObject target)
+    // Once the board waits for a shot (a moving gem holds the shot a while), drags the guide's end onto the object (or a
+    // point of it) until it is there, as a player aims, and fires.
+    static void Fire(GameObject target, Vector3 offset = default)
     {
-        Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
-        string drag = "drag GuideHit " + Mathf.RoundToInt(point.x) + " " + Mathf.RoundToInt(point.y);
-        Game.Execute(drag);
-        Game.Execute(drag);
-        Game.Execute(drag);
+        Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position + offset);
+        GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
+        for (int waits = 0; Managers.boardManager.state != BoardManager.State.ReadyToShoot && waits < 20; waits++)
+        {
+            Game.Execute("wait 1");
+        }
+        for (int drags = 0; drags < 6 && Vector2.Distance(Camera.main.WorldToScreenPoint(guideHit.transform.position), point) > 15f; drags++)
+        {
+            Game.Execute("drag GuideHit " + Mathf.RoundToInt(point.x) + " " + Mathf.RoundToInt(point.y));
+        }
         Game.Execute("tap TouchTarget");
     }
 }
