@@ -83,6 +83,7 @@ namespace Host
                     }
                     break;
                 case "level004":
+                    objectives.GetComponent<DropTheThingObjective>().bucketEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);
                     Gem(levelObjects, 0f, 4.9f);
                     GameObject bowl = Host.Build.Obj("Bowl", levelObjects, 0f, 5.2f);
                     PegPathCircle circle = bowl.AddComponent<PegPathCircle>();
