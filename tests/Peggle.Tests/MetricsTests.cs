@@ -14,6 +14,7 @@ public class MetricsTests
         GameObject shared = new GameObject("SharedManagers");
         shared.SetActive(false);
         shared.AddComponent<ServerTunablesManager>();
+        shared.AddComponent<ABTestManager>();
         shared.AddComponent<SharedManagers>();
         GameObject metrics = new GameObject("Copernicus");
         metrics.transform.parent = shared.transform;
@@ -37,6 +38,6 @@ public class MetricsTests
         string body = File.ReadAllText(posted);
         Assert.Contains("\"MetricsType\":\"GamePlayData\"", body);
         Assert.Contains("\"ldn\":\"level001\"", body);
-        Assert.Empty(world.Exceptions);
+        Assert.True(world.Exceptions.Count == 0, string.Join("\n", world.Exceptions));
     }
 }
