@@ -16,6 +16,8 @@ namespace Host
         public int purplePegs = 1;
         public int[] starThresholds = { 100000, 200000, 300000 };
         public MasterPowersManager.MasterPowerID master = MasterPowersManager.MasterPowerID.BJORN;
+        public bool bossBattle;
+        public string seriesID;
         public readonly List<PegSpot> pegs = new List<PegSpot>();
     }
 
@@ -37,6 +39,7 @@ namespace Host
             Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
             Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
+            Boss(Grid("level009", "Level009", 10, 8, 1, 11, -6f, 3f)),
         };
 
         // level000: a close row of pegs (too close for the ball to pass between them) with three orange pegs, and a
@@ -96,6 +99,14 @@ namespace Host
         private static void Add(Board board, float x, float y, Peg.AllowedState orange, Peg.AllowedState green)
         {
             board.pegs.Add(new PegSpot { x = x, y = y, orange = orange, green = green });
+        }
+
+        // level009: a boss battle (the player's master against EVIL_BJORN, turn about), a series of one level.
+        private static Board Boss(Board board)
+        {
+            board.bossBattle = true;
+            board.seriesID = "boss1";
+            return board;
         }
 
         public static Board Find(string sceneName)

@@ -97,6 +97,7 @@ namespace Host
                 boost.iconSpriteName = boost.boostType.ToString();
                 boost.largeIconSpriteName = boost.boostType.ToString();
             }
+            BoostsAndBoss.SetUpBoosts(boostManager);
         }
 
         // MessageManager and MessageLimitManager look each other up on the same object.

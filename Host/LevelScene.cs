@@ -44,6 +44,7 @@ namespace Host
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
             AddBoardManager(managersObject, board);
+            BoostsAndBoss.BuildLevel(managersObject, levelPrefabs, registry, board);
         }
 
         private static void AddBoardManager(GameObject go, Board board)

@@ -85,7 +85,7 @@ namespace Host
             node.levelSceneName = scene;
             node.alwaysUnlocked = alwaysUnlocked;
             node.text = Scenes.NodeText(scene);
-            node.nodeType = MetaMapNodeType.Level;
+            node.nodeType = Boards.Find(scene).bossBattle ? MetaMapNodeType.BossBattle : MetaMapNodeType.Level;
             node.lockedSprite = locked;
             node.unlockedSprite = button.gameObject;
             node.textMesh = Host.Build.Text(go, scene + " number", node.text, 0f, 0f, -0.1f);

@@ -15,7 +15,7 @@ namespace Host
         public const string TutorialLevel = "level000";
 
         /// The nodes of the map, in order.
-        public static readonly string[] MapNodes = { TutorialLevel, "level001", "level002", "level003" };
+        public static readonly string[] MapNodes = { TutorialLevel, "level001", "level002", "level003", "level009" };
 
         /// Registers every prefab and scene. The meta map is registered first (scene index 0).
         public static void RegisterAll()
@@ -35,7 +35,7 @@ namespace Host
             var list = new List<LevelInfo>();
             for (int i = 1; i < MapNodes.Length; i++)
             {
-                list.Add(new LevelInfo { sceneName = MapNodes[i], humanReadableName = "Level " + i });
+                list.Add(new LevelInfo { sceneName = MapNodes[i], humanReadableName = "Level " + i, seriesID = Boards.Find(MapNodes[i]).seriesID });
             }
             return list;
         }

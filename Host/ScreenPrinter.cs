@@ -194,6 +194,7 @@ namespace Host
                     }
                     sb.AppendLine();
                 }
+                BoostsAndBoss.AppendScreen(sb);
             }
             PersistedDataManager pdm = PersistedDataManager.instance;
             sb.Append("  player: lives ").Append(pdm.GetLifeCount())

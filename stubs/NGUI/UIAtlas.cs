@@ -1,7 +1,9 @@
 // Stand-in for NGUI's UIAtlas: the sprite list of an atlas. The art is blank, so an atlas with no data still answers
-// names: a sprite name it does not know is added as a square placeholder.
+// names: a sprite name it does not know is added as a square placeholder. Serializable, so that a prefab's atlas field
+// (an asset reference in Unity) survives Instantiate.
 using System.Collections.Generic;
 
+[System.Serializable]
 public class UIAtlas
 {
     public List<UISpriteData> spriteList = new List<UISpriteData>();

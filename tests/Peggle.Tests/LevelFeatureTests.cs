@@ -22,9 +22,12 @@ public class LevelFeatureTests
             StartLevel001();
             Assert.True(SharedManagers.transactionDecider.PreferCoins());
             Game.Execute("click BoostButton1");
-            Assert.Equal(new[] { "IntroDialog", "CoinStore" }, DialogNames());
+            Assert.Equal(new[] { "IntroDialog", "BoostConfirmationDialog" }, DialogNames());
+            Game.Execute("click BoostConfirmationDialog/CoinBuyButton");
+            Assert.Equal(new[] { "IntroDialog", "BoostConfirmationDialog", "CoinStore" }, DialogNames());
             Assert.Contains("Balance: \"10\"", ScreenPrinter.DialogLines(Dialog("CoinStore")));
             Game.Execute("click CoinStore/CloseButton");
+            Game.Execute("click BoostConfirmationDialog/CloseButton");
             Game.Execute("click PlayButton");
 
             Assert.Empty(DialogNames());
