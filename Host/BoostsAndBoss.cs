@@ -2,6 +2,7 @@
 // and is seeded on, the fields each boost's effect reads, the purchase dialog), the level HUD's boost buttons, the
 // boss battle's scene objects (the flag and objective icon on BossBattleManager, the HUD objects it finds by path, the
 // result dialog and the rebattle purchase dialog), and the screen's line of boosts and boss turns.
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
 
@@ -13,6 +14,8 @@ namespace Host
         public const string BossBattleResultDialog = "Host/BossBattleResultDialog";
         public const string BossBattlePurchaseDialog = "Host/BossBattlePurchaseDialog";
         public const string EggNetPrefab = "Host/EggNet";
+        public const string EndOfGameMasterDialog = "Host/EndOfGameMasterDialog";
+        public const string EndOfGameDialog = "Host/EndOfGameDialog";
 
         // The HUD's boost buttons, left to right along the bottom of the board; RainbowBall shows in boss battles only.
         private static readonly Boost.BoostType[] HudBoosts =
@@ -27,6 +30,8 @@ namespace Host
             Prefabs.Register(BossBattleResultDialog, BossBattleResultDialogPrefab);
             Prefabs.Register(BossBattlePurchaseDialog, BossBattlePurchaseDialogPrefab);
             Prefabs.Register(EggNetPrefab, EggNetNetPrefab);
+            Prefabs.Register(EndOfGameMasterDialog, EndOfGameMasterDialogPrefab);
+            Prefabs.Register(EndOfGameDialog, EndOfGameDialogPrefab);
         }
 
         /// The boosts' inspector data: where each unlocks (and is seeded, on a first attempt there; the amounts are in
@@ -183,7 +188,34 @@ namespace Host
             return go;
         }
 
-        // The egg net: a row of lines that eggs rest on, with the counter of the turns it stays.
+        /// LevelManager.endOfGameDialogList: what the masters say when the last level of the map (the boss) is beaten,
+        /// before the result dialog.
+        public static List<MasterDialogData> EndOfGameDialogs()
+        {
+            return new List<MasterDialogData> { new MasterDialogData { overrideWithPrefab = Build.Prefab(EndOfGameMasterDialog) } };
+        }
+
+        // The masters' end-of-game words on the board: the text and the OK item that dismisses them.
+        private static GameObject EndOfGameMasterDialogPrefab()
+        {
+            GameObject go = Prefabs.DialogRoot("EndOfGameMasterDialog");
+            Build.Text(go, "EndOfGameText", "You have beaten every level. More are coming soon!");
+            Build.Item(go, "EndOfGameOkButton", 0f, -2f, 2f, 1f);
+            return go;
+        }
+
+        // The map's end-of-game dialog (MetaMapUIController.endOfGameDialogPrefab), shown once every level is beaten.
+        private static GameObject EndOfGameDialogPrefab()
+        {
+            GameObject go = Prefabs.DialogRoot("EndOfGameDialog");
+            GenericAlertDialog dialog = go.AddComponent<GenericAlertDialog>();
+            dialog.title = Build.Label(go, "Title");
+            dialog.content = Build.Label(go, "Content");
+            dialog.buttonLabel = Build.Label(Build.Button(go, "OkButton", dialog, "OnButtonPress").gameObject, "OkLabel");
+            return go;
+        }
+
+        // The egg net: a row of lines that eggs rest on, with the counter of the turns it stays (EggNet.numberOfTurns).
         private static GameObject EggNetNetPrefab()
         {
             GameObject go = Build.Obj("EggNet");
@@ -194,7 +226,7 @@ namespace Host
                 Build.Obj("p1", line, 1.5f, 0f);
                 line.AddComponent<LinePhysics>().restitution = 0.3f;
             }
-            Build.Text(go, "EggNetTurns", "", 5f, 0.5f);
+            Build.Text(go, "EggNetTurns", "3", 5f, 0.5f);
             return go;
         }
 

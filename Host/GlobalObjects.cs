@@ -32,7 +32,7 @@ namespace Host
             levelManager.loadingSpinnerPrefab = Host.Build.Prefab(Prefabs.LoadingSpinner);
             levelManager.levelNames = Scenes.LevelInfos();
             levelManager.crewGateLevels = new CrewGateDefinition[0];
-            levelManager.endOfGameDialogList = new List<MasterDialogData>();
+            levelManager.endOfGameDialogList = BoostsAndBoss.EndOfGameDialogs();
 
             Host.Build.Obj("ABTestManager", shared).AddComponent<ABTestManager>();
             Host.Build.Obj("AppInfoManager", shared).AddComponent<AppInfoManager>();

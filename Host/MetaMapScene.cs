@@ -41,6 +41,7 @@ namespace Host
             uiController.hudPrefabWithCoins = Host.Build.Prefab(Prefabs.MapHudWithCoins);
             uiController.lifeBankDialogPrefab = Host.Build.Prefab(DialogPrefabs.LifeBankDialog);
             uiController.facebookLoginDialogPrefab = Host.Build.Prefab(MapPrefabs.FacebookLoginDialogPath);
+            uiController.endOfGameDialogPrefab = Host.Build.Prefab(BoostsAndBoss.EndOfGameDialog);
 
             Host.Build.Obj("DeepLinkController").AddComponent<DeepLinkController>();
 
