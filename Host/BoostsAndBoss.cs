@@ -16,6 +16,7 @@ namespace Host
         public const string EggNetPrefab = "Host/EggNet";
         public const string EndOfGameMasterDialog = "Host/EndOfGameMasterDialog";
         public const string EndOfGameDialog = "Host/EndOfGameDialog";
+        public const string BallReturnedSplash = "Host/BallReturnedSplash";
 
         // The HUD's boost buttons, left to right along the bottom of the board; RainbowBall shows in boss battles only.
         private static readonly Boost.BoostType[] HudBoosts =
@@ -32,6 +33,7 @@ namespace Host
             Prefabs.Register(EggNetPrefab, EggNetNetPrefab);
             Prefabs.Register(EndOfGameMasterDialog, EndOfGameMasterDialogPrefab);
             Prefabs.Register(EndOfGameDialog, EndOfGameDialogPrefab);
+            Prefabs.Register(BallReturnedSplash, BallReturnedSplashPrefab);
         }
 
         /// The boosts' inspector data: where each unlocks (and is seeded, on a first attempt there; the amounts are in
@@ -215,6 +217,15 @@ namespace Host
             return go;
         }
 
+        // The floating "ball returned" picture that BallReturnedPrompt shows (through EffectManager.DisplayFeedbackImage)
+        // when a stuck ball is given back: a sprite and its text.
+        private static GameObject BallReturnedSplashPrefab()
+        {
+            GameObject go = Build.Sprite(null, "BallReturnedSplash").gameObject;
+            Build.Text(go, "BallReturnedText");
+            return go;
+        }
+
         // The egg net: a row of lines that eggs rest on, with the counter of the turns it stays (EggNet.numberOfTurns).
         private static GameObject EggNetNetPrefab()
         {
@@ -224,7 +235,9 @@ namespace Host
                 GameObject line = Build.Obj("NetLine" + (i + 1), go, -4.5f + 3f * i, 0f);
                 Build.Obj("p0", line, -1.5f, 0f);
                 Build.Obj("p1", line, 1.5f, 0f);
-                line.AddComponent<LinePhysics>().restitution = 0.3f;
+                // The game keeps eggs on the net itself (EggHatcher hands a dropped egg to EggNet.RescueEgg, which sets it on
+                // the nearest line): the lines mark the net, the balls fall through it to the bucket.
+                line.AddComponent<LinePhysics>().collideableByDefault = false;
             }
             Build.Text(go, "EggNetTurns", "3", 5f, 0.5f);
             return go;

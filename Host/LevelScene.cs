@@ -412,7 +412,7 @@ namespace Host
             registry.coinFlip = coinFlip;
 
             BallReturnedPrompt prompt = Host.Build.Obj("BallReturnedPrompt", levelPrefabs).AddComponent<BallReturnedPrompt>();
-            prompt.splashPrefab = Host.Build.Prefab(LevelPrefabs.GameText);
+            prompt.splashPrefab = Host.Build.Prefab(BoostsAndBoss.BallReturnedSplash);
             prompt.tweenTime = 0.5f;
             registry.ballReturnedPrompt = prompt;
         }

@@ -73,6 +73,10 @@ public class BoostAndBossTests
             Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.PyroBall));
             Assert.Contains("next ball: fire ball", ScreenPrinter.Describe());
             Game.Execute("tap TouchTarget");
+            for (int i = 0; i < 10 && Managers.boardManager.state != BoardManager.State.ReadyToShoot; i++)
+            {
+                Game.Execute("wait 1");
+            }
             Assert.Contains("next ball: fire ball", ScreenPrinter.Describe());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
@@ -130,13 +134,15 @@ public class BoostAndBossTests
                 Assert.Equal(new[] { "EndOfGameMasterDialog" }, DialogNames());
                 Game.Execute("click EndOfGameOkButton");
                 Assert.Contains("Title: \"You Win!\"", ScreenPrinter.DialogLines(Dialog("BossBattleResultDialog")));
+                // The player's score is the level's best, whoever took the last shot.
+                Assert.Equal(Managers.playerScoreManager.runningTotalScore, PersistedDataManager.instance.GetLevelMaxScore("level009"));
                 Game.Execute("click BossBattleResultDialog/ConfirmButton");
                 Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
                 Assert.True(SharedManagers.levelManager.HasCompletedLevel("level009"));
                 Assert.Contains("Title: \"Congratulations!\"", ScreenPrinter.DialogLines(Dialog("EndOfGameDialog")));
                 return;
             }
-            Assert.Equal(new[] { "BossBattleResultDialog" }, DialogNames());
+            Assert.True(DialogNames().SequenceEqual(new[] { "BossBattleResultDialog" }), ScreenPrinter.Describe());
             // A loss: the rematch offer, unpaid; then a rematch that the test pays for: three more rainbow balls and
             // the level again.
             Assert.Contains("Title: \"Evil Bjorn Wins!\"", ScreenPrinter.DialogLines(Dialog("BossBattleResultDialog")));

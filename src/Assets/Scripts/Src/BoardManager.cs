@@ -893,7 +893,7 @@ public class BoardManager : PeggleSerializableManager, ABTestable
 	{
 		PersistedDataManager pdm = PersistedDataManager.instance;
 
-		int levelScore = Managers.scoreManager.runningTotalScore;
+		int levelScore = Managers.playerScoreManager.runningTotalScore;
 		int levelStars = Math.Min(3, Managers.objectRegistry.starMeter.activeThresholds);
 
 		if (Managers.bossBattleManager.isBossBattleActive)
