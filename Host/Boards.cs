@@ -18,6 +18,8 @@ namespace Host
         public int maxRandomSeed = 100;
         public int[] starThresholds = { 100000, 200000, 300000 };
         public MasterPowersManager.MasterPowerID master = MasterPowersManager.MasterPowerID.BJORN;
+        public bool bossBattle;
+        public string seriesID;
         public readonly List<PegSpot> pegs = new List<PegSpot>();
     }
 
@@ -41,6 +43,7 @@ namespace Host
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
             BoardPieces.DropTheGem(),
             BoardPieces.ClearTheBoard(),
+            Boss(Grid("level009", "Level009", 10, 8, 1, 11, -6f, 3f)),
         };
 
         // level000: a close row of pegs (too close for the ball to pass between them) with three orange pegs, and a
@@ -102,6 +105,14 @@ namespace Host
         private static void Add(Board board, float x, float y, Peg.AllowedState orange, Peg.AllowedState green)
         {
             board.pegs.Add(new PegSpot { x = x, y = y, orange = orange, green = green });
+        }
+
+        // level009: a boss battle (the player's master against EVIL_BJORN, turn about), a series of one level.
+        private static Board Boss(Board board)
+        {
+            board.bossBattle = true;
+            board.seriesID = "boss1";
+            return board;
         }
 
         public static Board Find(string sceneName)

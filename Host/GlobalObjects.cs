@@ -32,7 +32,7 @@ namespace Host
             levelManager.loadingSpinnerPrefab = Host.Build.Prefab(Prefabs.LoadingSpinner);
             levelManager.levelNames = Scenes.LevelInfos();
             levelManager.crewGateLevels = MapExtras.CrewGateLevels();
-            levelManager.endOfGameDialogList = new List<MasterDialogData>();
+            levelManager.endOfGameDialogList = BoostsAndBoss.EndOfGameDialogs();
 
             Host.Build.Obj("ABTestManager", shared).AddComponent<ABTestManager>();
             // The "update required" alert's string keys (en.xml).
@@ -100,6 +100,7 @@ namespace Host
                 boost.iconSpriteName = boost.boostType.ToString();
                 boost.largeIconSpriteName = boost.boostType.ToString();
             }
+            BoostsAndBoss.SetUpBoosts(boostManager);
         }
 
         // MessageManager and MessageLimitManager look each other up on the same object.

@@ -48,6 +48,7 @@ namespace Host
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
             AddBoardManager(managersObject, board);
+            BoostsAndBoss.BuildLevel(managersObject, levelPrefabs, registry, board);
         }
 
         private static void AddBoardManager(GameObject go, Board board)
@@ -416,7 +417,7 @@ namespace Host
             registry.coinFlip = coinFlip;
 
             BallReturnedPrompt prompt = Host.Build.Obj("BallReturnedPrompt", levelPrefabs).AddComponent<BallReturnedPrompt>();
-            prompt.splashPrefab = Host.Build.Prefab(LevelPrefabs.GameText);
+            prompt.splashPrefab = Host.Build.Prefab(BoostsAndBoss.BallReturnedSplash);
             prompt.tweenTime = 0.5f;
             registry.ballReturnedPrompt = prompt;
         }

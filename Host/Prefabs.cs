@@ -35,6 +35,7 @@ namespace Host
             MapExtras.RegisterAll();
             Tutorials.RegisterAll();
             Services.RegisterPrefabs();
+            BoostsAndBoss.RegisterAll();
         }
 
         public static void Register(string path, Func<GameObject> build)

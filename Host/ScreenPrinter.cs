@@ -197,6 +197,7 @@ namespace Host
                 }
                 // The multiplier, the fever meter, the objective's count, the zoom and the board's other pieces.
                 BoardPieces.AppendScreen(sb);
+                BoostsAndBoss.AppendScreen(sb);
             }
             PersistedDataManager pdm = PersistedDataManager.instance;
             sb.Append("  player: lives ").Append(pdm.GetLifeCount())
