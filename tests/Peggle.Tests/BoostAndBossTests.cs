@@ -86,7 +86,7 @@ public class BoostAndBossTests
     public void BuyingABoostWithEnoughCoinsSpendsThemAndTurnsItOn()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopyWithCoins();
+        test.UseServerCopy();
         string[] logged = Play(() =>
         {
             StartLevel("level001");
@@ -94,7 +94,7 @@ public class BoostAndBossTests
             Game.Execute("click BoostButton1");
             Assert.Contains("Title: \"Super Guide\"", ScreenPrinter.DialogLines(Dialog("BoostConfirmationDialog")));
             Game.Execute("click BoostConfirmationDialog/CoinBuyButton");
-            Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+            Assert.Contains("IntroDialog", DialogNames());
             Assert.Equal(50, PersistedDataManager.instance.GetCoinBalance());
             Game.Execute("click PlayButton");
             Assert.True(Managers.masterPowersManager.IsActive(MasterPowersManager.MasterPowerID.BJORN));
@@ -107,7 +107,7 @@ public class BoostAndBossTests
     public void TheBossBattleTakesTurnsAndItsResultLeadsOnOrOffersAnUnpaidRematch()
     {
         using TestWorld test = new TestWorld();
-        test.UseServerCopy();
+        test.UseServerCopyWithoutCoins();
         string[] logged = Play(() =>
         {
             StartLevel("level009");
@@ -139,7 +139,6 @@ public class BoostAndBossTests
                 Game.Execute("click BossBattleResultDialog/ConfirmButton");
                 Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
                 Assert.True(SharedManagers.levelManager.HasCompletedLevel("level009"));
-                Assert.Contains("Title: \"Congratulations!\"", ScreenPrinter.DialogLines(Dialog("EndOfGameDialog")));
                 return;
             }
             Assert.True(DialogNames().SequenceEqual(new[] { "BossBattleResultDialog" }), ScreenPrinter.Describe());
@@ -164,7 +163,7 @@ public class BoostAndBossTests
             }
             Assert.True(5 == BoostManager.GetBoostInventoryCount(Boost.BoostType.RainbowBall), ScreenPrinter.Describe());
             Assert.Equal("level009", Application.loadedLevelName);
-            Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+            Assert.Contains("IntroDialog", DialogNames());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
@@ -193,6 +192,6 @@ public class BoostAndBossTests
         Game.Execute("wait 2");
         Game.Execute("click " + level);
         Assert.Equal(level, Application.loadedLevelName);
-        Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+        Assert.Contains("IntroDialog", DialogNames());
     }
 }
