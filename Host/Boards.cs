@@ -16,6 +16,7 @@ namespace Host
         public int purplePegs = 1;
         public int[] starThresholds = { 100000, 200000, 300000 };
         public MasterPowersManager.MasterPowerID master = MasterPowersManager.MasterPowerID.BJORN;
+        public bool switchMaster;
         public readonly List<PegSpot> pegs = new List<PegSpot>();
     }
 
@@ -27,6 +28,7 @@ namespace Host
         public Peg.AllowedState orange;
         public Peg.AllowedState green;
         public bool brick;
+        public bool bonus;
     }
 
     public static class Boards

@@ -40,6 +40,7 @@ namespace Host
             BuildFever(levelPrefabs, registry);
             BuildBoard(levelObjects, registry, board);
             BuildTouchTarget(registry);
+            MasterPrefabs.Fill(managersObject.GetComponent<MasterPowersManager>(), levelPrefabs, registry, board);
 
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.

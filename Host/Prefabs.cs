@@ -32,6 +32,7 @@ namespace Host
             MapPrefabs.RegisterAll();
             LevelPrefabs.RegisterAll();
             DialogPrefabs.RegisterAll();
+            MasterPrefabs.RegisterAll();
         }
 
         public static void Register(string path, Func<GameObject> build)

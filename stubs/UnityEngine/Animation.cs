@@ -20,6 +20,13 @@ namespace UnityEngine
             }
         }
 
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            AnimationState old = this[newName];
+            if (old != null) _states.Remove(old);
+            _states.Add(new AnimationState(newName, clip));
+        }
+
         public bool Play(string animation, PlayMode mode)
         {
             AnimationState state = this[animation];

@@ -8,6 +8,13 @@ namespace UnityEngine
 
         private AnimationState() { }
 
+        internal AnimationState(string name, AnimationClip clip)
+        {
+            this.name = name;
+            this.clip = clip;
+            speed = 1f;
+        }
+
         public string name { get; private set; }
         public AnimationClip clip { get; private set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
