@@ -37,7 +37,7 @@ namespace Host
         {
             Tutorial(),
             Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
-            Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f),
+            BonusPegAndSwitchMaster(Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f), 58),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
         };
 
@@ -98,6 +98,19 @@ namespace Host
         private static void Add(Board board, float x, float y, Peg.AllowedState orange, Peg.AllowedState green)
         {
             board.pegs.Add(new PegSpot { x = x, y = y, orange = orange, green = green });
+        }
+
+        // level002: a bonus peg in the middle of the top row (a hit on it brings a minigame after the fever) and the
+        // SwitchMaster button beside the cannon.
+        private static Board BonusPegAndSwitchMaster(Board board, int bonus)
+        {
+            PegSpot spot = board.pegs[bonus];
+            spot.orange = Peg.AllowedState.Disallowed;
+            spot.green = Peg.AllowedState.Disallowed;
+            spot.bonus = true;
+            board.pegs[bonus] = spot;
+            board.switchMaster = true;
+            return board;
         }
 
         public static Board Find(string sceneName)

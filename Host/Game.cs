@@ -118,9 +118,17 @@ namespace Host
             long lines = _out != null ? _out.Lines : 0;
             float quiet = 0f;
             const float chunk = 0.25f;
+            int balls = BallsInPlay();
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
+                // The player's turn while a minigame waits for taps; a look when a shot splits into more balls.
+                int nowBalls = BallsInPlay();
+                if (Minigames.WaitingForTaps() || (balls > 0 && nowBalls > balls))
+                {
+                    break;
+                }
+                balls = nowBalls;
                 string now = ScreenPrinter.Signature();
                 long nowLines = _out != null ? _out.Lines : 0;
                 if (now == signature && nowLines == lines)
@@ -134,6 +142,12 @@ namespace Host
                     lines = nowLines;
                 }
             }
+        }
+
+        private static int BallsInPlay()
+        {
+            bool inLevel = SharedManagers.GetSelf() != null && Managers.InstanceInitialized() && Managers.boardManager != null;
+            return inLevel && Managers.boardManager.state == BoardManager.State.ShotInProgress ? Managers.boardManager.GetBallList().FindAll(b => b != null).Count : 0;
         }
 
         /// Sends the quit message to the game's scripts, as the player does when the program ends.

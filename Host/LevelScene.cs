@@ -41,6 +41,7 @@ namespace Host
             BuildBoard(levelObjects, registry, board);
             BuildTouchTarget(registry);
             MasterPrefabs.Fill(managersObject.GetComponent<MasterPowersManager>(), levelPrefabs, registry, board);
+            Minigames.Fill(managersObject.GetComponent<MinigameManager>(), levelPrefabs);
 
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
@@ -614,6 +615,7 @@ namespace Host
             peg.greenStatus = spot.green;
             peg.purpleStatus = Peg.AllowedState.Allowed;
             peg.restitution = 0.7f;
+            if (spot.bonus) Minigames.MakeBonusPeg(peg);
             return go;
         }
 

@@ -81,6 +81,7 @@ namespace Host
             bucket.bucketPhoenixPrefab = Build.Prefab(BucketPhoenix);
 
             SonicScream scream = masters.GetComponent<SonicScream>();
+            scream.useCustomGuide = true;
             scream.screamPrefab = Build.Prefab(Scream);
             scream.screenCrackPrefab = Build.Prefab(ScreenCrack);
 
@@ -235,6 +236,7 @@ namespace Host
             guide.guideDistanceToEndColor = 10f;
             Shooter shooter = go.AddComponent<Shooter>();
             shooter.canCatchBall = true;
+            shooter.spawnBallAtStart = false;
             shooter.rotationPoint = rotation;
             shooter.firePoint = fire;
             shooter.ballPrefab = Build.Prefab(LevelPrefabs.Ball);

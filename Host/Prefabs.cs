@@ -33,6 +33,7 @@ namespace Host
             LevelPrefabs.RegisterAll();
             DialogPrefabs.RegisterAll();
             MasterPrefabs.RegisterAll();
+            Minigames.RegisterAll();
         }
 
         public static void Register(string path, Func<GameObject> build)

@@ -69,8 +69,10 @@ namespace Host
                         sb.Append(Mathf.RoundToInt(p.x * 10f)).Append(',').Append(Mathf.RoundToInt(p.y * 10f)).Append('|');
                     }
                 }
-                // So is a finished shot with no dialog up (the pegs crumbling, the fever and its score tally).
-                if (Managers.boardManager.state == BoardManager.State.ShotComplete && Dialogs().Length == 0)
+                // So is a shot or a finished shot with no dialog up (the pegs crumbling, the fever and its score tally, the
+                // level's end shown after a delay).
+                BoardManager.State state = Managers.boardManager.state;
+                if (state >= BoardManager.State.ShotInProgress && Dialogs().Length == 0)
                 {
                     sb.Append(Time.frameCount).Append('|');
                 }
@@ -163,6 +165,19 @@ namespace Host
                     sb.Append(", master ").Append(master.masterName).Append(master.IsActive() ? " (power on, " + master.GetNumberOfTurnsLeftActive() + " turns)" : "");
                 }
                 sb.AppendLine();
+                // The balls in play (more than one when Jimmy's multiball has split the shot).
+                List<Ball> balls = board.GetBallList().FindAll(ball => ball != null);
+                if (board.state == BoardManager.State.ShotInProgress && balls.Count > 0)
+                {
+                    sb.Append("  balls in play ").Append(balls.Count).Append(':');
+                    foreach (Ball ball in balls)
+                    {
+                        Vector3 p = Camera.main.WorldToScreenPoint(ball.transform.position);
+                        sb.Append(' ').Append(Mathf.RoundToInt(p.x)).Append(' ').Append(Mathf.RoundToInt(p.y)).Append(';');
+                    }
+                    sb.AppendLine();
+                }
+                Minigames.Describe(sb);
                 // The floating texts ("Free Ball!", "Last Ball", style shots) on screen now.
                 var texts = new List<string>();
                 foreach (GameTextController text in Managers.boardManager.GetComponentsInChildren<GameTextController>())

@@ -66,6 +66,7 @@ namespace UnityEngine
                 Time._inFixedStep = true;
                 RunStarts();
                 CallAll("FixedUpdate");
+                Rigidbody.FixedStep(Time.fixedDeltaTime);
                 ResumeCoroutines(typeof(WaitForFixedUpdate));
                 Time._inFixedStep = false;
             }

@@ -105,7 +105,7 @@ public class LevelFeatureTests
 
     // Boots a new player, wins level000 (aiming at each orange peg left) and opens level001 from the map: its intro
     // dialog shows.
-    static void StartLevel001()
+    internal static void StartLevel001()
     {
         Game.Boot();
         Game.Execute("click AcceptButton");
@@ -119,7 +119,7 @@ public class LevelFeatureTests
 
     // Fires at the orange pegs until the level is won; when the balls run out, a purchase that the test makes succeed
     // brings more.
-    static void PlayToTheEnd(BoardManager board)
+    internal static void PlayToTheEnd(BoardManager board)
     {
         for (int turns = 0; board.state != BoardManager.State.LevelFinished && turns < 40; turns++)
         {
