@@ -37,7 +37,7 @@ namespace Host
         {
             Tutorial(),
             Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
-            BonusPegAndSwitchMaster(Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f), 58),
+            BonusPegAndSwitchMaster(Force(Grid("level002", "Level002", 15, 10, 2, 9, -6.5f, 3f), new[] { 54, 55, 56, 60, 61, 62, 46, 48, 50, 52 }, 57), 58),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
         };
 
@@ -100,8 +100,9 @@ namespace Host
             board.pegs.Add(new PegSpot { x = x, y = y, orange = orange, green = green });
         }
 
-        // level002: a bonus peg in the middle of the top row (a hit on it brings a minigame after the fever) and the
-        // SwitchMaster button beside the cannon.
+        // level002: its orange pegs and a green one forced in the two top rows (as level001's), a bonus peg in the middle
+        // of the top row (a hit on it brings a minigame after the fever; the board has five more balls for the shots it
+        // takes) and the SwitchMaster button beside the cannon.
         private static Board BonusPegAndSwitchMaster(Board board, int bonus)
         {
             PegSpot spot = board.pegs[bonus];

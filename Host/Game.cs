@@ -147,7 +147,12 @@ namespace Host
         private static int BallsInPlay()
         {
             bool inLevel = SharedManagers.GetSelf() != null && Managers.InstanceInitialized() && Managers.boardManager != null;
-            return inLevel && Managers.boardManager.state == BoardManager.State.ShotInProgress ? Managers.boardManager.GetBallList().FindAll(b => b != null).Count : 0;
+            if (!inLevel || Managers.boardManager.state != BoardManager.State.ShotInProgress || Managers.feverManager.IsFeverModeActive())
+            {
+                return 0;
+            }
+            GameObject next = Managers.objectRegistry.primaryShooter.nextBall;
+            return Managers.boardManager.GetBallList().FindAll(b => b != null && b.gameObject != next).Count;
         }
 
         /// Sends the quit message to the game's scripts, as the player does when the program ends.

@@ -280,7 +280,8 @@ namespace Host
             go.tag = "shooter";
             GameObject rotation = Host.Build.Obj("RotationPoint", go);
             GameObject fire = Host.Build.Obj("FirePoint", rotation, 0f, -1.2f);
-            GameObject character = Host.Build.Obj("CharacterRoot", go);
+            // The character stands just above the cannon (off the origin: the dialogs that borrow it put it back only then).
+            GameObject character = Host.Build.Obj("CharacterRoot", go, 0f, 0.5f);
             tk2dSprite backing = Host.Build.Sprite(go, "Backing");
 
             go.AddComponent<LineRenderer>();
@@ -413,7 +414,7 @@ namespace Host
             registry.coinFlip = coinFlip;
 
             BallReturnedPrompt prompt = Host.Build.Obj("BallReturnedPrompt", levelPrefabs).AddComponent<BallReturnedPrompt>();
-            prompt.splashPrefab = Host.Build.Prefab(LevelPrefabs.GameText);
+            prompt.splashPrefab = Host.Build.Prefab(MasterPrefabs.BallReturnedSplash);
             prompt.tweenTime = 0.5f;
             registry.ballReturnedPrompt = prompt;
         }

@@ -22,6 +22,7 @@ namespace Host
         public const string ScreenCrack = "Host/ScreenCrack";
         public const string SpawnedShooter = "Host/SpawnedShooter";
         public const string Character = "Host/MasterCharacter";
+        public const string BallReturnedSplash = "Host/BallReturnedSplash";
 
         public static void RegisterAll()
         {
@@ -36,6 +37,8 @@ namespace Host
             Prefabs.Register(ScreenCrack, ScreenCrackPrefab);
             Prefabs.Register(SpawnedShooter, SpawnedShooterPrefab);
             Prefabs.Register(Character, CharacterPrefab);
+            // The "ball returned" splash (when a multiball's or spawned shooter's ball comes back): a plain text.
+            Prefabs.Register(BallReturnedSplash, () => Build.Text(null, "BallReturnedSplash", "", 0f, 0f, -1f).gameObject);
         }
 
         /// The masters' data and prefab fields, the in-shot touch target, the spawned shooters' root and, when the board

@@ -166,7 +166,7 @@ namespace Host
                 }
                 sb.AppendLine();
                 // The balls in play (more than one when Jimmy's multiball has split the shot).
-                List<Ball> balls = board.GetBallList().FindAll(ball => ball != null);
+                List<Ball> balls = board.GetBallList().FindAll(ball => ball != null && ball.gameObject != registry.primaryShooter.nextBall);
                 if (board.state == BoardManager.State.ShotInProgress && balls.Count > 0)
                 {
                     sb.Append("  balls in play ").Append(balls.Count).Append(':');

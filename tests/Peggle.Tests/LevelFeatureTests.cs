@@ -119,9 +119,9 @@ public class LevelFeatureTests
 
     // Fires at the orange pegs until the level is won; when the balls run out, a purchase that the test makes succeed
     // brings more.
-    internal static void PlayToTheEnd(BoardManager board)
+    internal static void PlayToTheEnd(BoardManager board, Func<bool> stop = null)
     {
-        for (int turns = 0; board.state != BoardManager.State.LevelFinished && turns < 40; turns++)
+        for (int turns = 0; board.state != BoardManager.State.LevelFinished && !(stop != null && stop()) && turns < 80; turns++)
         {
             if (DialogNames().Contains("PointOfLossDialog"))
             {
@@ -146,26 +146,37 @@ public class LevelFeatureTests
                 Game.Execute("wait 5");
             }
         }
-        Assert.True(board.state == BoardManager.State.LevelFinished, ScreenPrinter.Describe());
+        Assert.True(board.state == BoardManager.State.LevelFinished || (stop != null && stop()), ScreenPrinter.Describe());
     }
 
     // Aims at the orange pegs left, nearest the cannon first, and fires at the first one that the guide shows the ball
     // will hit.
+    static readonly System.Random Aside = new System.Random();
+
     static void FireAtAnOrangePeg()
     {
         GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
-        foreach (Peg target in Managers.pegManager.redPegsAndBricks.Where(peg => peg != null && !peg.IsTouched())
-            .OrderByDescending(peg => peg.transform.position.y).ToArray())
+        // A peg hidden behind others may show through a gap a little to its side.
+        foreach (float offset in new[] { 0f, -20f, 20f })
         {
-            Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
-            string aim = FormattableString.Invariant($"drag GuideHit {point.x:0} {point.y:0}");
-            Game.Execute(aim);
-            Game.Execute(aim);
-            if (Vector2.Distance(guideHit.transform.position, target.transform.position) < 0.6f)
+            foreach (Peg target in Managers.pegManager.redPegsAndBricks.Where(peg => peg != null && !peg.IsTouched())
+                .OrderByDescending(peg => peg.transform.position.y).ToArray())
             {
-                break;
+                Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
+                string aim = FormattableString.Invariant($"drag GuideHit {point.x + offset:0} {point.y:0}");
+                Game.Execute(aim);
+                Game.Execute(aim);
+                if (Vector2.Distance(guideHit.transform.position, target.transform.position) < 0.6f)
+                {
+                    Game.Execute("tap TouchTarget");
+                    return;
+                }
             }
         }
+        // None shows: fire a little above and to a side of the first, to clear a peg in front of it.
+        Peg first = Managers.pegManager.redPegsAndBricks.Where(peg => peg != null && !peg.IsTouched()).OrderByDescending(peg => peg.transform.position.y).First();
+        Vector3 at = Camera.main.WorldToScreenPoint(first.transform.position);
+        Game.Execute(FormattableString.Invariant($"drag GuideHit {at.x + Aside.Next(-60, 61):0} {at.y + 72:0}"));
         Game.Execute("tap TouchTarget");
     }
 }

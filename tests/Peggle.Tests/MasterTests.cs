@@ -1,0 +1,129 @@
+// The masters and the bonus minigames, played through the Host from a new player's start: a beaten level's intro dialog
+// offers each unlocked master, whose power a green peg hit starts and whose shots end normally; level002's SwitchMaster
+// button; a bonus peg hit brings a minigame after the fever, played by taps, its points in the post-level score.
+using System;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+using static HostSession;
+
+public class MasterTests
+{
+    [Fact]
+    public void ABeatenLevelOffersEachUnlockedMasterWhosePowerAGreenPegStartsAndWhoseShotsEnd()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BeatLevel001();
+            string[] masters = { "Bjorn", "Blue", "Jimmy", "Bucket", "Slime", "Shooters", "Scream", "Growing" };
+            for (int i = 0; i < masters.Length; i++)
+            {
+                Game.Execute("click level001");
+                for (int k = 0; k < i; k++) Game.Execute("click NextMasterButton");
+                Game.Execute("click PlayButton");
+                MasterPower master = Managers.masterPowersManager.currentMasterPower;
+                Assert.Equal(masters[i], master.masterName);
+                // The forced green peg in the middle of the top row.
+                Game.Execute("drag GuideHit 310 641");
+                Game.Execute("drag GuideHit 310 641");
+                Game.Execute("tap TouchTarget");
+                if (master is Multiball)
+                {
+                    // The shot split at the green peg: the screen shows the extra balls.
+                    Assert.Contains("balls in play 3", ScreenPrinter.Describe());
+                    Game.Execute("wait 10");
+                }
+                else
+                {
+                    Assert.True(master.IsActive(), masters[i]);
+                }
+                Game.Execute("drag GuideHit 250 500");
+                Game.Execute("tap TouchTarget");
+                // (a shot that splits again hands control back while its balls are in play)
+                for (int w = 0; w < 4 && (Managers.boardManager.state == BoardManager.State.ShotInProgress || Managers.boardManager.state == BoardManager.State.ShotComplete); w++) Game.Execute("wait 5");
+                BoardManager.State state = Managers.boardManager.state;
+                Assert.True(state == BoardManager.State.ReadyToShoot || state == BoardManager.State.ReadyToShootFromSecondaryCannon || state == BoardManager.State.LevelFinished, masters[i] + ": " + state);
+                if (state == BoardManager.State.LevelFinished)
+                {
+                    Game.Execute("click PostLevelDialog/CloseButton");
+                }
+                else
+                {
+                    Game.Execute("click SettingsButton");
+                    Game.Execute("click HomeButton");
+                    Game.Execute("click QuitButton");
+                }
+                Assert.Equal(Scenes.MetaMap, Application.loadedLevelName);
+            }
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Theory]
+    [InlineData("BubbleOrgan")]
+    [InlineData("BlueberryGame")]
+    public void ABonusPegHitBringsAMinigameWhoseTapsAddToThePostLevelScore(string minigame)
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            BeatLevel001();
+            Game.Execute("click level002");
+            Game.Execute("click PlayButton");
+            // The manager picks one of its minigames at random: the test keeps the one it plays.
+            MinigameManager minigames = Managers.minigameManager;
+            minigames.minigamePrefabs = minigames.minigamePrefabs.Where(prefab => prefab.name == minigame).ToArray();
+            // The SwitchMaster button beside the cannon: a tap switches to the next master, and back to Bjorn.
+            Game.Execute("tap SwitchMaster");
+            Assert.Equal("Evil Bjorn", Managers.masterPowersManager.currentMasterPower.masterName);
+            for (int i = 0; i < 9; i++) Game.Execute("tap SwitchMaster");
+            Assert.Equal("Bjorn", Managers.masterPowersManager.currentMasterPower.masterName);
+
+            Vector3 bonus = Camera.main.WorldToScreenPoint(GameObject.Find("Peg59").transform.position);
+            string aim = FormattableString.Invariant($"drag GuideHit {bonus.x:0} {bonus.y:0}");
+            Game.Execute(aim);
+            Game.Execute(aim);
+            Game.Execute("tap TouchTarget");
+            Assert.True(Managers.minigameManager.shouldActivateMinigame);
+            LevelFeatureTests.PlayToTheEnd(Managers.boardManager, Minigames.WaitingForTaps);
+            Assert.True(Minigames.WaitingForTaps());
+            Assert.Contains("minigame: \"Tap tap tap for bonus points!\"", ScreenPrinter.Describe());
+            int before = Managers.playerScoreManager.runningTotalScore;
+            if (minigame == "BubbleOrgan")
+            {
+                Game.Execute("click Key1");
+                Game.Execute("click Key3");
+            }
+            else
+            {
+                for (int i = 0; i < 40 && Managers.scoreManager.minigamePoints < 2000; i++)
+                {
+                    GameObject berry = GameObject.Find("Blueberry(Clone)");
+                    if (berry != null && berry.GetComponent<tk2dUIItem>().enabled) Game.Execute("click Blueberry(Clone)");
+                    else Game.Execute("wait 0.25");
+                }
+            }
+            Assert.True(Managers.scoreManager.minigamePoints >= 2000);
+            int points = Managers.scoreManager.minigamePoints;
+            // The minigame's points are in the score that the post-level dialog shows.
+            Game.Execute("wait 15");
+            Assert.Equal(new[] { "PostLevelDialog" }, DialogNames());
+            Assert.True(Managers.playerScoreManager.runningTotalScore >= before + points);
+            Assert.Contains("Your Score: " + ScoreUIController.FormatScoreString(Managers.playerScoreManager.runningTotalScore), ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // A new player beats level000 and level001, and is back on the map.
+    static void BeatLevel001()
+    {
+        LevelFeatureTests.StartLevel001();
+        Game.Execute("click PlayButton");
+        LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
+        Game.Execute("click PostLevelDialog/CloseButton");
+    }
+}
