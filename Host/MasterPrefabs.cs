@@ -245,6 +245,11 @@ namespace Host
             shooter.ballPrefab = Build.Prefab(LevelPrefabs.Ball);
             shooter.ballVelocity = 20f;
             shooter.cannonAnimator = Build.Sprite(rotation, "Cannon").gameObject.AddComponent<tk2dSpriteAnimator>();
+            // Its clips: the shot (the default clip, first), and the rise and fall on the tentacle.
+            foreach (string clip in new[] { "default", global::SpawnedShooterRoot.INTRO_ANIMATION_NAME, global::SpawnedShooterRoot.OUTRO_ANIMATION_NAME })
+            {
+                shooter.cannonAnimator.GetClipByName(clip);
+            }
             shooter.guideHitObject = Build.Sprite(go, "SpawnedGuideHit").gameObject;
             shooter.guideHitSlimeFX = Build.Inactive(Build.Obj("GuideHitSlimeFX", go));
             shooter.balls = new GameObject[0];

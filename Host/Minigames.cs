@@ -1,6 +1,7 @@
 // The bonus minigames that follow a fever when a bonus peg was hit: the level's minigame prompt (the master's words), the
 // two minigame prefabs (the bubble organ: keys that blow bubbles; the blueberry game: berries thrown up from the bonus
 // buckets, squished by a tap), the bonus peg of a board, and what the screen shows of a minigame.
+using System.Collections.Generic;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -51,6 +52,15 @@ namespace Host
         {
             if (!WaitingForTaps())
             {
+                // A bonus peg still to hit (a hit on it brings a minigame after the fever).
+                foreach (Peg peg in Managers.pegManager != null ? Managers.pegManager.allPegsAndBricks : new List<Peg>())
+                {
+                    if (peg != null && peg.IsBonusPeg && !peg.IsTouched())
+                    {
+                        Vector3 at = Camera.main.WorldToScreenPoint(peg.transform.position);
+                        sb.Append("  bonus peg ").Append(peg.name).Append(" at ").Append(Mathf.RoundToInt(at.x)).Append(' ').Append(Mathf.RoundToInt(at.y)).AppendLine();
+                    }
+                }
                 return;
             }
             sb.Append("  minigame: \"").Append(Managers.minigameManager.minigamePrompt.minigameText.text)

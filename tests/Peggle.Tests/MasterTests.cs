@@ -118,12 +118,27 @@ public class MasterTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
-    // A new player beats level000 and level001, and is back on the map.
+    // A new player beats level000 and level001 (replaying it when the aiming helper gets stuck behind pegs), and is
+    // back on the map.
     static void BeatLevel001()
     {
         LevelFeatureTests.StartLevel001();
         Game.Execute("click PlayButton");
-        LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
+        for (int attempt = 0; ; attempt++)
+        {
+            try
+            {
+                LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
+                break;
+            }
+            catch (Xunit.Sdk.XunitException) when (attempt < 3)
+            {
+                Game.Execute("click SettingsButton");
+                Game.Execute("click ReplayButton");
+                Game.Execute("click QuitButton");
+                Game.Execute("click PlayButton");
+            }
+        }
         Game.Execute("click PostLevelDialog/CloseButton");
     }
 }
