@@ -223,7 +223,7 @@ namespace Host
         {
             GameObject go = Build.Obj("SpawnedShooter");
             // How near a ball must come for the cannon to catch it.
-            Build.Sphere(go, 1f);
+            Build.Sphere(go, 0.5f);
             GameObject rotation = Build.Obj("RotationPoint", go);
             GameObject fire = Build.Obj("FirePoint", rotation, 0f, -1.2f);
             go.AddComponent<LineRenderer>();
@@ -258,7 +258,8 @@ namespace Host
             return go;
         }
 
-        // The spawned shooters' root: two containers low on the side walls, each with its preview and its tentacle.
+        // The spawned shooters' root: two containers low on the side walls, facing the board, each with its preview and its
+        // tentacle.
         private static SpawnedShooterRoot SpawnedShooterRoot(GameObject levelPrefabs)
         {
             GameObject go = Build.Obj("SpawnedShooterRoot", levelPrefabs);
@@ -270,7 +271,7 @@ namespace Host
             {
                 float x = i == 0 ? -5.2f : 5.2f;
                 GameObject container = Build.Obj("ShooterContainer" + (i + 1), go, x, -6f, -0.5f);
-                container.transform.localRotation = Quaternion.Euler(0f, 0f, i == 0 ? -90f : 90f);
+                container.transform.localRotation = Quaternion.Euler(0f, 0f, i == 0 ? 90f : -90f);
                 root.shooterContainers[i] = container;
                 root.shooterPreviewImages[i] = Build.Sprite(container, "ShooterPreview" + (i + 1)).gameObject;
                 GameObject tentacle = Build.Sprite(container, "Tentacle" + (i + 1)).gameObject;

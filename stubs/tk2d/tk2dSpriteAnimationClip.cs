@@ -1,4 +1,5 @@
 // Stand-in for 2D Toolkit's tk2dSpriteAnimationClip: a named run of frames played at fps, looping or once.
+[System.Serializable]
 public class tk2dSpriteAnimationClip
 {
     public enum WrapMode { Loop, Once }
