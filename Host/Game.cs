@@ -119,12 +119,15 @@ namespace Host
             float quiet = 0f;
             const float chunk = 0.25f;
             int balls = BallsInPlay();
+            float minigame = 0f;
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
-                // The player's turn while a minigame waits for taps; a look when a shot splits into more balls.
+                // The player's turn while a minigame waits for taps (once it has come in); a look when a shot splits into
+                // more balls.
                 int nowBalls = BallsInPlay();
-                if (Minigames.WaitingForTaps() || (balls > 0 && nowBalls > balls))
+                minigame = Minigames.WaitingForTaps() ? minigame + chunk : 0f;
+                if (minigame >= 1f || (balls > 0 && nowBalls > balls))
                 {
                     break;
                 }

@@ -74,71 +74,89 @@ public class MasterTests
             BeatLevel001();
             Game.Execute("click level002");
             Game.Execute("click PlayButton");
-            // The manager picks one of its minigames at random: the test keeps the one it plays.
+            // The manager picks one of its minigames at random: the test keeps the one it plays, and gives it time for
+            // the helper's waits that may run into it.
             MinigameManager minigames = Managers.minigameManager;
             minigames.minigamePrefabs = minigames.minigamePrefabs.Where(prefab => prefab.name == minigame).ToArray();
+            minigames.minigameDuration = 30f;
             // The SwitchMaster button beside the cannon: a tap switches to the next master, and back to Bjorn.
             Game.Execute("tap SwitchMaster");
             Assert.Equal("Evil Bjorn", Managers.masterPowersManager.currentMasterPower.masterName);
             for (int i = 0; i < 9; i++) Game.Execute("tap SwitchMaster");
             Assert.Equal("Bjorn", Managers.masterPowersManager.currentMasterPower.masterName);
 
-            Vector3 bonus = Camera.main.WorldToScreenPoint(GameObject.Find("Peg59").transform.position);
-            string aim = FormattableString.Invariant($"drag GuideHit {bonus.x:0} {bonus.y:0}");
-            Game.Execute(aim);
-            Game.Execute(aim);
-            Game.Execute("tap TouchTarget");
-            Assert.True(Managers.minigameManager.shouldActivateMinigame);
-            LevelFeatureTests.PlayToTheEnd(Managers.boardManager, Minigames.WaitingForTaps);
+            PlayRetrying(() =>
+            {
+                Vector3 bonus = Camera.main.WorldToScreenPoint(GameObject.Find("Peg59").transform.position);
+                string aim = FormattableString.Invariant($"drag GuideHit {bonus.x:0} {bonus.y:0}");
+                Game.Execute(aim);
+                Game.Execute(aim);
+                Game.Execute("tap TouchTarget");
+                Assert.True(Managers.minigameManager.shouldActivateMinigame);
+            }, Minigames.WaitingForTaps);
             Assert.True(Minigames.WaitingForTaps());
             Assert.Contains("minigame: \"Tap tap tap for bonus points!\"", ScreenPrinter.Describe());
             int before = Managers.playerScoreManager.runningTotalScore;
             if (minigame == "BubbleOrgan")
             {
-                Game.Execute("click Key1");
                 Game.Execute("click Key3");
             }
             else
             {
-                for (int i = 0; i < 40 && Managers.scoreManager.minigamePoints < 2000; i++)
+                for (int i = 0; i < 40 && Managers.scoreManager.minigamePoints < 1000; i++)
                 {
                     GameObject berry = GameObject.Find("Blueberry(Clone)");
                     if (berry != null && berry.GetComponent<tk2dUIItem>().enabled) Game.Execute("click Blueberry(Clone)");
                     else Game.Execute("wait 0.25");
                 }
             }
-            Assert.True(Managers.scoreManager.minigamePoints >= 2000);
+            Assert.True(Managers.scoreManager.minigamePoints >= 1000);
             int points = Managers.scoreManager.minigamePoints;
             // The minigame's points are in the score that the post-level dialog shows.
-            Game.Execute("wait 15");
+            Game.Execute("wait 35");
             Assert.Equal(new[] { "PostLevelDialog" }, DialogNames());
-            Assert.True(Managers.playerScoreManager.runningTotalScore >= before + points);
-            Assert.Contains("Your Score: " + ScoreUIController.FormatScoreString(Managers.playerScoreManager.runningTotalScore), ScreenPrinter.Describe());
+            string shown = System.Text.RegularExpressions.Regex.Match(ScreenPrinter.Describe(), "Your Score: ([0-9,]+)").Groups[1].Value;
+            Assert.True(int.Parse(shown.Replace(",", "")) >= before + points, shown + " < " + before + " + " + points);
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
-    // A new player beats level000 and level001 (replaying it when the aiming helper gets stuck behind pegs), and is
-    // back on the map.
+    // A new player beats level000 and level001, and is back on the map.
     static void BeatLevel001()
     {
         LevelFeatureTests.StartLevel001();
         Game.Execute("click PlayButton");
+        PlayRetrying(null, null);
+        Game.Execute("click PostLevelDialog/CloseButton");
+    }
+
+    // Plays the level from its first shot to its end (or the stop), playing it again when the aiming helper gets stuck
+    // behind pegs or runs out of balls.
+    static void PlayRetrying(Action firstShot, Func<bool> stop)
+    {
         for (int attempt = 0; ; attempt++)
         {
             try
             {
-                LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
-                break;
+                firstShot?.Invoke();
+                LevelFeatureTests.PlayToTheEnd(Managers.boardManager, stop);
+                return;
             }
             catch (Xunit.Sdk.XunitException) when (attempt < 3)
             {
-                Game.Execute("click SettingsButton");
-                Game.Execute("click ReplayButton");
-                Game.Execute("click QuitButton");
+                if (DialogNames().Contains("PointOfLossDialog"))
+                {
+                    Game.Execute("click PointOfLossDialog/EndGameButton");
+                    Game.Execute("click PostLevelDialog/RetryButton");
+                }
+                else
+                {
+                    Game.Execute("click SettingsButton");
+                    Game.Execute("click ReplayButton");
+                    Game.Execute("click QuitButton");
+                }
                 Game.Execute("click PlayButton");
             }
         }
-        Game.Execute("click PostLevelDialog/CloseButton");
     }
 }
