@@ -20,6 +20,7 @@ namespace Host
         public MasterPowersManager.MasterPowerID master = MasterPowersManager.MasterPowerID.BJORN;
         public bool bossBattle;
         public string seriesID;
+        public bool switchMaster;
         public readonly List<PegSpot> pegs = new List<PegSpot>();
     }
 
@@ -31,6 +32,7 @@ namespace Host
         public Peg.AllowedState orange;
         public Peg.AllowedState green;
         public bool brick;
+        public bool bonus;
     }
 
     public static class Boards
@@ -39,7 +41,7 @@ namespace Host
         {
             Tutorial(),
             Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
-            Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f),
+            BonusPegAndSwitchMaster(Force(Grid("level002", "Level002", 15, 10, 2, 9, -6.5f, 3f), new[] { 54, 55, 56, 60, 61, 62, 46, 48, 50, 52 }, 57), 58),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
             BoardPieces.DropTheGem(),
             BoardPieces.ClearTheBoard(),
@@ -112,6 +114,20 @@ namespace Host
         {
             board.bossBattle = true;
             board.seriesID = "boss1";
+            return board;
+        }
+
+        // level002: its orange pegs and a green one forced in the two top rows (as level001's), a bonus peg in the middle
+        // of the top row (a hit on it brings a minigame after the fever; the board has five more balls for the shots it
+        // takes) and the SwitchMaster button beside the cannon.
+        private static Board BonusPegAndSwitchMaster(Board board, int bonus)
+        {
+            PegSpot spot = board.pegs[bonus];
+            spot.orange = Peg.AllowedState.Disallowed;
+            spot.green = Peg.AllowedState.Disallowed;
+            spot.bonus = true;
+            board.pegs[bonus] = spot;
+            board.switchMaster = true;
             return board;
         }
 

@@ -126,9 +126,20 @@ namespace Host
             long lines = _out != null ? _out.Lines : 0;
             float quiet = 0f;
             const float chunk = 0.25f;
+            int balls = BallsInPlay();
+            float minigame = 0f;
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
+                // The player's turn while a minigame waits for taps (once it has come in); a look when a shot splits into
+                // more balls.
+                int nowBalls = BallsInPlay();
+                minigame = Minigames.WaitingForTaps() ? minigame + chunk : 0f;
+                if (minigame >= 1f || (balls > 0 && nowBalls > balls))
+                {
+                    break;
+                }
+                balls = nowBalls;
                 string now = ScreenPrinter.Signature();
                 long nowLines = _out != null ? _out.Lines : 0;
                 if (now == signature && nowLines == lines)
@@ -142,6 +153,17 @@ namespace Host
                     lines = nowLines;
                 }
             }
+        }
+
+        private static int BallsInPlay()
+        {
+            bool inLevel = SharedManagers.GetSelf() != null && Managers.InstanceInitialized() && Managers.boardManager != null;
+            if (!inLevel || Managers.boardManager.state != BoardManager.State.ShotInProgress || Managers.feverManager.IsFeverModeActive())
+            {
+                return 0;
+            }
+            GameObject next = Managers.objectRegistry.primaryShooter.nextBall;
+            return Managers.boardManager.GetBallList().FindAll(b => b != null && b.gameObject != next).Count;
         }
 
         /// Sends the quit message to the game's scripts, as the player does when the program ends.

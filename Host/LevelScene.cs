@@ -44,6 +44,8 @@ namespace Host
             Services.BuildDebugDisplays(levelPrefabs);
             BoardPieces.Build(levelObjects, managersObject.transform.Find("Objectives").gameObject, board);
             BoardPieces.Zoom(levelPrefabs, registry);
+            MasterPrefabs.Fill(managersObject.GetComponent<MasterPowersManager>(), levelPrefabs, registry, board);
+            Minigames.Fill(managersObject.GetComponent<MinigameManager>(), levelPrefabs);
 
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
             // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
@@ -284,7 +286,8 @@ namespace Host
             go.tag = "shooter";
             GameObject rotation = Host.Build.Obj("RotationPoint", go);
             GameObject fire = Host.Build.Obj("FirePoint", rotation, 0f, -1.2f);
-            GameObject character = Host.Build.Obj("CharacterRoot", go);
+            // The character stands just above the cannon (off the origin: the dialogs that borrow it put it back only then).
+            GameObject character = Host.Build.Obj("CharacterRoot", go, 0f, 0.5f);
             tk2dSprite backing = Host.Build.Sprite(go, "Backing");
 
             go.AddComponent<LineRenderer>();
@@ -619,6 +622,7 @@ namespace Host
             peg.greenStatus = spot.green;
             peg.purpleStatus = Peg.AllowedState.Allowed;
             peg.restitution = 0.7f;
+            if (spot.bonus) Minigames.MakeBonusPeg(peg);
             return go;
         }
 

@@ -36,6 +36,8 @@ namespace Host
             Tutorials.RegisterAll();
             Services.RegisterPrefabs();
             BoostsAndBoss.RegisterAll();
+            MasterPrefabs.RegisterAll();
+            Minigames.RegisterAll();
         }
 
         public static void Register(string path, Func<GameObject> build)
