@@ -14,8 +14,10 @@ namespace Host
         public int orangePegs;
         public int greenPegs;
         public int purplePegs = 1;
-        /// PegManager.maxRandomSeed: the board's random seed is drawn from 1 to this (exclusive) when the level starts.
-        public int maxRandomSeed = 100;
+        /// PegManager.maxRandomSeed: the board's random seed is drawn from 1 to this (exclusive) when the level starts. The
+        /// made-up boards keep it at 2: the seed is always 1 (it feeds the colours, the purple peg and the shot refinement),
+        /// so a board plays the same every run.
+        public int maxRandomSeed = 2;
         public int[] starThresholds = { 100000, 200000, 300000 };
         public MasterPowersManager.MasterPowerID master = MasterPowersManager.MasterPowerID.BJORN;
         public bool bossBattle;
@@ -53,8 +55,6 @@ namespace Host
         private static Board Tutorial()
         {
             var board = new Board { sceneName = Scenes.TutorialLevel, descriptiveName = "Level000", ballCount = 10, orangePegs = 3, greenPegs = 1, purplePegs = 1 };
-            // The tutorial plays the same every run: its seed is always 1 (it feeds the purple peg and the shot refinement).
-            board.maxRandomSeed = 2;
             for (int i = -8; i <= 8; i++)
             {
                 float x = i * 0.5f;

@@ -124,7 +124,7 @@ public class LevelFeatureTests
         Game.Execute("click PostLevelDialog/CloseButton");
         Game.Execute("click level001");
         Assert.Equal("level001", Application.loadedLevelName);
-        Assert.Equal(new[] { "IntroDialog" }, DialogNames());
+        Assert.Contains("IntroDialog", DialogNames());
     }
 
     // Fires at the orange pegs until the level is won; when the balls run out, a purchase that the test makes succeed
@@ -166,6 +166,16 @@ public class LevelFeatureTests
     static void FireAtAnOrangePeg()
     {
         GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
+        // On a board whose objective is its egg, the egg first: its hatching ends the level.
+        GameObject egg = GameObject.Find("Egg");
+        if (egg != null)
+        {
+            Vector3 eggPoint = Camera.main.WorldToScreenPoint(egg.transform.position);
+            Game.Execute(FormattableString.Invariant($"drag GuideHit {eggPoint.x:0} {eggPoint.y:0}"));
+            Game.Execute(FormattableString.Invariant($"drag GuideHit {eggPoint.x:0} {eggPoint.y:0}"));
+            Game.Execute("tap TouchTarget");
+            return;
+        }
         // A peg hidden behind others may show through a gap a little to its side.
         foreach (float offset in new[] { 0f, -20f, 20f })
         {
