@@ -129,6 +129,12 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
 
             RefillObstacles();
         }
+
+        SharedManagers.abTestManager.RegisterTestable(this);
+    }
+    private void OnDestroy()
+    {
+        SharedManagers.abTestManager.UnregisterTestable(this);
     }
     private void InitializeRefillTargets()
     {
@@ -204,6 +210,7 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
             else
             {
                 RefillPegs(true);
+                StartCoroutine(DoDelayThenCompleteRefill());
             }
         }
         else
