@@ -213,6 +213,7 @@ public class ExplodingBarrel : PegglePhysicsComponent
 	protected override void OnDestroy()
 	{
 		base.OnDestroy();
+		Managers.boardManager.shotCompleteLock.Release(this);
 	}
 
 	// private methods ----------------------
