@@ -37,6 +37,8 @@ namespace Host
             Force(Grid("level001", "Level001", 10, 8, 2, 11, -7.5f, 2f), new[] { 66, 68, 70, 74, 76, 57, 60, 63 }, 71),
             Grid("level002", "Level002", 10, 10, 2, 9, -6.5f, 3f),
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
+            SpecialPieces.PiecesBoard(),
+            SpecialPieces.CuratedBoard(),
         };
 
         // level000: a close row of pegs (too close for the ball to pass between them) with three orange pegs, and a

@@ -44,6 +44,7 @@ namespace Host
             Prefabs.Register(QuitConfirmationDialog, QuitConfirmationPrefab);
             Prefabs.Register(DebugButton, DebugButtonPrefab);
             Prefabs.Register(DebugBackground, () => Build.Sprite(null, "DebugBackground", 0f, 0f, -3f).gameObject);
+            SpecialPieces.RegisterPrefabs();
         }
 
         // The ball: the shooter sets its collider radius and scale when it spawns one.
@@ -65,6 +66,7 @@ namespace Host
             ball.rainbowSparklesPrefab = Build.Prefab(Effect);
             ball.rainbowTrailPrefab = Build.Prefab(Effect);
             ball.extraFeverBallFX = Build.Prefab(Effect);
+            SpecialPieces.Swarm(go);
             return go;
         }
 

@@ -39,6 +39,7 @@ namespace Host
             BuildHud(levelPrefabs, registry);
             BuildFever(levelPrefabs, registry);
             BuildBoard(levelObjects, registry, board);
+            SpecialPieces.Build(managersObject, levelObjects, board);
             BuildTouchTarget(registry);
 
             // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
@@ -258,7 +259,7 @@ namespace Host
             registry.floor = Host.Build.Obj("Floor", levelPrefabs, 0f, FloorY);
         }
 
-        private static GameObject Line(GameObject parent, string name, float x, float y, float x0, float y0, float x1, float y1, bool isWall)
+        public static GameObject Line(GameObject parent, string name, float x, float y, float x0, float y0, float x1, float y1, bool isWall)
         {
             GameObject go = Host.Build.Obj(name, parent, x, y);
             Host.Build.Obj("p0", go, x0, y0);
@@ -411,7 +412,7 @@ namespace Host
             registry.coinFlip = coinFlip;
 
             BallReturnedPrompt prompt = Host.Build.Obj("BallReturnedPrompt", levelPrefabs).AddComponent<BallReturnedPrompt>();
-            prompt.splashPrefab = Host.Build.Prefab(LevelPrefabs.GameText);
+            prompt.splashPrefab = Host.Build.Prefab(SpecialPieces.BallReturnedSplash);
             prompt.tweenTime = 0.5f;
             registry.ballReturnedPrompt = prompt;
         }
@@ -613,6 +614,7 @@ namespace Host
             peg.greenStatus = spot.green;
             peg.purpleStatus = Peg.AllowedState.Allowed;
             peg.restitution = 0.7f;
+            SpecialPieces.Armour(peg);
             return go;
         }
 

@@ -36,6 +36,7 @@ namespace Host
                 }
             }
             AppendNumbers(sb);
+            SpecialPieces.Describe(sb);
             return sb.ToString().TrimEnd();
         }
 
