@@ -97,7 +97,7 @@ namespace Host
             bomb.sparkLocator = Host.Build.Obj("SparkLocator", bombObject, 0f, 0.5f);
 
             // The barrel rests between two pegs of the top row: whole, then exploded (empty) on the first hit.
-            GameObject barrelObject = Host.Build.Obj("Barrel", levelObjects, -2.5f, 1.35f);
+            GameObject barrelObject = Host.Build.Obj("Barrel", levelObjects, -4.5f, 1.35f);
             ExplodingBarrel barrel = barrelObject.AddComponent<ExplodingBarrel>();
             barrel.sphereCollider = Host.Build.Sphere(barrelObject, 0.35f);
             barrel.stateProgression = new[]
@@ -121,7 +121,7 @@ namespace Host
             // The key and the gate over the bucket that it opens.
             GameObject gate = LevelScene.Line(levelObjects, "Gate", 0f, -8.5f, -3f, 0f, 3f, 0f, false);
             gate.GetComponent<LinePhysics>().serializeAsBlocker = true;
-            GameObject keyObject = Host.Build.Sprite(levelObjects, "Key", -5f, 4f).gameObject;
+            GameObject keyObject = Host.Build.Sprite(levelObjects, "Key", -5.3f, 3f).gameObject;
             Host.Build.Box(keyObject, 0.6f, 0.4f);
             Key key = keyObject.AddComponent<Key>();
             key.unlockEffectPrefab = effect;
@@ -132,16 +132,17 @@ namespace Host
             LinePhysics blockerLine = blocker.GetComponent<LinePhysics>();
             blockerLine.serializeAsBlocker = true;
             blockerLine.toggleIndicatorImage = blocker.transform.Find("Blocker_sprite").gameObject;
-            GameObject toggleObject = Host.Build.Obj("ToggleButton", levelObjects, 5f, 7f);
+            GameObject toggleObject = Host.Build.Obj("ToggleButton", levelObjects, 3.8f, 7.5f);
             Host.Build.Sphere(toggleObject, 0.35f);
             ToggleButton toggle = toggleObject.AddComponent<ToggleButton>();
             toggle.stateImageDefault = Host.Build.Sprite(toggleObject, "ToggleOn").gameObject;
             toggle.stateImageAlternate = Host.Build.Sprite(toggleObject, "ToggleOff").gameObject;
             toggle.toggledObjects = new[] { blocker };
             toggle.effectPrefab = effect;
+            toggle.minimumTimeBetweenToggles = 3f;
 
             // The auto cannon: catches the ball and fires it down to the right.
-            GameObject cannonObject = Host.Build.Obj("AutoCannon", levelObjects, -2.5f, 5.3f);
+            GameObject cannonObject = Host.Build.Obj("AutoCannon", levelObjects, -3.5f, 6.5f);
             cannonObject.transform.localRotation = Quaternion.Euler(0f, 0f, -120f);
             Host.Build.Sphere(cannonObject, 0.4f);
             AutoCannon cannon = cannonObject.AddComponent<AutoCannon>();

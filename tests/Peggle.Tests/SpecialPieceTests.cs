@@ -1,0 +1,257 @@
+// The special board pieces of level006 and the curated level007 (Host/SpecialPieces.cs), played through the Host: each
+// shot is aimed until the guide shows the ball's first hit on the piece, then fired; the screen's lines and the pieces'
+// objects show what they did. Swarm: the fever ball of level000.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Host;
+using static HostSession;
+using UnityEngine;
+using Xunit;
+
+public class SpecialPieceTests
+{
+    [Fact]
+    public void TheTimeBombCountsDownAndItsUnpaidOfferEndsTheLevel()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.PiecesBoard());
+            Shown("TimeBomb 3 turns");
+            // Away from the bomb: a turn each shot.
+            ShootAPegNearTheMiddle();
+            Shown("TimeBomb 2 turns");
+            ShootAPegNearTheMiddle();
+            ShootAPegNearTheMiddle();
+            Assert.True(DialogNames().Contains("PointOfLossDialog"), ScreenPrinter.Describe());
+            Assert.Contains("Header: \"A Time Bomb Exploded!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Assert.Equal(BoardManager.State.AboutToLose, Managers.boardManager.state);
+
+            Game.Execute("click PointOfLossDialog/BuyButton");
+            Assert.Contains("Result: \"Purchase canceled.\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Shown("TimeBomb 0 turns");
+            Game.Execute("click PointOfLossDialog/EndGameButton");
+            Game.Execute("wait 5");
+            Assert.Contains("Outcome: \"Level Failed\"", ScreenPrinter.DialogLines(Dialog("PostLevelDialog")));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheBombIsDefusedTheKeyOpensTheGateTheToggleSwitchesTheBlockerThePitBurnsAndTheBarrelClearsPegs()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.PiecesBoard());
+            Shoot("TimeBomb");
+            Assert.Null(GameObject.Find("TimeBomb"));
+            Assert.NotNull(GameObject.Find("Gate"));
+            Shoot("Key");
+            Assert.Null(GameObject.Find("Gate"));
+            Shown("Blocker shut");
+            Shoot("ToggleButton");
+            Shown("ToggleButton off");
+            Shown("Blocker open");
+
+            int balls = Managers.boardManager.ballCount;
+            Shoot("FirePit");
+            Assert.DoesNotContain("FirePit firepit_3", ScreenPrinter.Describe());
+            Assert.Equal(balls - 1, Managers.boardManager.ballCount);
+
+            // The orange peg near the barrel goes with it.
+            Assert.NotNull(GameObject.Find("Peg3"));
+            Shoot("Barrel");
+            Assert.Null(GameObject.Find("Barrel"));
+            Assert.Null(GameObject.Find("Peg3"));
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheAutoCannonCatchesTheBallAndFiresItAndThePegsMove()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.PiecesBoard());
+            Vector3 moving = GameObject.Find("MovingPeg1").transform.position;
+            Game.Execute("wait 1");
+            Assert.NotEqual(moving.x, GameObject.Find("MovingPeg1").transform.position.x);
+            Assert.Equal(moving.y, GameObject.Find("MovingPeg1").transform.position.y, 3);
+
+            // Each frame: whether the ball is hidden in the cannon, and the ball's velocity after it shows again.
+            bool hidden = false;
+            Vector2 firedVelocity = Vector2.zero;
+            Action watch = () =>
+            {
+                foreach (Ball ball in Managers.boardManager.GetBallList())
+                {
+                    if (ball == null) continue;
+                    if (!ball.gameObject.activeSelf) hidden = true;
+                    else if (hidden && firedVelocity == Vector2.zero) firedVelocity = new Vector2(ball.GetPhysShape().GetVelocity().x, ball.GetPhysShape().GetVelocity().y);
+                }
+            };
+            EngineLoop.BeforeUpdate += watch;
+            try
+            {
+                Shoot("AutoCannon");
+            }
+            finally
+            {
+                EngineLoop.BeforeUpdate -= watch;
+            }
+            Assert.True(hidden);
+            // Fired along the cannon's up: to the right and down.
+            Assert.True(firedVelocity.x > 0f && firedVelocity.y < 0f, firedVelocity.ToString());
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheSpiderWebsAndTheBaddiesGoopPegsUntilTheyAreShot()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.PiecesBoard());
+            // At the first ready-to-shoot the spider webs a peg and each baddie hops onto one and goops it.
+            Assert.Contains(Managers.pegManager.allPegsAndBricks, peg => peg.GetArmorType() == Peg.ArmorType.Webbed);
+            Assert.Contains(Managers.pegManager.allPegsAndBricks, peg => peg.GetArmorType() == Peg.ArmorType.Goop);
+            Shown("Spider ready");
+
+            Shoot("Spider");
+            Shown("Spider dizzy");
+            // A baddie sits on its peg: the ball meets it first.
+            for (int shots = 0; Baddies().Length == 2 && shots < 3; shots++)
+            {
+                Shoot(Baddies().First().gameObject);
+            }
+            Assert.True(Baddies().Length < 2, ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void TheFeverBallSwarms()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click AcceptButton");
+            int boids = 0;
+            Action watch = () =>
+            {
+                foreach (Ball ball in Managers.boardManager.GetBallList())
+                {
+                    SwarmingEmitter swarm = ball != null ? ball.GetComponent<SwarmingEmitter>() : null;
+                    if (swarm != null && swarm.enabled) boids = Math.Max(boids, swarm.flock.boids.Count);
+                }
+            };
+            EngineLoop.BeforeUpdate += watch;
+            try
+            {
+                for (int shots = 0; Managers.boardManager.state == BoardManager.State.ReadyToShoot && shots < 10; shots++)
+                {
+                    Peg target = Managers.pegManager.redPegsAndBricks.First(peg => peg != null && !peg.IsTouched());
+                    Shoot(target.gameObject);
+                    Game.Execute("wait 5");
+                }
+            }
+            finally
+            {
+                EngineLoop.BeforeUpdate -= watch;
+            }
+            Assert.Equal(BoardManager.State.LevelFinished, Managers.boardManager.state);
+            Assert.Equal(6, boids);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void ACuratedLevelRefillsAndRecoloursItsPegsAfterEachShot(bool shuffle)
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.CuratedBoard(), () =>
+            {
+                // The A/B test's cr_shuffle reaches the manager.
+                foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
+                {
+                    File.WriteAllText(file, File.ReadAllText(file).Replace("\"life_recharge\"", "\"cr_shuffle\": \"" + (shuffle ? "true" : "false") + "\", \"life_recharge\""));
+                }
+            });
+            Assert.Equal(shuffle, Managers.curatedRandomnessManager.shufflePegsEveryShot);
+            Peg[] pegs = GameObject.Find("Level Objects").GetComponentsInChildren<Peg>(true);
+            Assert.Equal(45, pegs.Length);
+            // The tunables' curated data: 2 to 3 orange pegs on the board at a time.
+            Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 2, 3);
+            for (int shot = 0; shot < 2; shot++)
+            {
+                Peg target = Managers.pegManager.redPegsAndBricks.First(peg => peg != null && !peg.IsTouched());
+                Shoot(target.gameObject);
+                // Back to the next shot with every hit peg refilled, untouched, and orange pegs coloured anew.
+                Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+                // (A shuffle may drop one blue peg off the board until the next refill.)
+                Assert.InRange(pegs.Count(peg => peg.gameObject.activeInHierarchy && !peg.IsTouched()), shuffle ? 44 : 45, 45);
+                Assert.Contains(pegs, peg => peg.type == Peg.Type.Red && peg.gameObject.activeInHierarchy);
+            }
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    // Loads the board (as level001, with a copy of stubs/Server) and plays it from its intro dialog.
+    static void Start(TestWorld test, Board board, Action editServer = null)
+    {
+        TestLevel.Load(test, board, managers => editServer?.Invoke());
+        Game.Execute("click PlayButton");
+        Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+    }
+
+    // Fires at a blue or green peg of the top row near the middle (away from the pieces).
+    static void ShootAPegNearTheMiddle()
+    {
+        Shoot(new[] { "Peg5", "Peg7", "Peg8", "Peg4", "Peg10" }.Select(GameObject.Find).First(peg => peg != null));
+    }
+
+    static Baddie[] Baddies()
+    {
+        return Managers.physLibManager.physicsComponents.OfType<Baddie>().ToArray();
+    }
+
+    // The screen's pieces line shows the text.
+    static void Shown(string text)
+    {
+        string screen = ScreenPrinter.Describe();
+        Assert.True(screen.Split('\n').Single(line => line.StartsWith("  pieces:")).Contains(text), text + " not in:\n" + screen);
+    }
+
+    // Aims at the named object until the guide shows the ball's first hit on it, then fires.
+    static void Shoot(string name)
+    {
+        Shoot(GameObject.Find(name));
+    }
+
+    static void Shoot(GameObject target)
+    {
+        GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
+        Vector3 point = Camera.main.WorldToScreenPoint(target.transform.position);
+        string aim = FormattableString.Invariant($"drag GuideHit {point.x:0} {point.y:0}");
+        // The guide's hit is the ball's centre touching the target: its radius plus the ball's away.
+        float near = target.GetComponent<Collider>().bounds.extents.x + 0.3f;
+        for (int i = 0; i < 6 && Vector2.Distance(guideHit.transform.position, target.transform.position) > near; i++)
+        {
+            Game.Execute(aim);
+        }
+        Game.Execute("tap TouchTarget");
+    }
+}
