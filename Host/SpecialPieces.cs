@@ -35,7 +35,7 @@ namespace Host
         // level006: a top row that the barrel rests on (orange pegs forced), a lower row, the pieces around them.
         public static Board PiecesBoard()
         {
-            var board = new Board { sceneName = PiecesLevel, descriptiveName = "Level006", ballCount = 10, orangePegs = 3, greenPegs = 1, purplePegs = 1 };
+            var board = new Board { sceneName = PiecesLevel, descriptiveName = "Level006", ballCount = 10, orangePegs = 3, greenPegs = 1, purplePegs = 1, starThresholds = new[] { 20000, 40000, 60000 } };
             for (int i = -5; i <= 5; i++)
             {
                 bool orange = i == -3 || i == 0 || i == 3;
@@ -52,7 +52,7 @@ namespace Host
         // (its tunables) until 6 are hit.
         public static Board CuratedBoard()
         {
-            var board = new Board { sceneName = CuratedLevel, descriptiveName = "Level007", ballCount = 10, orangePegs = 6, greenPegs = 1, purplePegs = 1 };
+            var board = new Board { sceneName = CuratedLevel, descriptiveName = "Level007", ballCount = 10, orangePegs = 6, greenPegs = 1, purplePegs = 1, starThresholds = new[] { 20000, 40000, 60000 } };
             for (int row = 0; row < 5; row++)
             {
                 for (int c = 0; c < 9; c++)
@@ -108,7 +108,7 @@ namespace Host
             barrel.explosionFX = effect;
 
             // The fire pit: one sprite and flame a ball it may still burn.
-            GameObject pitObject = Host.Build.Sprite(levelObjects, "FirePit", 5f, 4.5f).gameObject;
+            GameObject pitObject = Host.Build.Sprite(levelObjects, "FirePit", 5.3f, 3f).gameObject;
             FirePit pit = pitObject.AddComponent<FirePit>();
             pit.killSphere = Host.Build.Sphere(pitObject, 0.5f);
             pit.burnEffect = effect;
@@ -132,7 +132,7 @@ namespace Host
             LinePhysics blockerLine = blocker.GetComponent<LinePhysics>();
             blockerLine.serializeAsBlocker = true;
             blockerLine.toggleIndicatorImage = blocker.transform.Find("Blocker_sprite").gameObject;
-            GameObject toggleObject = Host.Build.Obj("ToggleButton", levelObjects, 3.8f, 7.5f);
+            GameObject toggleObject = Host.Build.Obj("ToggleButton", levelObjects, 4.5f, 6f);
             Host.Build.Sphere(toggleObject, 0.35f);
             ToggleButton toggle = toggleObject.AddComponent<ToggleButton>();
             toggle.stateImageDefault = Host.Build.Sprite(toggleObject, "ToggleOn").gameObject;
@@ -211,6 +211,8 @@ namespace Host
             }
             CuratedRandomnessManager curated = managers.GetComponent<CuratedRandomnessManager>();
             curated.refillPegs = true;
+            // Hit pegs stay on the board (untouched again at the refill) instead of crumbling away.
+            curated.doFakeCrumble = true;
             curated.newPegStartOffsetY = 3f;
             curated.newPegTweenDelayMax = 0.3f;
             curated.newPegTweenTime = 0.5f;
