@@ -203,7 +203,7 @@ public class SpecialPieceTests
                 Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
                 // (A shuffle may drop one blue peg off the board until the next refill.)
                 Assert.InRange(pegs.Count(peg => peg.gameObject.activeInHierarchy && !peg.IsTouched()), shuffle ? 44 : 45, 45);
-                Assert.Contains(pegs, peg => peg.type == Peg.Type.Red && peg.gameObject.activeInHierarchy);
+                Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 1, 3);
             }
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));

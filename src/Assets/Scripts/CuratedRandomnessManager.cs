@@ -405,8 +405,12 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
             pegManager.ColorRandomPegs(pegList, Peg.Type.Green, numGreenPegs, 0f);
         }
 
-        _redPegCount = 0;
-        _greenPegCount = 0;
+        // Without shuffle the list holds only the refilled pegs: the count goes on from the pegs left on the board.
+        if(shufflePegsEveryShot)
+        {
+            _redPegCount = 0;
+            _greenPegCount = 0;
+        }
 
         for(int i = 0; i < count; i++)
         {
@@ -588,7 +592,8 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
     }
     private void OnPegRemoved(Peg peg)
     {
-        if(peg == _currentPlaceholderPeg)
+        // A peg already waiting for its refill (touched this shot) was counted off then.
+        if(peg == _currentPlaceholderPeg || _pegsToRefill.Contains(peg))
         {
             return;
         }
