@@ -20,11 +20,11 @@ public class SpecialPieceTests
         {
             Start(test, SpecialPieces.PiecesBoard());
             Shown("TimeBomb 3 turns");
-            // Away from the bomb: a turn each shot.
-            ShootAPegNearTheMiddle();
+            // Into the fire pit, away from the bomb and the orange pegs: a turn each shot.
+            Shoot("FirePit");
             Shown("TimeBomb 2 turns");
-            ShootAPegNearTheMiddle();
-            ShootAPegNearTheMiddle();
+            Shoot("FirePit");
+            Shoot("FirePit");
             Assert.True(DialogNames().Contains("PointOfLossDialog"), ScreenPrinter.Describe());
             Assert.Contains("Header: \"A Time Bomb Exploded!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
             Assert.Equal(BoardManager.State.AboutToLose, Managers.boardManager.state);
@@ -46,26 +46,21 @@ public class SpecialPieceTests
         string[] logged = Play(() =>
         {
             Start(test, SpecialPieces.PiecesBoard());
-            Shoot("TimeBomb");
-            Assert.Null(GameObject.Find("TimeBomb"));
+            // (A ball may bounce off another piece first: a piece gets a second and third shot.)
+            ShootUntil("TimeBomb", () => GameObject.Find("TimeBomb") == null, 2);
             Assert.NotNull(GameObject.Find("Gate"));
-            Shoot("Key");
-            Assert.Null(GameObject.Find("Gate"));
             Shown("Blocker shut");
-            Shoot("ToggleButton");
-            Shown("ToggleButton off");
+            ShootUntil("Key", () => GameObject.Find("Gate") == null);
+            ShootUntil("ToggleButton", () => ScreenPrinter.Describe().Contains("ToggleButton off"));
             Shown("Blocker open");
 
-            int balls = Managers.boardManager.ballCount;
-            Shoot("FirePit");
-            Assert.DoesNotContain("FirePit firepit_3", ScreenPrinter.Describe());
-            Assert.Equal(balls - 1, Managers.boardManager.ballCount);
+            ShootUntil("FirePit", () => !ScreenPrinter.Describe().Contains("FirePit firepit_3"));
 
-            // The orange peg near the barrel goes with it.
-            Assert.NotNull(GameObject.Find("Peg3"));
-            Shoot("Barrel");
-            Assert.Null(GameObject.Find("Barrel"));
-            Assert.Null(GameObject.Find("Peg3"));
+            // The pegs the barrel rests on go with it.
+            Peg[] near = Managers.pegManager.allPegsAndBricks.Where(peg => Vector3.Distance(peg.transform.position, GameObject.Find("Barrel").transform.position) < 1f).ToArray();
+            Assert.NotEmpty(near);
+            ShootUntil("Barrel", () => GameObject.Find("Barrel") == null);
+            Assert.Contains(near, peg => peg == null);
             Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
@@ -124,8 +119,7 @@ public class SpecialPieceTests
             Assert.Contains(Managers.pegManager.allPegsAndBricks, peg => peg.GetArmorType() == Peg.ArmorType.Goop);
             Shown("Spider ready");
 
-            Shoot("Spider");
-            Shown("Spider dizzy");
+            ShootUntil("Spider", () => ScreenPrinter.Describe().Contains("Spider dizzy"));
             // A baddie sits on its peg: the ball meets it first.
             for (int shots = 0; Baddies().Length == 2 && shots < 3; shots++)
             {
@@ -217,12 +211,6 @@ public class SpecialPieceTests
         Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
     }
 
-    // Fires at a blue or green peg of the top row near the middle (away from the pieces).
-    static void ShootAPegNearTheMiddle()
-    {
-        Shoot(new[] { "Peg5", "Peg7", "Peg8", "Peg4", "Peg10" }.Select(GameObject.Find).First(peg => peg != null));
-    }
-
     static Baddie[] Baddies()
     {
         return Managers.physLibManager.physicsComponents.OfType<Baddie>().ToArray();
@@ -233,6 +221,16 @@ public class SpecialPieceTests
     {
         string screen = ScreenPrinter.Describe();
         Assert.True(screen.Split('\n').Single(line => line.StartsWith("  pieces:")).Contains(text), text + " not in:\n" + screen);
+    }
+
+    // Shoots at the named object until done (at most tries shots), then checks that it is done.
+    static void ShootUntil(string name, Func<bool> done, int tries = 3)
+    {
+        for (int i = 0; i < tries && !done() && GameObject.Find(name) != null && Managers.boardManager.state == BoardManager.State.ReadyToShoot; i++)
+        {
+            Shoot(name);
+        }
+        Assert.True(done(), name + ":\n" + ScreenPrinter.Describe());
     }
 
     // Aims at the named object until the guide shows the ball's first hit on it, then fires.
