@@ -18,7 +18,7 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            Start(test, SpecialPieces.PiecesBoard());
+            Start(test, SpecialPieces.PiecesBoard(), null, "Spider", "Baddies");
             Shown("TimeBomb 3 turns");
             // Into the fire pit, away from the bomb and the orange pegs: a turn each shot.
             Shoot("FirePit");
@@ -40,12 +40,12 @@ public class SpecialPieceTests
     }
 
     [Fact]
-    public void TheBombIsDefusedTheKeyOpensTheGateTheToggleSwitchesTheBlockerThePitBurnsAndTheBarrelClearsPegs()
+    public void TheBombIsDefusedTheKeyOpensTheGateTheToggleSwitchesTheBlockerAndThePitBurns()
     {
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            Start(test, SpecialPieces.PiecesBoard());
+            Start(test, SpecialPieces.PiecesBoard(), null, "Spider", "Baddies");
             // (A ball may bounce off another piece first: a piece gets a second and third shot.)
             ShootUntil("TimeBomb", () => GameObject.Find("TimeBomb") == null, 2);
             Assert.NotNull(GameObject.Find("Gate"));
@@ -55,11 +55,22 @@ public class SpecialPieceTests
             Shown("Blocker open");
 
             ShootUntil("FirePit", () => !ScreenPrinter.Describe().Contains("FirePit firepit_3"));
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
 
-            // The pegs the barrel rests on go with it.
-            Peg[] near = Managers.pegManager.allPegsAndBricks.Where(peg => Vector3.Distance(peg.transform.position, GameObject.Find("Barrel").transform.position) < 1f).ToArray();
+    [Fact]
+    public void TheBarrelExplodesAndClearsThePegsItRestsOn()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.PiecesBoard(), null, "Spider", "Baddies");
+            ExplodingBarrel barrel = GameObject.Find("Barrel").GetComponent<ExplodingBarrel>();
+            Peg[] near = Managers.pegManager.allPegsAndBricks.Where(peg => Vector3.Distance(peg.transform.position, barrel.transform.position) < 1f).ToArray();
             Assert.NotEmpty(near);
-            ShootUntil("Barrel", () => GameObject.Find("Barrel") == null);
+            ShootUntil("Barrel", () => barrel.Exploded);
             Assert.Contains(near, peg => peg == null);
             Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
         });
@@ -72,7 +83,7 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            Start(test, SpecialPieces.PiecesBoard());
+            Start(test, SpecialPieces.PiecesBoard(), null, "TimeBomb", "Spider", "Baddies");
             Vector3 moving = GameObject.Find("MovingPeg1").transform.position;
             Game.Execute("wait 1");
             Assert.NotEqual(moving.x, GameObject.Find("MovingPeg1").transform.position.x);
@@ -113,17 +124,17 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            Start(test, SpecialPieces.PiecesBoard());
+            Start(test, SpecialPieces.PiecesBoard(), null, "TimeBomb");
             // At the first ready-to-shoot the spider webs a peg and each baddie hops onto one and goops it.
             Assert.Contains(Managers.pegManager.allPegsAndBricks, peg => peg.GetArmorType() == Peg.ArmorType.Webbed);
             Assert.Contains(Managers.pegManager.allPegsAndBricks, peg => peg.GetArmorType() == Peg.ArmorType.Goop);
             Shown("Spider ready");
 
             ShootUntil("Spider", () => ScreenPrinter.Describe().Contains("Spider dizzy"));
-            // A baddie sits on its peg: the ball meets it first.
-            for (int shots = 0; Baddies().Length == 2 && shots < 3; shots++)
+            // A baddie sits on its peg: the ball meets it first (the higher one: the top row is in front of the lower).
+            for (int shots = 0; Baddies().Length == 2 && shots < 5; shots++)
             {
-                Shoot(Baddies().First().gameObject);
+                Shoot(Baddies().OrderByDescending(baddie => baddie.transform.position.y).First().gameObject);
             }
             Assert.True(Baddies().Length < 2, ScreenPrinter.Describe());
         });
@@ -151,18 +162,24 @@ public class SpecialPieceTests
             EngineLoop.BeforeUpdate += watch;
             try
             {
-                for (int shots = 0; Managers.boardManager.state == BoardManager.State.ReadyToShoot && shots < 10; shots++)
+                for (int turns = 0; Managers.boardManager.state != BoardManager.State.LevelFinished && turns < 15; turns++)
                 {
-                    Peg target = Managers.pegManager.redPegsAndBricks.First(peg => peg != null && !peg.IsTouched());
-                    Shoot(target.gameObject);
-                    Game.Execute("wait 5");
+                    Peg target = Managers.pegManager.redPegsAndBricks.FirstOrDefault(peg => peg != null && !peg.IsTouched());
+                    if (Managers.boardManager.state == BoardManager.State.ReadyToShoot && target != null)
+                    {
+                        Shoot(target.gameObject);
+                    }
+                    else
+                    {
+                        Game.Execute("wait 5");
+                    }
                 }
             }
             finally
             {
                 EngineLoop.BeforeUpdate -= watch;
             }
-            Assert.Equal(BoardManager.State.LevelFinished, Managers.boardManager.state);
+            Assert.True(Managers.boardManager.state == BoardManager.State.LevelFinished, ScreenPrinter.Describe());
             Assert.Equal(6, boids);
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
@@ -203,10 +220,20 @@ public class SpecialPieceTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
-    // Loads the board (as level001, with a copy of stubs/Server) and plays it from its intro dialog.
-    static void Start(TestWorld test, Board board, Action editServer = null)
+    // Loads the board (as level001, with a copy of stubs/Server; without the named pieces, so that the ball's path does not
+    // hang on where the spider and the baddies put their armour, nor the time bomb end a long test) and plays it from its
+    // intro dialog.
+    static void Start(TestWorld test, Board board, Action editServer = null, params string[] without)
     {
-        TestLevel.Load(test, board, managers => editServer?.Invoke());
+        TestLevel.Load(test, board, managers =>
+        {
+            editServer?.Invoke();
+            foreach (string name in without)
+            {
+                if (name == "Baddies") managers.GetComponent<BaddieManager>().baddieCount = 0;
+                else GameObject.Find(name).SetActive(false);
+            }
+        });
         Game.Execute("click PlayButton");
         Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
     }
