@@ -47,6 +47,8 @@ namespace Host
             Grid("level003", "Level003", 12, 12, 2, 13, -5f, 4f),
             BoardPieces.DropTheGem(),
             BoardPieces.ClearTheBoard(),
+            SpecialPieces.PiecesBoard(),
+            SpecialPieces.CuratedBoard(),
             Boss(Grid("level009", "Level009", 10, 8, 1, 11, -6f, 3f)),
         };
 

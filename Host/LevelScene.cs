@@ -39,6 +39,7 @@ namespace Host
             BuildHud(levelPrefabs, registry);
             BuildFever(levelPrefabs, registry);
             BuildBoard(levelObjects, registry, board);
+            SpecialPieces.Build(managersObject, levelObjects, board);
             BuildTouchTarget(registry);
             Tutorials.Build(board, managersObject, registry);
             Services.BuildDebugDisplays(levelPrefabs);
@@ -623,6 +624,7 @@ namespace Host
             peg.purpleStatus = Peg.AllowedState.Allowed;
             peg.restitution = 0.7f;
             if (spot.bonus) Minigames.MakeBonusPeg(peg);
+            SpecialPieces.Armour(peg);
             return go;
         }
 

@@ -37,6 +37,7 @@ namespace Host
             }
             AppendNumbers(sb);
             Services.AppendScreen(sb);
+            SpecialPieces.Describe(sb);
             return sb.ToString().TrimEnd();
         }
 
