@@ -298,7 +298,7 @@ namespace Host
             }
             if (parts.Count > 0)
             {
-                sb.Append("  pieces: ").AppendLine(string.Join("; ", parts.ToArray()));
+                sb.Append("  special pieces: ").AppendLine(string.Join("; ", parts.ToArray()));
             }
         }
 

@@ -18,7 +18,14 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            Start(test, SpecialPieces.PiecesBoard(), null, "Spider", "Baddies");
+            // The offer's money route: coins off in the A/B data.
+            Start(test, SpecialPieces.PiecesBoard(), () =>
+            {
+                foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
+                {
+                    File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"true\"", "\"enable_currency\": \"false\""));
+                }
+            }, "Spider", "Baddies");
             Shown("TimeBomb 3 turns");
             // Into the fire pit, away from the bomb and the orange pegs: a turn each shot.
             Shoot("FirePit");
@@ -150,6 +157,7 @@ public class SpecialPieceTests
         {
             Game.Boot();
             Game.Execute("click AcceptButton");
+            PassFirstLevelIntro();
             int boids = 0;
             Action watch = () =>
             {
@@ -243,11 +251,11 @@ public class SpecialPieceTests
         return Managers.physLibManager.physicsComponents.OfType<Baddie>().ToArray();
     }
 
-    // The screen's pieces line shows the text.
+    // The screen's special pieces line shows the text.
     static void Shown(string text)
     {
         string screen = ScreenPrinter.Describe();
-        Assert.True(screen.Split('\n').Single(line => line.StartsWith("  pieces:")).Contains(text), text + " not in:\n" + screen);
+        Assert.True(screen.Split('\n').Single(line => line.StartsWith("  special pieces:")).Contains(text), text + " not in:\n" + screen);
     }
 
     // Shoots at the named object until done (at most tries shots), then checks that it is done.
