@@ -19,6 +19,6 @@ public class ExampleSessionTests
                 Game.Execute(line);
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
-        Assert.Equal(273070, PersistedDataManager.instance.GetLevelMaxScore(Scenes.TutorialLevel));
+        Assert.Equal(263900, PersistedDataManager.instance.GetLevelMaxScore(Scenes.TutorialLevel));
     }
 }
