@@ -225,7 +225,9 @@ namespace Host
             bool clear = !string.IsNullOrEmpty(objective) && Managers.objectivesManager.objectives[0] is ClearBoardObjective;
             foreach (PegglePhysicsComponent piece in registry.levelObjects.GetComponentsInChildren<PegglePhysicsComponent>())
             {
-                if (piece is Bucket || piece is Peg && !((Peg)piece).isBrick && (!clear || ((Peg)piece).IsTouched()))
+                // The special pieces have their own line (SpecialPieces.Describe).
+                bool own = piece is Peg || piece is EggHatcher || piece is DroppableThing || piece is Bumper || piece is LinePhysics;
+                if (!own || piece is Peg && !((Peg)piece).isBrick && (!clear || ((Peg)piece).IsTouched()))
                 {
                     continue;
                 }
