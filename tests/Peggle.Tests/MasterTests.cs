@@ -79,7 +79,9 @@ public class MasterTests
             MinigameManager minigames = Managers.minigameManager;
             minigames.minigamePrefabs = minigames.minigamePrefabs.Where(prefab => prefab.name == minigame).ToArray();
             minigames.minigameDuration = 30f;
-            // The SwitchMaster button beside the cannon: a tap switches to the next master, and back to Bjorn.
+            // The SwitchMaster button beside the cannon (once the board's objective banner has gone): a tap switches to
+            // the next master, and back to Bjorn.
+            Game.Execute("wait 1");
             Game.Execute("tap SwitchMaster");
             Assert.Equal("Evil Bjorn", Managers.masterPowersManager.currentMasterPower.masterName);
             for (int i = 0; i < 9; i++) Game.Execute("tap SwitchMaster");
