@@ -49,6 +49,7 @@ namespace Host
             BoardPieces.ClearTheBoard(),
             SpecialPieces.PiecesBoard(),
             SpecialPieces.CuratedBoard(),
+            SpecialPieces.GridBoard(),
             Boss(Grid("level009", "Level009", 10, 8, 1, 11, -6f, 3f)),
         };
 

@@ -15,7 +15,7 @@ namespace Host
         public const string TutorialLevel = "level000";
 
         /// The nodes of the map, in order.
-        public static readonly string[] MapNodes = { TutorialLevel, "level001", "level002", "level003", "level004", "level005", SpecialPieces.PiecesLevel, SpecialPieces.CuratedLevel, "level009" };
+        public static readonly string[] MapNodes = { TutorialLevel, "level001", "level002", "level003", "level004", "level005", SpecialPieces.PiecesLevel, SpecialPieces.CuratedLevel, SpecialPieces.GridLevel, "level009" };
 
         /// Registers every prefab and scene. The meta map is registered first (scene index 0).
         public static void RegisterAll()

@@ -4,6 +4,7 @@
 //   level006: a time bomb, an exploding barrel resting on the top row, a fire pit, a key with the gate over the bucket,
 //             a toggle button with its blocker, an auto cannon, pegs moving on a spline, a spider and two baddies.
 //   level007: a curated level: its pegs refill and are recoloured after each shot (CuratedRandomnessManager.refillPegs).
+//   level008: a peg grid: it fills its cells at the start and refills the emptied ones after each shot (PegGrid).
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
@@ -15,6 +16,7 @@ namespace Host
     {
         public const string PiecesLevel = "level006";
         public const string CuratedLevel = "level007";
+        public const string GridLevel = "level008";
 
         public const string Baddie = "Host/Baddie";
         public const string SpiderWeb = "Host/SpiderWeb";
@@ -60,6 +62,12 @@ namespace Host
             return board;
         }
 
+        // level008: no pegs of its own; the peg grid fills the board (orange pegs 2 at a time) until 5 are hit.
+        public static Board GridBoard()
+        {
+            return new Board { sceneName = GridLevel, descriptiveName = "Level008", ballCount = 10, orangePegs = 5, greenPegs = 1, purplePegs = 0, starThresholds = new[] { 20000, 40000, 60000 } };
+        }
+
         /// The pieces of the level's scene (called once the pegs are built; their scripts wake after the build).
         public static void Build(GameObject managers, GameObject levelObjects, Board board)
         {
@@ -73,6 +81,10 @@ namespace Host
             else if (board.sceneName == CuratedLevel)
             {
                 BuildCurated(managers, levelObjects);
+            }
+            else if (board.sceneName == GridLevel)
+            {
+                BuildGrid(levelObjects);
             }
         }
 
@@ -225,6 +237,24 @@ namespace Host
             curated.shuffleDropPegsEaseType = iTween.EaseType.linear;
             curated.shuffleTextPosition = new Vector3(0f, 2f, -1f);
             curated.armorSettings.Add(new ArmorParameters { armorType = Peg.ArmorType.Goop, minCount = 0, maxCount = 1 });
+        }
+
+        // The peg grid: 7 by 5 staggered cells (wide enough apart for the ball to pass) in the middle of the board; new pegs drop into the empty cells from above.
+        private static void BuildGrid(GameObject levelObjects)
+        {
+            PegGrid grid = Host.Build.Obj("PegGrid", levelObjects, 0f, 0f).AddComponent<PegGrid>();
+            grid.width = 7;
+            grid.height = 5;
+            grid.intervalX = 1.6f;
+            grid.intervalY = 1.5f;
+            grid.pegPrefab = Host.Build.Prefab(LevelPrefabs.Peg);
+            grid.maxSimultaneousRedPegs = 2;
+            grid.redPegChance = 1f;
+            grid.maxSimultaneousGreenPegs = 1;
+            grid.greenPegChance = 0.5f;
+            grid.newPegStartOffsetY = 3f;
+            grid.newPegTweenDelay = 0.02f;
+            grid.newPegTweenTime = 0.5f;
         }
 
         /// A peg's armour: the sprite of each armour state for each colour, and its bounce and burst when armoured.

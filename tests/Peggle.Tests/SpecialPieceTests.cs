@@ -1,4 +1,4 @@
-// The special board pieces of level006 and the curated level007 (Host/SpecialPieces.cs), played through the Host: each
+// The special board pieces of level006, the curated level007 and the peg grid of level008 (Host/SpecialPieces.cs), played through the Host: each
 // shot is aimed until the guide shows the ball's first hit on the piece, then fired; the screen's lines and the pieces'
 // objects show what they did. Swarm: the fever ball of level000.
 using System;
@@ -224,6 +224,27 @@ public class SpecialPieceTests
                 Assert.InRange(pegs.Count(peg => peg.gameObject.activeInHierarchy && !peg.IsTouched()), shuffle ? 44 : 45, 45);
                 Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 1, 3);
             }
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void APegGridRefillsItsEmptiedCellsAfterEachShotUntilTheLevelEnds()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.GridBoard());
+            PegGrid grid = GameObject.Find("PegGrid").GetComponent<PegGrid>();
+            for (int shot = 0; shot < 10 && Managers.boardManager.state == BoardManager.State.ReadyToShoot; shot++)
+            {
+                // Every cell holds an untouched peg, at most 2 of them orange.
+                Peg[] pegs = grid.GetComponentsInChildren<Peg>();
+                Assert.Equal(35, pegs.Count(peg => !peg.IsRemoved && !peg.IsTouched()));
+                Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 1, 2);
+                Shoot(pegs.Where(peg => peg.type == Peg.Type.Red).OrderBy(peg => peg.gridY).First().gameObject);
+            }
+            Assert.Contains("PostLevelDialog", DialogNames());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
