@@ -1,6 +1,6 @@
 // The special board pieces of level006, the curated level007 and the peg grid of level008 (Host/SpecialPieces.cs), played through the Host: each
 // shot is aimed until the guide shows the ball's first hit on the piece, then fired; the screen's lines and the pieces'
-// objects show what they did. Swarm: the fever ball of level000.
+// objects show what they did. Swarm: the fever ball of level000. Egg-net offer: the egg of level002.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,14 +18,7 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            // The offer's money route: coins off in the A/B data.
-            Start(test, SpecialPieces.PiecesBoard(), () =>
-            {
-                foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
-                {
-                    File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"true\"", "\"enable_currency\": \"false\""));
-                }
-            }, "Spider", "Baddies");
+            Start(test, SpecialPieces.PiecesBoard(), CoinsOff, "Spider", "Baddies");
             Shown("TimeBomb 3 turns");
             // Into the fire pit, away from the bomb and the orange pegs: a turn each shot.
             Shoot("FirePit");
@@ -249,6 +242,27 @@ public class SpecialPieceTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    [Fact]
+    public void AnEggOffTheBoardOffersTheEggNetUnpaidThenTheLevelIsLost()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, Boards.Find("level002"), CoinsOff);
+            // The host's egg stays where it is put: the test puts it below the floor, as a falling egg would be.
+            GameObject.Find("Egg").GetComponent<EggHatcher>().ResetPosition(new Vector3(0f, Managers.boardManager.floorY - 1f, 0f));
+            Game.Execute("wait 1");
+            Assert.Contains("Header: \"An Egg Dropped!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Assert.Equal(BoardManager.State.AboutToLose, Managers.boardManager.state);
+            Game.Execute("click PointOfLossDialog/BuyButton");
+            Assert.Contains("Result: \"Purchase canceled.\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Game.Execute("click PointOfLossDialog/EndGameButton");
+            Game.Execute("wait 5");
+            Assert.Contains("Outcome: \"Level Failed\"", ScreenPrinter.DialogLines(Dialog("PostLevelDialog")));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     // Loads the board (as level001, with a copy of stubs/Server; without the named pieces, so that the ball's path does not
     // hang on where the spider and the baddies put their armour, nor the time bomb end a long test) and plays it from its
     // intro dialog.
@@ -265,6 +279,15 @@ public class SpecialPieceTests
         });
         Game.Execute("click PlayButton");
         Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+    }
+
+    // The offers' money route: coins off in the A/B data.
+    static void CoinsOff()
+    {
+        foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"true\"", "\"enable_currency\": \"false\""));
+        }
     }
 
     static Baddie[] Baddies()
