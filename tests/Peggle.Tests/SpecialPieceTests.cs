@@ -1,6 +1,6 @@
-// The special board pieces of level006 and the curated level007 (Host/SpecialPieces.cs), played through the Host: each
+// The special board pieces of level006, the curated level007 and the peg grid of level008 (Host/SpecialPieces.cs), played through the Host: each
 // shot is aimed until the guide shows the ball's first hit on the piece, then fired; the screen's lines and the pieces'
-// objects show what they did. Swarm: the fever ball of level000.
+// objects show what they did. Swarm: the fever ball of level000. Egg-net offer: the egg of level002.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,14 +18,7 @@ public class SpecialPieceTests
         using TestWorld test = new TestWorld();
         string[] logged = Play(() =>
         {
-            // The offer's money route: coins off in the A/B data.
-            Start(test, SpecialPieces.PiecesBoard(), () =>
-            {
-                foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
-                {
-                    File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"true\"", "\"enable_currency\": \"false\""));
-                }
-            }, "Spider", "Baddies");
+            Start(test, SpecialPieces.PiecesBoard(), CoinsOff, "Spider", "Baddies");
             Shown("TimeBomb 3 turns");
             // Into the fire pit, away from the bomb and the orange pegs: a turn each shot.
             Shoot("FirePit");
@@ -228,6 +221,48 @@ public class SpecialPieceTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    [Fact]
+    public void APegGridRefillsItsEmptiedCellsAfterEachShotUntilTheLevelEnds()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, SpecialPieces.GridBoard());
+            PegGrid grid = GameObject.Find("PegGrid").GetComponent<PegGrid>();
+            for (int shot = 0; shot < 10 && Managers.boardManager.state == BoardManager.State.ReadyToShoot; shot++)
+            {
+                // Every cell holds an untouched peg, at most 2 of them orange.
+                Peg[] pegs = grid.GetComponentsInChildren<Peg>();
+                Assert.Equal(35, pegs.Count(peg => !peg.IsRemoved && !peg.IsTouched()));
+                Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 1, 2);
+                Shoot(pegs.Where(peg => peg.type == Peg.Type.Red).OrderBy(peg => peg.gridY).First().gameObject);
+            }
+            Assert.Contains("PostLevelDialog", DialogNames());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void AnEggOffTheBoardOffersTheEggNetUnpaidThenTheLevelIsLost()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            Start(test, Boards.Find("level002"), CoinsOff);
+            // The host's egg stays where it is put: the test puts it below the floor, as a falling egg would be.
+            GameObject.Find("Egg").GetComponent<EggHatcher>().ResetPosition(new Vector3(0f, Managers.boardManager.floorY - 1f, 0f));
+            Game.Execute("wait 1");
+            Assert.Contains("Header: \"An Egg Dropped!\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Assert.Equal(BoardManager.State.AboutToLose, Managers.boardManager.state);
+            Game.Execute("click PointOfLossDialog/BuyButton");
+            Assert.Contains("Result: \"Purchase canceled.\"", ScreenPrinter.DialogLines(Dialog("PointOfLossDialog")));
+            Game.Execute("click PointOfLossDialog/EndGameButton");
+            Game.Execute("wait 5");
+            Assert.Contains("Outcome: \"Level Failed\"", ScreenPrinter.DialogLines(Dialog("PostLevelDialog")));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     // Loads the board (as level001, with a copy of stubs/Server; without the named pieces, so that the ball's path does not
     // hang on where the spider and the baddies put their armour, nor the time bomb end a long test) and plays it from its
     // intro dialog.
@@ -244,6 +279,15 @@ public class SpecialPieceTests
         });
         Game.Execute("click PlayButton");
         Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+    }
+
+    // The offers' money route: coins off in the A/B data.
+    static void CoinsOff()
+    {
+        foreach (string file in Directory.GetFiles(Environment.GetEnvironmentVariable("PEGGLE_SERVER_ROOT"), "abTestData.json", SearchOption.AllDirectories))
+        {
+            File.WriteAllText(file, File.ReadAllText(file).Replace("\"enable_currency\": \"true\"", "\"enable_currency\": \"false\""));
+        }
     }
 
     static Baddie[] Baddies()
