@@ -128,18 +128,21 @@ namespace Host
             const float chunk = 0.25f;
             int balls = BallsInPlay();
             float minigame = 0f;
+            string power = "";
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
                 // The player's turn while a minigame waits for taps (once it has come in); a look when a shot splits into
-                // more balls.
+                // more balls, or a power puts new kinds of objects on the board (a blast, slime, the bucket) or grows the ball.
                 int nowBalls = BallsInPlay();
                 minigame = Minigames.WaitingForTaps() ? minigame + chunk : 0f;
-                if (minigame >= 1f || (balls > 0 && nowBalls > balls))
+                string nowPower = nowBalls > 0 ? MasterPrefabs.PowerLine(false) : "";
+                if (minigame >= 1f || (balls > 0 && nowBalls > balls) || (balls > 0 && !new System.Collections.Generic.HashSet<string>(power.Split(';')).IsSupersetOf(nowPower.Split(';'))))
                 {
                     break;
                 }
                 balls = nowBalls;
+                power = nowPower;
                 string now = ScreenPrinter.Signature();
                 long nowLines = _out != null ? _out.Lines : 0;
                 if (now == signature && nowLines == lines)

@@ -4,6 +4,7 @@
 // crack, the spawned shooters and their root, the growing ball's sizes), the in-shot touch target, and a SwitchMaster
 // button on the boards that have one.
 using System.Collections.Generic;
+using System.Text;
 using UnityEngine;
 using TouchScript.Gestures;
 
@@ -114,6 +115,47 @@ namespace Host
                 button.AddComponent<TapGesture>();
                 button.AddComponent<SwitchMaster>();
             }
+        }
+
+        /// One "power:" line while a power's objects are on the board.
+        public static void AppendScreen(StringBuilder sb)
+        {
+            string line = PowerLine(true);
+            if (line.Length > 0) sb.Append("  power:").Append(line).AppendLine();
+        }
+
+        /// Each kind of a power's objects on the board with their screen points, the scream's slowed time and the growing
+        /// ball's radius during a shot; or, not "at", only the kinds a shot makes (for the run's look when they come).
+        public static string PowerLine(bool at)
+        {
+            var line = new StringBuilder();
+            string[] hitMade = { "BlueExplosion", "SlimeDrop", "SlimeResidue", "BucketPhoenix", "ScreenCrack" };
+            foreach (string kind in at ? new[] { "BlueExplosion", "SlimeDrop", "SlimeResidue", "BucketRail", "BucketTouchTarget", "BucketPhoenix", "ScreenCrack", "SpawnedShooter" } : hitMade)
+            {
+                var points = new List<string>();
+                foreach (Transform t in Object.FindObjectsOfType<Transform>())
+                {
+                    if (t.name == kind + "(Clone)")
+                    {
+                        Vector3 p = Camera.main.WorldToScreenPoint(t.position);
+                        points.Add(Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(p.y));
+                    }
+                }
+                if (points.Count > 0) line.Append(' ').Append(kind).Append(at ? " " + points.Count + " at " + string.Join(", ", new HashSet<string>(points)) : "").Append(';');
+            }
+            MasterPower master = Managers.masterPowersManager != null ? Managers.masterPowersManager.currentMasterPower : null;
+            if (at && master is SonicScream && Time.timeScale < 0.99f) line.Append(" scream, time x").Append(Time.timeScale.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+            if (at && master is GrowingBall && master.IsActive() && Managers.boardManager.state == BoardManager.State.ShotInProgress)
+            {
+                foreach (Ball ball in Managers.boardManager.GetBallList())
+                {
+                    if (ball != null && ball.gameObject != Managers.objectRegistry.primaryShooter.nextBall)
+                    {
+                        line.Append(" growing ball radius ").Append(ball.GetComponent<SphereCollider>().radius.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+                    }
+                }
+            }
+            return line.ToString();
         }
 
         private static void Unlock<T>(GameObject masters, string level) where T : MasterPower

@@ -180,6 +180,7 @@ namespace Host
                     sb.AppendLine();
                 }
                 Minigames.Describe(sb);
+                MasterPrefabs.AppendScreen(sb);
                 // The floating texts ("Free Ball!", "Last Ball", style shots) on screen now.
                 var texts = new List<string>();
                 foreach (GameTextController text in Managers.boardManager.GetComponentsInChildren<GameTextController>())

@@ -39,6 +39,8 @@ public class MasterTests
                 else
                 {
                     Assert.True(master.IsActive(), masters[i]);
+                    // The bucket's rail and handle are on the board while its power is on.
+                    if (master is DraggableBucket) Assert.Contains("  power: BucketRail 1 at", ScreenPrinter.Describe());
                 }
                 Game.Execute("drag GuideHit 250 500");
                 Game.Execute("tap TouchTarget");
