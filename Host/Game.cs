@@ -128,7 +128,7 @@ namespace Host
             const float chunk = 0.25f;
             int balls = BallsInPlay();
             float minigame = 0f;
-            string power = "";
+            string power = balls > 0 ? MasterPrefabs.PowerLine(false) : "";
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
