@@ -54,6 +54,7 @@ namespace Host
             Unlock(boosts, "level003", Boost.BoostType.PyroBall);
             Unlock(boosts, "level009", Boost.BoostType.RainbowBall, Boost.BoostType.UnlimitedLives);
 
+            boosts[(int)Boost.BoostType.ExtraGreenPegs].tutorialName = Tutorials.ExtraGreenPegsTutorial;
             ((ExtraGreenPegs)boosts[(int)Boost.BoostType.ExtraGreenPegs]).boostRevealFX = Build.Prefab(LevelPrefabs.Effect);
             ((SuperGuideBoost)boosts[(int)Boost.BoostType.SuperGuide]).numberOfTurns = 3;
             ((TimeBombExtender)boosts[(int)Boost.BoostType.TimeBombExtender]).turnsToAdd = 3;

@@ -53,7 +53,7 @@ namespace Host
             dialog.targetWidgets = new UIWidget[] { Build.UISprite(go, "Background") };
             Build.Label(Build.Button(go, "PlayButton", dialog, "OnPlayButtonRelease").gameObject, "PlayLabel", "Play");
             Build.Button(go, "CloseButton", dialog, "OnCloseButtonRelease");
-            Tutorials.AddHandler(go);
+            Tutorials.AddBoostTutorials(go);
             return go;
         }
 

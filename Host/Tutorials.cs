@@ -1,7 +1,8 @@
 // The tutorials and the dialogs that introduce a level: level000's first-level tutorial (the FirstLevelTutorial object
 // with its TutorialHandler and lightbox, whose "PassiveInputTutorial" shows a swipe-to-aim and a tap-to-fire step, the
-// touch target shut while they show), the lightbox and tutorial handler of the intro dialog, and each level's master
-// dialogs (a welcome dialog with a GUIFUEDialogHandler, a master's speech) and instruction dialogs.
+// touch target shut while they show), the lightbox and tutorial handler of the intro dialog (the tutorial of the boost
+// that unlocks on level001), and each level's master dialogs (a welcome dialog with a GUIFUEDialogHandler, a master's
+// speech) and instruction dialogs.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,6 +17,9 @@ namespace Host
         public const string WelcomeDialogPath = "Host/WelcomeDialog";
         public const string InstructionsDialogPath = "Host/InstructionsDialog";
         public const string BjornSpritePath = "Host/Bjorn";
+        public const string BoostTutorialPath = "Host/BoostTutorial";
+        // The tutorial of the boost that unlocks on level001 (Boost.tutorialName, set in BoostsAndBoss.SetUpBoosts).
+        public const string ExtraGreenPegsTutorial = "ExtraGreenPegsTutorial";
 
         public static void RegisterAll()
         {
@@ -26,6 +30,7 @@ namespace Host
             Prefabs.Register(WelcomeDialogPath, WelcomeDialog);
             Prefabs.Register(InstructionsDialogPath, InstructionsDialog);
             Prefabs.Register(BjornSpritePath, () => Host.Build.Sprite(null, "Bjorn").gameObject);
+            Prefabs.Register(BoostTutorialPath, BoostTutorial);
         }
 
         /// A level's dialogs before play and, on level000, its first-level tutorial.
@@ -75,6 +80,21 @@ namespace Host
             return handler;
         }
 
+        /// The intro dialog's TutorialHandler with the boosts' tutorials (started on the level where the boost unlocks,
+        /// on a first attempt); a step ends on Next or Play (whitelisted).
+        public static void AddBoostTutorials(GameObject intro)
+        {
+            TutorialState step = new TutorialState
+            {
+                dialogPrefab = Host.Build.Prefab(BoostTutorialPath),
+                dialogHasNextButton = true,
+                stringIDs = new[] { "BoostTutorialExtraGreenPegs" },
+                whitelistedObjects = new List<GameObject> { intro.transform.Find("PlayButton").gameObject },
+                blacklistedObjects = new List<GameObject>(),
+            };
+            AddHandler(intro).tutorials.Add(new Tutorial { name = ExtraGreenPegsTutorial, states = new List<TutorialState> { step } });
+        }
+
         // A tutorial step: its dialog (with Next) and text; the touch target takes no touches while it shows.
         private static TutorialState Step(string dialogPath, string textID, GameObject blocked)
         {
@@ -104,6 +124,15 @@ namespace Host
             go.AddComponent<TutorialText>().labels = new[] { Host.Build.Label(go, "Text") };
             UIButton next = Host.Build.Button(go, "NextButton", step, "OnAdvance");
             Host.Build.Label(next.gameObject, "NextLabel", "Next");
+            return go;
+        }
+
+        // A boost's tutorial dialog: its text and Next.
+        private static GameObject BoostTutorial()
+        {
+            GameObject go = Prefabs.DialogRoot("BoostTutorial");
+            go.AddComponent<TutorialText>().labels = new[] { Host.Build.Label(go, "Text") };
+            Host.Build.Label(Host.Build.Button(go, "NextButton", null, null).gameObject, "NextLabel", "Next");
             return go;
         }
 

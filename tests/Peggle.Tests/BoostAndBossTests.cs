@@ -45,6 +45,25 @@ public class BoostAndBossTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    // The boost that unlocks on level001 has its tutorial in the intro dialog, shown on the first attempt until Next.
+    [Fact]
+    public void Level001IntroShowsTheNewBoostsTutorialUntilNext()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            StartLevel("level001");
+            Assert.Contains("Text: \"New boost: Extra Green Peg! Turn it on and a blue peg turns green when you play.\"",
+                ScreenPrinter.DialogLines(Dialog("BoostTutorial")));
+            Game.Execute("click BoostTutorial/NextButton");
+            Assert.DoesNotContain("BoostTutorial", DialogNames());
+            Game.Execute("click PlayButton");
+            Assert.Equal(BoardManager.State.ReadyToShoot, Managers.boardManager.state);
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     [Fact]
     public void Level002SeedsTheGuideTheNetAndTheBombTurnsAndLevel003ForcesThePyroBall()
     {
@@ -90,6 +109,10 @@ public class BoostAndBossTests
         string[] logged = Play(() =>
         {
             StartLevel("level001");
+            // A second attempt (the first offers only the new boost, with its tutorial).
+            PersistedDataManager.instance.RecordLostLife("level001");
+            Application.LoadLevel("level001");
+            Game.Execute("wait 3");
             PersistedDataManager.instance.RecordCoinData(110);
             Game.Execute("click BoostButton1");
             Assert.Contains("Title: \"Super Guide\"", ScreenPrinter.DialogLines(Dialog("BoostConfirmationDialog")));

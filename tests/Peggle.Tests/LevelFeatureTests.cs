@@ -20,6 +20,10 @@ public class LevelFeatureTests
         string[] logged = Play(() =>
         {
             StartLevel001();
+            // A second attempt (the first offers only the new boost, with its tutorial).
+            PersistedDataManager.instance.RecordLostLife("level001");
+            Application.LoadLevel("level001");
+            Game.Execute("wait 3");
             Assert.True(SharedManagers.transactionDecider.PreferCoins());
             Game.Execute("click BoostButton1");
             Assert.Equal(new[] { "IntroDialog", "BoostConfirmationDialog" }, DialogNames());

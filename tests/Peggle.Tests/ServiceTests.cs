@@ -117,7 +117,7 @@ public class ServiceTests
             LevelFeatureTests.PlayToTheEnd(Managers.boardManager);
             Game.Execute("click PostLevelDialog/CloseButton");
             Game.Execute("click level001");
-            Assert.Equal(new[] { "IntroDialog", "AdsPopUpButton" }, DialogNames());
+            Assert.Equal(new[] { "IntroDialog", "BoostTutorial", "AdsPopUpButton" }, DialogNames());
             Game.Execute("click AdsPopUpButton");
             Assert.Contains("AdsConfirmation", DialogNames());
         });
