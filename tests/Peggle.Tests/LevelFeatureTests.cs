@@ -165,7 +165,7 @@ public class LevelFeatureTests
 
     // Aims at the orange pegs left, nearest the cannon first, and fires at the first one that the guide shows the ball
     // will hit.
-    static readonly System.Random Aside = new System.Random();
+    static readonly System.Random Aside = new System.Random(1);
 
     static void FireAtAnOrangePeg()
     {
