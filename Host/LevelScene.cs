@@ -291,17 +291,7 @@ namespace Host
             GameObject character = Host.Build.Obj("CharacterRoot", go, 0f, 0.5f);
             tk2dSprite backing = Host.Build.Sprite(go, "Backing");
 
-            go.AddComponent<LineRenderer>();
-            GuideRenderer guide = go.AddComponent<GuideRenderer>();
-            guide.squareMesh = new Mesh();
-            guide.material = new Material((Shader)null);
-            guide.slideGuideMaterial = new Material((Shader)null);
-            guide.masterPowerGuideMeshPrefab = new Mesh();
-            guide.masterPowerEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);
-            guide.guideRectWidth = 0.15f;
-            guide.guideRectHeight = 0.3f;
-            guide.guideRectSeparation = 0.2f;
-            guide.guideDistanceToEndColor = 10f;
+            GuideRenderer guide = Guide(go);
             guide.guideStartColor = Color.white;
             guide.guideEndColor = new Color(1f, 1f, 1f, 0.2f);
 
@@ -601,6 +591,23 @@ namespace Host
             overlay.sprite = Host.Build.Sprite(overlayObject, "OverlaySprite").gameObject;
             Host.Build.Box(overlay.sprite, 2f * WallX, 24f);
             overlay.slideInTime = 0.5f;
+        }
+
+        /// A cannon's guide (the main shooter's and the spawned side cannons'): its line, meshes, materials and dashes.
+        public static GuideRenderer Guide(GameObject go)
+        {
+            go.AddComponent<LineRenderer>();
+            GuideRenderer guide = go.AddComponent<GuideRenderer>();
+            guide.squareMesh = new Mesh();
+            guide.material = new Material((Shader)null);
+            guide.slideGuideMaterial = new Material((Shader)null);
+            guide.masterPowerGuideMeshPrefab = new Mesh();
+            guide.masterPowerEffectPrefab = Host.Build.Prefab(LevelPrefabs.Effect);
+            guide.guideRectWidth = 0.15f;
+            guide.guideRectHeight = 0.3f;
+            guide.guideRectSeparation = 0.2f;
+            guide.guideDistanceToEndColor = 10f;
+            return guide;
         }
 
         /// A peg (or brick) of the board: tagged "peg" or "brick", with its sprite, animator, collider and Peg.

@@ -266,17 +266,7 @@ namespace Host
             Build.Sphere(go, 0.5f);
             GameObject rotation = Build.Obj("RotationPoint", go);
             GameObject fire = Build.Obj("FirePoint", rotation, 0f, -1.2f);
-            go.AddComponent<LineRenderer>();
-            GuideRenderer guide = go.AddComponent<GuideRenderer>();
-            guide.squareMesh = new Mesh();
-            guide.material = new Material((Shader)null);
-            guide.slideGuideMaterial = new Material((Shader)null);
-            guide.masterPowerGuideMeshPrefab = new Mesh();
-            guide.masterPowerEffectPrefab = Build.Prefab(LevelPrefabs.Effect);
-            guide.guideRectWidth = 0.15f;
-            guide.guideRectHeight = 0.3f;
-            guide.guideRectSeparation = 0.2f;
-            guide.guideDistanceToEndColor = 10f;
+            LevelScene.Guide(go);
             Shooter shooter = go.AddComponent<Shooter>();
             shooter.canCatchBall = true;
             shooter.spawnBallAtStart = false;
