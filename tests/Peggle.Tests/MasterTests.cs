@@ -104,6 +104,9 @@ public class MasterTests
             if (minigame == "BubbleOrgan")
             {
                 Game.Execute("click Key3");
+                // A tap once the fever tally is done (the minigame still runs) is in the score shown too.
+                Game.Execute("wait 5");
+                Game.Execute("click Key1");
             }
             else
             {

@@ -6,9 +6,9 @@ using UnityEngine;
 /// Runs the bonus minigame that follows a fever when a bonus peg was hit (Peg calls SetShouldActivateMinigame).
 /// Once the fever score tally is showing, it puts up the master's prompt and one of the minigame prefabs
 /// (blueberries, bubble organ), whose taps add points through ScoreManager.AddMinigamePoints. After
-/// minigameDuration it takes the prompt down and raises OnMinigameComplete; the tally then adds the minigame
-/// points to the total. The minigame itself stays: one that must finish first holds back the level's completion
-/// (BlueberryGameManager.CanLevelComplete).
+/// minigameDuration (till then it holds back the level's completion) it takes the prompt down and raises
+/// OnMinigameComplete; the tally then adds the minigame points to the total. The minigame itself stays: one that
+/// must finish first holds back the level's completion longer (BlueberryGameManager.CanLevelComplete).
 /// </summary>
 public class MinigameManager : MonoBehaviour
 {
@@ -20,6 +20,7 @@ public class MinigameManager : MonoBehaviour
 
     private bool _shouldActivateMinigame;
     private bool _minigameStarted;
+    private bool _minigameComplete;
 
     public bool shouldActivateMinigame
     {
@@ -44,9 +45,11 @@ public class MinigameManager : MonoBehaviour
     {
         minigamePrompt.Activate();
         Instantiate(minigamePrefabs[UnityEngine.Random.Range(0, minigamePrefabs.Length)]);
+        Managers.boardManager.AllowLevelToComplete += () => _minigameComplete;
 
         yield return new WaitForSeconds(minigameDuration);
 
+        _minigameComplete = true;
         minigamePrompt.gameObject.SetActive(false);
         if (OnMinigameComplete != null)
         {
