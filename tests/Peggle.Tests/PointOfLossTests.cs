@@ -94,6 +94,25 @@ public class PointOfLossTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    [Fact]
+    public void TheCoinStoreOpenedForTooFewCoinsLeavesOneAdButtonAndOneConfirmation()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            LoseAllBalls();
+            Game.Execute("click PointOfLossDialog/CoinBuyButton");
+            Game.Execute("click CoinStore/CloseButton");
+            Assert.Equal(new[] { "PointOfLossDialog", "AdsPopUpButton" }, DialogNames());
+            Game.Execute("click AdsPopUpButton");
+            Assert.Equal(new[] { "PointOfLossDialog", "AdsPopUpButton", "AdsConfirmation" }, DialogNames());
+            Game.Execute("click AdsConfirmation/OkButton");
+            Assert.Empty(DialogNames());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     // Boots a new player, accepts the terms and fires every ball of level000 far to the left until the point-of-loss
     // dialog shows.
     static BoardManager LoseAllBalls()

@@ -126,6 +126,7 @@ public class GUIPointOfLossDialog : MonoBehaviour, ABTestable
         }
 
         // For Ads
+        SharedManagers.adsMediatorManager.OnRewardVideoResultChanged -= OnRewardVideoResultChanged;
         SharedManagers.adsMediatorManager.OnRewardVideoResultChanged += OnRewardVideoResultChanged;
 
         // AB Testing
@@ -175,7 +176,7 @@ public class GUIPointOfLossDialog : MonoBehaviour, ABTestable
                 if (SharedManagers.adsMediatorManager.CanShowRewardVideo(MediatorType.Auto) &&
                     NetworkHelper.CheckForActiveNetworkConnection(gameObject))
                 {
-                    if (adsMissionControl.ShouldShowAds(AdsMissionControl.AdsServingLocation.PointOfLose))
+                    if (adsButton == null && adsMissionControl.ShouldShowAds(AdsMissionControl.AdsServingLocation.PointOfLose))
                     {
                         this.adsRewardType = AdsPopUpButton.RVRewardType.ExtraBalls;
                         GameObject adsButtonObj = (GameObject)Instantiate(adsButtonPrefab);
@@ -205,7 +206,7 @@ public class GUIPointOfLossDialog : MonoBehaviour, ABTestable
                 if (SharedManagers.adsMediatorManager.CanShowRewardVideo(MediatorType.Auto) &&
                     NetworkHelper.CheckForActiveNetworkConnection(gameObject))
                 {
-                    if (adsMissionControl.ShouldShowAds(AdsMissionControl.AdsServingLocation.PointOfLose))
+                    if (adsButton == null && adsMissionControl.ShouldShowAds(AdsMissionControl.AdsServingLocation.PointOfLose))
                     {
                         this.adsRewardType = AdsPopUpButton.RVRewardType.TimeBombExtender;
                         GameObject adsButtonObj = (GameObject)Instantiate(adsButtonPrefab);
