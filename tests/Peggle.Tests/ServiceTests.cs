@@ -79,6 +79,26 @@ public class ServiceTests
     }
 
     [Fact]
+    public void ARestartWithTwoLivesMissingSchedulesTheNoticeWhenAllAreBack()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopyWith("abTestData.json", "\"life_recharge\": \"30\"", "\"life_recharge\": \"1\"");
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Preferences.SetPreference(Preferences.getLivesNotifications, true);
+            QuitLevel000(false);
+            QuitLevel000(false);
+            Assert.Equal(3, PersistedDataManager.instance.GetLifeCount());
+            test.Restart();
+            Game.Boot();
+            // The next life in a minute, the other one a minute later.
+            Assert.Matches("notification #1 in (1[01][0-9]|120) s \"Your lives are full!", ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
     public void ARewardedVideoAtThePointOfLossPlaysAndGrantsBallsWithinItsCap()
     {
         using TestWorld test = new TestWorld();

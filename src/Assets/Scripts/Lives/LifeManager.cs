@@ -54,12 +54,12 @@ public class LifeManager : ABTestable
 	void CalculateLifeRefillTime(int minutes)
 	{
 		_lifeRefillTime = (float) (minutes * 60); // 60 secs in min, times num min
+		UpdateLocalNotification();
 	}
 
 	private LifeManager ()
 	{
 		_persistedDataManager = PersistedDataManager.instance;
-		UpdateLocalNotification();
 		CalculateLifeRefillTime(DefaultLifeRefillTimeMinutes); // initialize with default test time, until we hear otherwise
 		SharedManagers.abTestManager.RegisterTestable(this);
 	}
