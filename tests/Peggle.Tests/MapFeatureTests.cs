@@ -1,7 +1,7 @@
 // The meta map's own jobs, played through the Host from a new player's start: the player loses level000 and goes back
 // to the map. With no life left the map's level node opens the life bank instead of the level, and a life comes back
 // when the (real-clock) refill time has passed; the coin store opens from the map's coin button and the store stand-in
-// answers unpaid, so the balance stays.
+// answers unpaid, so the balance stays; a coin pack that the test pays, left ungranted, is granted on the next start.
 using System;
 using System.Linq;
 using Host;
@@ -64,6 +64,38 @@ public class MapFeatureTests
             Assert.Empty(DialogNames());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
+    [Fact]
+    public void ACoinPackPaidButNotGrantedIsGrantedOnTheNextStartAndItsMetricPosted()
+    {
+        using TestWorld test = new TestWorld();
+        string server = test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            LoseLevelAndGoToTheMap();
+            Game.Execute("click AddCoinsButton");
+            try
+            {
+                // The game's own debug delay between payment and grant: the program ends before the grant.
+                TransactionManager.grantDelay = 1000f;
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Succeeded;
+                Game.Execute("click BuyCoinsButton");
+            }
+            finally
+            {
+                TransactionManager.grantDelay = 0f;
+                NimbleBridge_MTX.TestNextPurchase = NimbleBridge_MTX.PurchaseOutcome.Cancelled;
+            }
+            long balance = PersistedDataManager.instance.GetCoinBalance();
+
+            test.Restart();
+            Game.Boot();
+            Assert.Equal(balance + 100, PersistedDataManager.instance.GetCoinBalance());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+        string posted = System.IO.File.ReadAllText(System.IO.Path.Combine(server, "copernicus.example", "metrics.posted"));
+        Assert.Contains(posted.Split('}'), metric => metric.Contains("\"eventID\":\"2642\"") && metric.Contains("\"param3\":\"CoinsDeferred\""));
     }
 
     // Boots a new player, accepts the terms, fires every ball of level000 far to the left, ends the game and closes the

@@ -73,7 +73,7 @@ public class TransactionManager : MonoBehaviour
                     {
                         PDebug.Log("PeggleMTX Recovery: waiting on bundle availability to start recovery");
                     }
-                    return managersReady && bundlesAvailable && !_catalogRefreshInProgress;
+                    return managersReady && bundlesAvailable && !_catalogRefreshInProgress && SharedManagers.catalogManager.ReadyForSale();
                 }
             );
         }
