@@ -51,7 +51,7 @@ namespace Host
             Unlock(boosts, "level001", Boost.BoostType.ExtraGreenPegs, Boost.BoostType.ExtraPurplePegs, Boost.BoostType.SuperMaster,
                 Boost.BoostType.RingOfFire);
             Unlock(boosts, "level002", Boost.BoostType.TimeBombExtender, Boost.BoostType.EggNet);
-            Unlock(boosts, "level003", Boost.BoostType.PyroBall);
+            Unlock(boosts, "level005", Boost.BoostType.PyroBall);
             Unlock(boosts, "level009", Boost.BoostType.RainbowBall, Boost.BoostType.UnlimitedLives);
 
             boosts[(int)Boost.BoostType.ExtraGreenPegs].tutorialName = Tutorials.ExtraGreenPegsTutorial;

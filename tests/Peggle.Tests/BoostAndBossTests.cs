@@ -65,7 +65,7 @@ public class BoostAndBossTests
     }
 
     [Fact]
-    public void Level002SeedsTheGuideTheNetAndTheBombTurnsAndLevel003ForcesThePyroBall()
+    public void Level002SeedsTheGuideTheNetAndTheBombTurnsAndLevel005ForcesThePyroBall()
     {
         using TestWorld test = new TestWorld();
         test.UseServerCopy();
@@ -84,9 +84,9 @@ public class BoostAndBossTests
             Assert.Equal(2, BoostManager.GetBoostInventoryCount(Boost.BoostType.TimeBombExtender));
             Assert.Equal(3, BoostManager.GetBoostInventoryCount(Boost.BoostType.ExtraBalls));
 
-            // PyroBall is seeded on level003 and forced on as its board starts: every ball is a fire ball.
-            PersistedDataManager.instance.UnlockLevel("level003");
-            Application.LoadLevel("level003");
+            // PyroBall is seeded on level005 and forced on as its board starts: every ball is a fire ball.
+            PersistedDataManager.instance.UnlockLevel("level005");
+            Application.LoadLevel("level005");
             Game.Execute("wait 3");
             Game.Execute("click PlayButton");
             Assert.Equal(0, BoostManager.GetBoostInventoryCount(Boost.BoostType.PyroBall));

@@ -92,6 +92,27 @@ public class ScoringAndObjectiveTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    // level003 under its own name, on a first attempt: no fire ball is forced there (it would burn the ramp), and the
+    // first shot down the ramp makes the Extreme Slide.
+    [Fact]
+    public void Level003sFirstAttemptIsWonByTheSlide()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            Game.Boot();
+            Game.Execute("click AcceptButton");
+            PersistedDataManager.instance.UnlockLevel("level003");
+            Application.LoadLevel("level003");
+            Game.Execute("wait 3");
+            Game.Execute("click PlayButton");
+            Fire(GameObject.Find("Ramp2"));
+            Assert.True(Managers.objectivesManager.GetPrimaryObjective().IsSatisfied());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     [Fact]
     public void TheClearBoardLevelCountsEveryPegAndBrick()
     {
