@@ -76,7 +76,9 @@ namespace Host
                     break;
                 case "level003":
                     // The tunables give the count (gameData/objectives/data/Level003/styleShotCount).
-                    objectives.GetComponent<StyleShotObjective>().styleShot = StyleShotsManager.StyleShot.ExtremeSlide;
+                    StyleShotObjective slide = objectives.GetComponent<StyleShotObjective>();
+                    slide.styleShot = StyleShotsManager.StyleShot.ExtremeSlide;
+                    slide.recommendedBoostType = Boost.BoostType.SuperMaster;
                     for (int i = 0; i < 14; i++)
                     {
                         Brick(levelObjects, "Ramp" + (i + 1), -0.6f + 0.39f * i, 7.3f - 0.225f * i, -30f, 0.45f, 0.2f);

@@ -36,7 +36,8 @@ namespace Host
 
         /// The boosts' inspector data: where each unlocks (and is seeded, on a first attempt there; the amounts are in
         /// the tunables' gameData.boosts, which also seed ExtraBalls and SuperGuide, unlocked from the start, on
-        /// level002), its purchase dialog's strings and the fields its effect reads.
+        /// level002), its purchase dialog's strings, its tutorials (the HUD buttons' TutorialHandlers hold them) and the
+        /// fields its effect reads.
         public static void SetUpBoosts(BoostManager manager)
         {
             manager.purchaseConfirmationDialogPrefab = Build.Prefab(BoostConfirmationDialog);
@@ -55,6 +56,9 @@ namespace Host
             Unlock(boosts, "level009", Boost.BoostType.RainbowBall, Boost.BoostType.UnlimitedLives);
 
             boosts[(int)Boost.BoostType.ExtraGreenPegs].tutorialName = Tutorials.ExtraGreenPegsTutorial;
+            boosts[(int)Boost.BoostType.EggNet].postLevelTutorialName = Tutorials.EggNetPostLevelTutorial;
+            boosts[(int)Boost.BoostType.SuperMaster].reminderTutorialName = Tutorials.SuperMasterReminder;
+            boosts[(int)Boost.BoostType.SuperMaster].reminderLossFrequency = 1;
             ((ExtraGreenPegs)boosts[(int)Boost.BoostType.ExtraGreenPegs]).boostRevealFX = Build.Prefab(LevelPrefabs.Effect);
             ((SuperGuideBoost)boosts[(int)Boost.BoostType.SuperGuide]).numberOfTurns = 3;
             ((TimeBombExtender)boosts[(int)Boost.BoostType.TimeBombExtender]).turnsToAdd = 3;
@@ -76,7 +80,7 @@ namespace Host
         }
 
         /// The level scene's part: the boost buttons on the HUD, the boss-battle HUD objects (on every level, as the
-        /// level prefabs hold them), the boss battle's flag and objective icon, and the result dialog.
+        /// level prefabs hold them) and the boss battle's flag and objective icon.
         public static void BuildLevel(GameObject managers, GameObject levelPrefabs, ObjectRegistry registry, Board board)
         {
             for (int i = 0; i < HudBoosts.Length; i++)
@@ -98,12 +102,11 @@ namespace Host
             boss.isBossBattleActive = board.bossBattle;
             boss.objectiveIconSprite = LevelScene.BlankSprite();
             boss.objectiveBannerIconPrefab = Build.Prefab(LevelPrefabs.ObjectiveIcon);
-            managers.GetComponent<BoardManager>().bossBattleResultDialogPrefab = Build.Prefab(BossBattleResultDialog);
         }
 
         private const float WallRight = 6.2f;
 
-        // A HUD boost button: the 2D Toolkit item, its icon and the count the player owns.
+        // A HUD boost button: the 2D Toolkit item, its icon, the count the player owns and its tutorials.
         private static void HudBoostButton(GameObject levelPrefabs, Boost.BoostType type, float x)
         {
             tk2dUIItem item = Build.Item(levelPrefabs, type + "Boost", x, -11.2f, 1.4f, 1f);
@@ -113,6 +116,7 @@ namespace Host
             button.isBossBattleBoost = type == Boost.BoostType.RainbowBall;
             button.icon = Build.Sprite(item.gameObject, type + "Icon").gameObject;
             button.counterText = Build.Text(item.gameObject, type + "Count", "", 0.5f, -0.3f, -0.1f);
+            Tutorials.AddHudBoostTutorials(item.gameObject, type);
         }
 
         // The boost purchase dialog: title, description, icon, price (coins or money), the buy buttons and close.

@@ -48,10 +48,12 @@ namespace Host
             MasterPrefabs.Fill(managersObject.GetComponent<MasterPowersManager>(), levelPrefabs, registry, board);
             Minigames.Fill(managersObject.GetComponent<MinigameManager>(), levelPrefabs);
 
-            // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
-            // Start raises OnBoardStart at once, and the objectives and fever manager listen from their own Start.
-            AddBoardManager(managersObject, board);
             BoostsAndBoss.BuildLevel(managersObject, levelPrefabs, registry, board);
+
+            // The board manager starts last (Unity's script execution order): when the A/B data is already there, its
+            // Start raises OnBoardStart at once, and the objectives, fever manager and boost buttons listen from their own
+            // Start.
+            AddBoardManager(managersObject, board);
         }
 
         private static void AddBoardManager(GameObject go, Board board)
@@ -69,6 +71,7 @@ namespace Host
             boardManager.introDialogPrefab = Host.Build.Prefab(DialogPrefabs.IntroDialog);
             boardManager.replayIntroDialogPrefab = Host.Build.Prefab(DialogPrefabs.IntroDialog);
             boardManager.lifeBankDialogPrefab = Host.Build.Prefab(DialogPrefabs.LifeBankDialog);
+            boardManager.bossBattleResultDialogPrefab = Host.Build.Prefab(BoostsAndBoss.BossBattleResultDialog);
         }
 
         private static ObjectRegistry BuildManagers(GameObject go, Board board)

@@ -1,8 +1,8 @@
 // The tutorials and the dialogs that introduce a level: level000's first-level tutorial (the FirstLevelTutorial object
 // with its TutorialHandler and lightbox, whose "PassiveInputTutorial" shows a swipe-to-aim and a tap-to-fire step, the
 // touch target shut while they show), the lightbox and tutorial handler of the intro dialog (the tutorial of the boost
-// that unlocks on level001), and each level's master dialogs (a welcome dialog with a GUIFUEDialogHandler, a master's
-// speech) and instruction dialogs.
+// that unlocks on level001) and of the HUD's boost buttons (their boosts' tutorials), and each level's master dialogs (a
+// welcome dialog with a GUIFUEDialogHandler, a master's speech) and instruction dialogs.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -18,8 +18,20 @@ namespace Host
         public const string InstructionsDialogPath = "Host/InstructionsDialog";
         public const string BjornSpritePath = "Host/Bjorn";
         public const string BoostTutorialPath = "Host/BoostTutorial";
-        // The tutorial of the boost that unlocks on level001 (Boost.tutorialName, set in BoostsAndBoss.SetUpBoosts).
+        // The boosts' tutorials (set in BoostsAndBoss.SetUpBoosts): the one of the boost that unlocks on level001
+        // (Boost.tutorialName, shown by the intro dialog and by the boost's HUD button), the egg net's once level002 is won
+        // (postLevelTutorialName) and the super master's reminder (reminderTutorialName).
         public const string ExtraGreenPegsTutorial = "ExtraGreenPegsTutorial";
+        public const string EggNetPostLevelTutorial = "EggNetPostLevelTutorial";
+        public const string SuperMasterReminder = "SuperMasterReminder";
+
+        // The HUD buttons' tutorials, by boost: name and text.
+        private static readonly Dictionary<Boost.BoostType, string[]> HudTutorials = new Dictionary<Boost.BoostType, string[]>
+        {
+            { Boost.BoostType.ExtraGreenPegs, new[] { ExtraGreenPegsTutorial, "BoostTutorialExtraGreenPegsHud" } },
+            { Boost.BoostType.EggNet, new[] { EggNetPostLevelTutorial, "BoostTutorialEggNetPostLevel" } },
+            { Boost.BoostType.SuperMaster, new[] { SuperMasterReminder, "BoostReminderSuperMaster" } },
+        };
 
         public static void RegisterAll()
         {
@@ -84,15 +96,34 @@ namespace Host
         /// on a first attempt); a step ends on Next or Play (whitelisted).
         public static void AddBoostTutorials(GameObject intro)
         {
+            AddHandler(intro).tutorials.Add(OneStep(ExtraGreenPegsTutorial, "BoostTutorialExtraGreenPegs", intro.transform.Find("PlayButton").gameObject));
+        }
+
+        /// A HUD boost button's TutorialHandler (a 2D Toolkit lightbox) with its boost's tutorial, which BoostButton starts;
+        /// a step ends on Next or on the button (whitelisted).
+        public static void AddHudBoostTutorials(GameObject button, Boost.BoostType type)
+        {
+            TutorialHandler handler = AddHandler(button);
+            button.GetComponent<LightboxAndWhitelist>().useNGUI = false;
+            string[] tutorial;
+            if (HudTutorials.TryGetValue(type, out tutorial))
+            {
+                handler.tutorials.Add(OneStep(tutorial[0], tutorial[1], button));
+            }
+        }
+
+        // A boost's tutorial: one step, its dialog (with Next) and text.
+        private static Tutorial OneStep(string name, string textID, GameObject whitelisted)
+        {
             TutorialState step = new TutorialState
             {
                 dialogPrefab = Host.Build.Prefab(BoostTutorialPath),
                 dialogHasNextButton = true,
-                stringIDs = new[] { "BoostTutorialExtraGreenPegs" },
-                whitelistedObjects = new List<GameObject> { intro.transform.Find("PlayButton").gameObject },
+                stringIDs = new[] { textID },
+                whitelistedObjects = new List<GameObject> { whitelisted },
                 blacklistedObjects = new List<GameObject>(),
             };
-            AddHandler(intro).tutorials.Add(new Tutorial { name = ExtraGreenPegsTutorial, states = new List<TutorialState> { step } });
+            return new Tutorial { name = name, states = new List<TutorialState> { step } };
         }
 
         // A tutorial step: its dialog (with Next) and text; the touch target takes no touches while it shows.

@@ -64,6 +64,33 @@ public class BoostAndBossTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    // The HUD's boost buttons start their boosts' tutorials: the new boost's once level001's first attempt is under way
+    // (the button itself ends it), and the super master's reminder on level003 after a life lost there.
+    [Fact]
+    public void TheHudsBoostButtonsShowTheNewBoostsTutorialAndAReminder()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        string[] logged = Play(() =>
+        {
+            StartLevel("level001");
+            Game.Execute("click PlayButton");
+            Assert.Contains("Text: \"Tap the Extra Green Peg button below the board: a blue peg turns green.\"",
+                ScreenPrinter.DialogLines(Dialog("BoostTutorial")));
+            Game.Execute("click ExtraGreenPegsBoost");
+            Assert.DoesNotContain("BoostTutorial", DialogNames());
+
+            PersistedDataManager.instance.RecordLevelData("level001", 100000, 1);
+            PersistedDataManager.instance.RecordLostLife("level003");
+            PersistedDataManager.instance.UnlockLevel("level003");
+            Application.LoadLevel("level003");
+            Game.Execute("wait 3");
+            Game.Execute("click PlayButton");
+            Assert.Contains(ScreenPrinter.DialogLines(Dialog("BoostTutorial")), line => line.StartsWith("Text: \"Stuck on the slide?"));
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     [Fact]
     public void Level002SeedsTheGuideTheNetAndTheBombTurnsAndLevel005ForcesThePyroBall()
     {

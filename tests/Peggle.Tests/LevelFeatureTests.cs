@@ -88,6 +88,8 @@ public class LevelFeatureTests
         {
             StartLevel001();
             Game.Execute("click PlayButton");
+            // The new boost's tutorial on its HUD button (a first attempt) ends on Next.
+            Game.Execute("click BoostTutorial/NextButton");
             Game.Execute("tap TouchTarget");
             Game.Execute("click SettingsButton");
             Assert.Equal(new[] { "PauseDialog" }, DialogNames());

@@ -116,8 +116,11 @@ public class MasterTests
             }
             Assert.True(Managers.scoreManager.minigamePoints >= 1000);
             int points = Managers.scoreManager.minigamePoints;
-            // The minigame's points are in the score that the post-level dialog shows.
+            // The minigame's points are in the score that the post-level dialog shows (after the egg net's post-level
+            // tutorial, level002 being won for the first time).
             Game.Execute("wait 35");
+            Assert.Contains(ScreenPrinter.DialogLines(Dialog("BoostTutorial")), line => line.StartsWith("Text: \"Egg hatched!"));
+            Game.Execute("click BoostTutorial/NextButton");
             Assert.Equal(new[] { "PostLevelDialog" }, DialogNames());
             string shown = System.Text.RegularExpressions.Regex.Match(ScreenPrinter.Describe(), "Your Score: ([0-9,]+)").Groups[1].Value;
             Assert.True(int.Parse(shown.Replace(",", "")) >= before + points, shown + " < " + before + " + " + points);
