@@ -192,7 +192,54 @@ namespace Host
             registry.wheel = wheel.AddComponent<TouchTargetController>();
         }
 
-        /// What the player sees of the multiplier, the fever meter, the objective, the pieces and the zoom.
+        // What a shot shows that is gone when the run hands back, noted each frame from the shot's start (Note): its style
+        // shots, the fever's zoom and the points of the bonus buckets that caught a ball.
+        private static BoardManager _board;
+        private static bool _inShot;
+        private static readonly List<StyleShotSplash> _splashes = new List<StyleShotSplash>();
+        private static readonly List<string> _styleShots = new List<string>();
+        private static string _styleTally;
+        private static float _feverZoom;
+        private static int _feverPoints;
+        private static readonly List<string> _caught = new List<string>();
+
+        public static void Note()
+        {
+            if (SharedManagers.GetSelf() == null || !Managers.InstanceInitialized() || Managers.boardManager == null)
+            {
+                return;
+            }
+            bool inShot = Managers.boardManager.state == BoardManager.State.ShotInProgress;
+            if (Managers.boardManager != _board || (inShot && !_inShot))
+            {
+                _board = Managers.boardManager;
+                _splashes.Clear();
+                _styleShots.Clear();
+                _styleTally = null;
+                _feverZoom = 1f;
+                _feverPoints = Managers.playerScoreManager.feverPoints;
+                _caught.Clear();
+            }
+            _inShot = inShot;
+            foreach (StyleShotSplash splash in StyleShotSplash.activeSplashes)
+            {
+                if (splash != null && !_splashes.Contains(splash))
+                {
+                    _splashes.Add(splash);
+                    _styleShots.Add(splash.nameText.text + " " + splash.points.text);
+                }
+            }
+            tk2dTextMesh style = Managers.objectRegistry.scoreUI.scoreTallyStyle;
+            if (style.gameObject.activeInHierarchy) _styleTally = style.text;
+            _feverZoom = Mathf.Max(_feverZoom, Managers.feverManager.currentZoomFactor);
+            // A bonus bucket catches one ball a frame.
+            int feverPoints = Managers.playerScoreManager.feverPoints;
+            if (feverPoints > _feverPoints) _caught.Add(ScoreUIController.FormatScoreString(feverPoints - _feverPoints));
+            _feverPoints = feverPoints;
+        }
+
+        /// What the player sees of the multiplier, the fever meter, the objective, the aim, the zoom, the last shot's style
+        /// shots, the fever and the pieces.
         public static void AppendScreen(StringBuilder sb)
         {
             ObjectRegistry registry = Managers.objectRegistry;
@@ -213,12 +260,39 @@ namespace Host
             {
                 sb.Append(", objective ").Append(Managers.objectivesManager.objectives[0].GetType().Name).Append(' ').Append(objective);
             }
+            // Where the guide ends (the aim point, for "drag GuideHit X Y"), and the zoom's picture as shown (hidden while
+            // Bjorn's power is on).
+            GameObject hit = registry.activeShooter != null ? registry.activeShooter.guideHitObject : null;
+            if (hit != null && hit.activeInHierarchy)
+            {
+                Vector3 aim = Camera.main.WorldToScreenPoint(hit.transform.position);
+                sb.Append(", aim at ").Append(Mathf.RoundToInt(aim.x)).Append(' ').Append(Mathf.RoundToInt(aim.y));
+            }
             GameObject zoom = GameObject.Find("ZoomCamera");
             if (zoom != null)
             {
-                sb.Append(", zoom ").Append(zoom.GetComponent<Camera>().enabled ? "on" : "off");
+                sb.Append(", zoom ").Append(zoom.GetComponent<GuideHitFollower>().renderSurface.activeSelf ? "on" : "off");
             }
+            // The last shot's style shots: each splash's name and points, and the HUD's style tally.
+            var styleShots = new List<string>(_styleShots);
+            if (_styleTally != null) styleShots.Add("HUD " + _styleTally);
+            if (styleShots.Count > 0) sb.Append(", style shots ").Append(string.Join(", ", styleShots.ToArray()));
             sb.AppendLine();
+            // The fever as it was shown: its zoom on the last peg, the points of each bonus bucket that caught a ball, the
+            // tally's lines.
+            if (Managers.feverManager.IsFeverModeActive() || _feverZoom > 1f)
+            {
+                sb.Append("  fever: ").Append(Managers.feverManager.feverMode);
+                if (_feverZoom > 1f) sb.Append(", zoomed x").Append(_feverZoom.ToString("0.00", CultureInfo.InvariantCulture));
+                if (_caught.Count > 0) sb.Append(", buckets caught ").Append(string.Join(", ", _caught.ToArray()));
+                var tally = new List<string>();
+                foreach (tk2dTextMesh line in registry.feverScoreTally.GetComponentsInChildren<tk2dTextMesh>())
+                {
+                    if (!string.IsNullOrEmpty(line.text)) tally.Add("\"" + line.text + "\"");
+                }
+                if (tally.Count > 0) sb.Append(", tally ").Append(string.Join(", ", tally.ToArray()));
+                sb.AppendLine();
+            }
             var pieces = new List<string>();
             Camera camera = Camera.main;
             // On the clear-board level every peg is to hit: the untouched ones are listed too.

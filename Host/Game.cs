@@ -37,6 +37,9 @@ namespace Host
 
         private static LineCounter _out;
 
+        /// The fever tally's bonus line at the last look (Look).
+        private static string _tallyBonus = "";
+
         /// Forgets any earlier run, registers the scenes and prefabs and starts the game with the meta-map scene, as a
         /// device does; returns once the game waits for the player.
         public static void Boot()
@@ -51,6 +54,8 @@ namespace Host
                 _out = (LineCounter)Console.Out;
             }
             EngineLoop.Reset();
+            // Each frame, what a shot shows that is gone when the run hands back (its style shots, the fever's zoom and buckets).
+            EngineLoop.BeforeUpdate += BoardPieces.Note;
             Scenes.RegisterAll();
             Application.LoadLevel(Scenes.MetaMap);
             EngineLoop.Step(FrameTime);
@@ -128,21 +133,25 @@ namespace Host
             const float chunk = 0.25f;
             int balls = BallsInPlay();
             float minigame = 0f;
-            string power = balls > 0 ? MasterPrefabs.PowerLine(false) : "";
+            string look = Look();
+            float radius = InLevel() ? MasterPrefabs.GrowingRadius() : 0f;
             for (float ran = 0f; ran < MaxRunSeconds && quiet < QuietSeconds; ran += chunk)
             {
                 EngineLoop.RunFor(chunk);
                 // The player's turn while a minigame waits for taps (once it has come in); a look when a shot splits into
-                // more balls, or a power puts new kinds of objects on the board (a blast, slime, the bucket) or grows the ball.
+                // more balls or its growing ball grows, or something new to see comes during the shot or the fever (Look).
                 int nowBalls = BallsInPlay();
                 minigame = Minigames.WaitingForTaps() ? minigame + chunk : 0f;
-                string nowPower = nowBalls > 0 ? MasterPrefabs.PowerLine(false) : "";
-                if (minigame >= 1f || (balls > 0 && nowBalls > balls) || (balls > 0 && !new System.Collections.Generic.HashSet<string>(power.Split(';')).IsSupersetOf(nowPower.Split(';'))))
+                string nowLook = Look();
+                float nowRadius = InLevel() ? MasterPrefabs.GrowingRadius() : 0f;
+                bool watch = InLevel() && (Managers.boardManager.state == BoardManager.State.ShotInProgress || Managers.feverManager.IsFeverModeActive());
+                if (minigame >= 1f || (balls > 0 && nowBalls > balls) || (radius > 0f && nowRadius > radius) || (watch && !new System.Collections.Generic.HashSet<string>(look.Split(';')).IsSupersetOf(nowLook.Split(';'))))
                 {
                     break;
                 }
                 balls = nowBalls;
-                power = nowPower;
+                look = nowLook;
+                radius = nowRadius;
                 string now = ScreenPrinter.Signature();
                 long nowLines = _out != null ? _out.Lines : 0;
                 if (now == signature && nowLines == lines)
@@ -158,10 +167,30 @@ namespace Host
             }
         }
 
+        /// What is worth a look when it comes during a shot or the fever: a power's new kind of thing on the board (a blast,
+        /// slime, the phoenix, the screen crack), the auto cannon holding the ball, the fever's tally showing its whole bonus
+        /// (the bonus line no longer counting up since the last look).
+        private static string Look()
+        {
+            if (!InLevel())
+            {
+                return "";
+            }
+            FeverScoreTally tally = Managers.objectRegistry.feverScoreTally;
+            string bonus = tally.gameObject.activeSelf && tally.textLower1.gameObject.activeSelf ? tally.textLower1.text : "";
+            bool whole = bonus.Length > 0 && bonus == _tallyBonus;
+            _tallyBonus = bonus;
+            return (Managers.feverManager.IsFeverModeActive() ? "" : MasterPrefabs.PowerLine(false) + SpecialPieces.Holding()) + (whole ? "fever tally;" : "");
+        }
+
+        private static bool InLevel()
+        {
+            return SharedManagers.GetSelf() != null && Managers.InstanceInitialized() && Managers.boardManager != null;
+        }
+
         private static int BallsInPlay()
         {
-            bool inLevel = SharedManagers.GetSelf() != null && Managers.InstanceInitialized() && Managers.boardManager != null;
-            if (!inLevel || Managers.boardManager.state != BoardManager.State.ShotInProgress || Managers.feverManager.IsFeverModeActive())
+            if (!InLevel() || Managers.boardManager.state != BoardManager.State.ShotInProgress || Managers.feverManager.IsFeverModeActive())
             {
                 return 0;
             }

@@ -145,17 +145,26 @@ namespace Host
             }
             MasterPower master = Managers.masterPowersManager != null ? Managers.masterPowersManager.currentMasterPower : null;
             if (at && master is SonicScream && Time.timeScale < 0.99f) line.Append(" scream, time x").Append(Time.timeScale.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
-            if (at && master is GrowingBall && master.IsActive() && Managers.boardManager.state == BoardManager.State.ShotInProgress)
+            if (at && GrowingRadius() > 0f) line.Append(" growing ball radius ").Append(GrowingRadius().ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+            return line.ToString();
+        }
+
+        /// The radius of Growing's ball during a shot; 0 without it.
+        public static float GrowingRadius()
+        {
+            MasterPower master = Managers.masterPowersManager != null ? Managers.masterPowersManager.currentMasterPower : null;
+            float radius = 0f;
+            if (master is GrowingBall && master.IsActive() && Managers.boardManager.state == BoardManager.State.ShotInProgress)
             {
                 foreach (Ball ball in Managers.boardManager.GetBallList())
                 {
                     if (ball != null && ball.gameObject != Managers.objectRegistry.primaryShooter.nextBall)
                     {
-                        line.Append(" growing ball radius ").Append(ball.GetComponent<SphereCollider>().radius.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+                        radius = Mathf.Max(radius, ball.GetComponent<SphereCollider>().radius);
                     }
                 }
             }
-            return line.ToString();
+            return radius;
         }
 
         private static void Unlock<T>(GameObject masters, string level) where T : MasterPower

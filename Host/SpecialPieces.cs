@@ -7,6 +7,7 @@
 //   level008: a peg grid: it fills its cells at the start and refills the emptied ones after each shot (PegGrid).
 using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -344,13 +345,30 @@ namespace Host
             if (toggle != null) return "ToggleButton " + (toggle.stateImageDefault.activeSelf ? "on" : "off");
             LinePhysics line = piece as LinePhysics;
             if (line != null && line.serializeAsBlocker) return line.name + (line.areCollisionsEnabled ? " shut" : " open");
-            if (piece is AutoCannon) return "AutoCannon";
+            if (piece is AutoCannon) return "AutoCannon" + (Holds((AutoCannon)piece) ? " holding the ball" : "");
             Spider spider = piece as Spider;
             if (spider != null) return "Spider " + (spider.dizzySprite.activeSelf ? "dizzy" : "ready");
             if (piece is Baddie) return "Baddie";
             Peg peg = piece as Peg;
             if (peg != null && piece.IsMoving) return peg.name;
             return null;
+        }
+
+        /// The auto cannons holding the ball (for the run's look when one takes it).
+        public static string Holding()
+        {
+            string holding = "";
+            foreach (PegglePhysicsComponent piece in Managers.physLibManager.physicsComponents)
+            {
+                if (piece is AutoCannon && Holds((AutoCannon)piece)) holding += " " + piece.name + " holding the ball;";
+            }
+            return holding;
+        }
+
+        // AutoCannon._hasBall: from the catch (the ball hidden in it) to the end of the shot's punch.
+        private static bool Holds(AutoCannon cannon)
+        {
+            return (bool)typeof(AutoCannon).GetField("_hasBall", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cannon);
         }
 
         private static string ScreenPoint(Vector3 world)

@@ -41,6 +41,8 @@ public class FirstSessionTests
                 Game.Execute(aim);
                 Game.Execute("tap TouchTarget");
             }
+            // (the run hands back while the fever's tally shows)
+            Game.Execute("wait 3");
             Assert.Equal(BoardManager.State.LevelFinished, board.state);
             Assert.Equal(0, Managers.pegManager.GetNumberOfRedPegsLeft());
 

@@ -170,6 +170,8 @@ public class LevelFeatureTests
     static void FireAtAnOrangePeg()
     {
         GameObject guideHit = Managers.objectRegistry.primaryShooter.guideHitObject;
+        // A cannon aimed through a gap shows no guide hit to drag: a pan on the board turns it first.
+        if (!guideHit.activeInHierarchy) Game.Execute("drag TouchTarget 200 568");
         // On a board whose objective is its egg, the egg first: its hatching ends the level.
         GameObject egg = GameObject.Find("Egg");
         if (egg != null)

@@ -105,6 +105,8 @@ public class SpecialPieceTests
             try
             {
                 Shoot("AutoCannon");
+                // (the run hands back while the cannon holds the ball)
+                Game.Execute("wait 5");
             }
             finally
             {
@@ -237,6 +239,8 @@ public class SpecialPieceTests
                 Assert.InRange(pegs.Count(peg => peg.type == Peg.Type.Red), 1, 2);
                 Shoot(pegs.Where(peg => peg.type == Peg.Type.Red).OrderBy(peg => peg.gridY).First().gameObject);
             }
+            // (the run hands back while the fever's tally shows)
+            Game.Execute("wait 5");
             Assert.Contains("PostLevelDialog", DialogNames());
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
