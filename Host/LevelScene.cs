@@ -60,6 +60,8 @@ namespace Host
             boardManager.levelDescriptiveName = board.descriptiveName;
             boardManager.ballCount = board.ballCount;
             boardManager.ballStuckTimeout = 1f;
+            // A thing moving below the bucket is about to drop (the fever's slow motion): world units, the board scaled by 0.85.
+            boardManager.dropYThreshold = (FloorY + 0.5f) * 0.85f;
             boardManager.gameTextPosition = new Vector3(0f, 2f, -1f);
             boardManager.stageRemixParams = new StageRemixParameters();
             boardManager.postLevelDialogPrefab = Host.Build.Prefab(LevelPrefabs.PostLevelDialog);

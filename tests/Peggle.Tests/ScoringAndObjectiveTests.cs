@@ -92,6 +92,23 @@ public class ScoringAndObjectiveTests
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }
 
+    // level004: a shot at the bowl's right brick frees the gem, which falls after the ball is gone; its drop's slow motion
+    // starts below the bucket, so it reaches the floor before the shot lets go of it and counts in that shot.
+    [Fact]
+    public void TheGemThatFallsCountsWithoutAnotherShot()
+    {
+        using TestWorld test = new TestWorld();
+        string[] logged = Play(() =>
+        {
+            StartLevel(test, "level004");
+            Game.Execute("wait 2");
+            Fire(GameObject.Find("CurvedBrick4"));
+            Assert.Null(GameObject.Find("Gem"));
+            Assert.Contains("objective DropTheThingObjective 1/1", ScreenPrinter.Describe());
+        });
+        Assert.True(logged.Length == 0, string.Join("\n", logged));
+    }
+
     [Fact]
     public void TheClearBoardLevelCountsEveryPegAndBrick()
     {
