@@ -145,7 +145,8 @@ namespace Host
             }
             MasterPower master = Managers.masterPowersManager != null ? Managers.masterPowersManager.currentMasterPower : null;
             if (at && master is SonicScream && Time.timeScale < 0.99f) line.Append(" scream, time x").Append(Time.timeScale.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
-            if (at && GrowingRadius() > 0f) line.Append(" growing ball radius ").Append(GrowingRadius().ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
+            float radius = GrowingRadius();
+            if (at && radius > 0f) line.Append(" growing ball radius ").Append(radius.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)).Append(';');
             return line.ToString();
         }
 
