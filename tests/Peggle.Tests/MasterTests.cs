@@ -126,7 +126,13 @@ public class MasterTests
             Game.Execute("click BoostTutorial/NextButton");
             Assert.Equal(new[] { "PostLevelDialog" }, DialogNames());
             string shown = System.Text.RegularExpressions.Regex.Match(ScreenPrinter.Describe(), "Your Score: ([0-9,]+)").Groups[1].Value;
-            Assert.True(int.Parse(shown.Replace(",", "")) >= before + points, shown + " < " + before + " + " + points);
+            int score = int.Parse(shown.Replace(",", ""));
+            Assert.True(score >= before + points, shown + " < " + before + " + " + points);
+            // The tally's minigame drain ends on that whole score, so the dialog shows its stars and the map keeps them.
+            int stars = Math.Min(3, Managers.scoreManager.starThresholds.Count(threshold => threshold > 0 && threshold <= score));
+            Assert.Equal(stars, ScreenPrinter.Dialogs()[0].GetComponent<GUIPostLevelDialog>().stars.Count(star => star.activeSelf));
+            Game.Execute("click PostLevelDialog/CloseButton");
+            Assert.Equal(stars, PersistedDataManager.instance.GetLevelMaxStars("level002"));
         });
         Assert.True(logged.Length == 0, string.Join("\n", logged));
     }

@@ -327,6 +327,7 @@ public class FeverScoreTally : MonoBehaviour
 	private void DoMinigamePointsDrain()
 	{
 		Managers.scoreManager.OnMinigamePointsChanged -= UpdateMinigamePoints;
+		_baseScore = Managers.scoreManager.runningTotalScore - Managers.scoreManager.minigamePoints;
 
 		Hashtable tweenProps = new Hashtable();
 
