@@ -61,7 +61,7 @@ public class RedPegObjective : LevelObjective
 
 	private static int ComparePegsByHeight(Peg p1, Peg p2)
 	{
-		return (p1.transform.position.y > p2.transform.position.y) ? -1 : 1; 	
+		return p2.transform.position.y.CompareTo(p1.transform.position.y);
 	} 
 
     /// <summary>
