@@ -150,7 +150,7 @@ public class GUIPointOfLossDialog : MonoBehaviour, ABTestable
             }
             else
             {
-                objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height / objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
+                objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height * objectiveIconPlaceholder.aspectRatio), objectiveIconPlaceholder.height);
             }
         }
 
