@@ -103,7 +103,7 @@ public class GUIPostLevelDialog : MonoBehaviour
             }
             else
             {
-                objectiveIconPlaceholder.SetDimensions( (int)( objectiveIconPlaceholder.height / objectiveIconPlaceholder.aspectRatio ) , objectiveIconPlaceholder.height );
+                objectiveIconPlaceholder.SetDimensions( (int)( objectiveIconPlaceholder.height * objectiveIconPlaceholder.aspectRatio ) , objectiveIconPlaceholder.height );
             }
             
         }
@@ -291,7 +291,7 @@ public class GUIPostLevelDialog : MonoBehaviour
         var shooter = Managers.objectRegistry.primaryShooter;
         var shooterCharacter = shooter.character;
         var shooterCharacterAnimation = shooterCharacter.GetCharacterAnimation();
-        if (shooterCharacterAnimation != null && _originalCharacterPos != Vector3.zero)
+        if (shooterCharacterAnimation != null && shooterCharacterAnimation.transform.parent.parent == characterPlaceholder.transform)
         {
             shooterCharacterAnimation.SetRenderQueue(-1);
 
