@@ -526,6 +526,10 @@ public class FeverManager : MonoBehaviour {
 		}
 		
 		if(ballShape == null) {
+			for ( int ball = 0; ball < ballCount; ++ball )
+			{
+				world.AddShape(ballList[ball].GetPhysShape());
+			}
 			return false;
 		}
 
