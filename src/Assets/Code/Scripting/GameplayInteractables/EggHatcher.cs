@@ -353,7 +353,7 @@ public class EggHatcher : PegglePhysicsComponent
 		Managers.boardManager.PreventCoinFlip();
 		_timeUntilCollisionAllowed = 0.25f;
 		RegisterHit();
-		if (ball.killsMultiHitPhysicsObjects)
+		if (ball.killsMultiHitPhysicsObjects && !_hatched)
 		{
 			Hatch();
 		}
@@ -406,9 +406,10 @@ public class EggHatcher : PegglePhysicsComponent
 		state_cracked.SetActive(reader.ReadBoolean());
 		state_very_cracked.SetActive(reader.ReadBoolean());
 		
+		bool hatchedActive = reader.ReadBoolean();
 		if (state_hatched != null)
 		{
-			state_hatched.SetActive(reader.ReadBoolean());
+			state_hatched.SetActive(hatchedActive);
 		}
 		
 		isDynamicPhysicsObject = reader.ReadBoolean();
