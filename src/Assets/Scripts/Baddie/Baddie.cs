@@ -154,7 +154,9 @@ public class Baddie : PegglePhysicsComponent {
 
     private void OnMoveTweenComplete()
     {
-        _targetPeg.GoopPeg();
+        if (_targetPeg != null) {
+            _targetPeg.GoopPeg();
+        }
         _moveTweenValue = 1.0f;
     }
 
