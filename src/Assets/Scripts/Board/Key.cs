@@ -84,9 +84,8 @@ public class Key : PegglePhysicsComponent {
 			}
 			
 			Vector3 boxSize = _boxCollider.size;
-			Vector3 scale = _transform.localScale;
-			float halfX = boxSize.x * scale.x * 0.5f;
-			float halfY = boxSize.y * scale.y * 0.5f;
+			float halfX = boxSize.x * 0.5f;
+			float halfY = boxSize.y * 0.5f;
 			Vector3 center = _transform.position;
 			_physPolyPoints[0] = _transform.TransformPoint(-halfX, -halfY, 0) - center;
 			_physPolyPoints[1] = _transform.TransformPoint(-halfX,  halfY, 0) - center;
