@@ -129,7 +129,10 @@ public class BonusBuckets : MonoBehaviour {
                     }
                 }
 
-                points = GetFeverPointsAt(bucketIndex);
+                if(bucketIndex != -1 || Managers.feverManager.feverMode == FeverManager.Mode.UltraExtreme)
+                {
+                    points = GetFeverPointsAt(bucketIndex);
+                }
                 
                 // Telemetry
                 MetricsManager.telemetry_bbp = points;
