@@ -31,6 +31,10 @@ public class MetricsTests
         MetricsManager.telemetry_ldn = "level001";
         MetricsManager.telemetry_eor = "win";
         MetricsManager.SendCopernicusGamePlayData();
+        // A metric that comes while the first is on its way is sent after it.
+        EngineLoop.Step(1 / 60f);
+        MetricsManager.telemetry_ldn = "level002";
+        MetricsManager.SendCopernicusGamePlayData();
         EngineLoop.RunFor(1f);
 
         string posted = Path.Combine(server, "copernicus.example", "metrics.posted");
@@ -38,6 +42,7 @@ public class MetricsTests
         string body = File.ReadAllText(posted);
         Assert.Contains("\"MetricsType\":\"GamePlayData\"", body);
         Assert.Contains("\"ldn\":\"level001\"", body);
+        Assert.Contains("\"ldn\":\"level002\"", body);
         Assert.True(world.Exceptions.Count == 0, string.Join("\n", world.Exceptions));
     }
 }

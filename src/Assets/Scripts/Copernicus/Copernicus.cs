@@ -207,6 +207,7 @@ public class Copernicus : MonoBehaviour
 			yield break;
 		}
 
+        List<Hashtable> sentMetrics = new List<Hashtable>(mMetricsQueue);
         string json = generatePayloadJson();
         Debug.Log("Sending metrics to Copernicus [" + metricsServiceUrl + "]: " + json);
         
@@ -222,7 +223,7 @@ public class Copernicus : MonoBehaviour
             Debug.Log("Copernicus call succeeded. Return value was: " + www.text);
 
             // success!
-            mMetricsQueue.Clear();
+            mMetricsQueue.RemoveAll(m => sentMetrics.Contains(m));
 			setSubmitState(ESubmitState.Empty);
 
 
