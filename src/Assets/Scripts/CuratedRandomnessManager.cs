@@ -305,7 +305,10 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
     }
     IEnumerator DoDelayThenCompleteRefill()
     {
-        yield return new WaitForSeconds(newPegTweenTime);
+        while(_refillTweens.Count > 0)
+        {
+            yield return null;
+        }
 
         Managers.boardManager.PegRefillComplete();
     }
@@ -430,7 +433,7 @@ public class CuratedRandomnessManager : MonoBehaviour, ABTestable
                 Peg peg = pegList[i];
                 if(peg.type == Peg.Type.Red)
                 {
-                    if(armorParameters.currentRedArmorCount > 0)
+                    if(armorParameters.currentRedArmorCount > 0 && !peg.IsArmored)
                     {
                         peg.SetArmored(armorParameters.armorType, false);
                         armorParameters.currentRedArmorCount--;
