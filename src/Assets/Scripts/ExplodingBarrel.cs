@@ -265,7 +265,7 @@ public class ExplodingBarrel : PegglePhysicsComponent
 		RegisterHit();
 
 		// explode if applicable
-		if (ball.killsMultiHitPhysicsObjects)
+		if (ball.killsMultiHitPhysicsObjects && !_exploded)
 		{
 			Explode();
 		}
