@@ -156,7 +156,7 @@ public class ScoreManager : PeggleSerializableManager, ABTestable
 	{
 		int count = 0;
 		for (int i = _multiplierIndex; i > 0; i--) {
-			if (multiplierThresholds[i] > 0) {
+			if (i < multiplierThresholds.Length && multiplierThresholds[i] > 0) {
 				break;
 			}
 			count += 1;
