@@ -55,7 +55,7 @@ public class MetaMapFriendDataManager : MonoBehaviour
             if (!string.IsNullOrEmpty(data.playerFBID) && data.playerFBID != localFBID && data.maxLevelPlayed > 0)
             {
                 MetaMapNode mapNode = null;
-                for (int i = data.maxLevelPlayed - 1; i >= 0; --i)
+                for (int i = Mathf.Min(data.maxLevelPlayed, levelMgr.levelNames.Count) - 1; i >= 0; --i)
                 {
                     string levelName = levelMgr.levelNames[i].sceneName;
                     mapNode = mapMgr.GetNodeForLevel(levelName);
