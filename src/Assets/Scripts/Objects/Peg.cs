@@ -1122,7 +1122,7 @@ public class Peg: PegglePhysicsComponent {
 
     private bool _isRemoved;
 
-    private ArmorType _currentArmorState;
+    private ArmorType _currentArmorState = ArmorType.None;
 
     private bool _touched;
 
