@@ -61,6 +61,11 @@ public class SaveDataTests
         Assert.Equal("level031", pdm.GetCrewGateName());
         Assert.True(pdm.IsCrewGateCompleted());
         Assert.False(File.Exists(xmlFile));
+        // The migrated data was written before the old file went: a restart with no save in between finds it.
+        world.Restart();
+        pdm = PersistedDataManager.instance;
+        Assert.Equal("player-v2", pdm.GetPlayerID());
+        Assert.Equal(777, pdm.GetCoinBalance());
         Assert.Empty(world.Exceptions);
         if (Path.GetDirectoryName(xmlFile) != world.DataPath) Directory.Delete(Path.GetDirectoryName(xmlFile), true);
     }
@@ -75,6 +80,8 @@ public class SaveDataTests
 
         Assert.Equal(IACCoinManager.DEFAULT_COIN_VALUE, pdm.GetCoinBalance());
         Assert.Equal(0, pdm.GetTotalStars());
+        // Its online save is its own, under the device's id.
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, pdm.GetPlayerID());
         Assert.Empty(world.Exceptions);
     }
 }

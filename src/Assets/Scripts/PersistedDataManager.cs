@@ -213,6 +213,7 @@ public class PersistedDataManager : MonoBehaviour
                         MetricsManager.SyncPersistedFields();
                         // Migration Done, delete the xml file used
                         if (xmlFileFound) { 
+                            DoLocalSave(false);
                             xmlPersistor.Delete();
                         }
                     }
@@ -355,6 +356,7 @@ public class PersistedDataManager : MonoBehaviour
     {
         PDebug.Log("<PersistedDataManager> SetupNewPersistedData");
         _persistedData = new PersistedData();
+        _persistedData.playerID = SystemInfo.deviceUniqueIdentifier;
         _levelsData.Clear();
         _parsedNextLifeTime = DateTime.UtcNow;
         _preferences.Clear();
