@@ -275,6 +275,7 @@ public class ServerTunablesManager : MonoBehaviour
           downloadedVersion = versionString;
           Coroutine co = StartCoroutine(DoDownload(_dataDownloadURL, onContentDLComplete, delegate() {
             Debug.Log ("Error downloading server vars update");
+            TunablesLoaded(TunablesSource.Cache);
           }));
         }
         else 
@@ -287,6 +288,7 @@ public class ServerTunablesManager : MonoBehaviour
       PDebug.Log("Checking remote server-vars version");
       Coroutine co_ = StartCoroutine(DoDownload(_dataVersionDownloadURL, onVersionDLComplete, delegate() {
         Debug.Log ("Error checking server vars version");
+        TunablesLoaded(TunablesSource.Cache);
       }));
     }
     else 
