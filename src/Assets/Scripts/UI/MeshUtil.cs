@@ -280,6 +280,9 @@ public class MeshUtil : MonoBehaviour
       float magnitude;
       SexyVector2 diff;
       
+      if (currVert == 0 && cornerIndex < numCorners && i == corners[cornerIndex].pathIndex)
+        ++cornerIndex;
+
       if (cornerIndex < numCorners && i == corners[cornerIndex].pathIndex)
       {
         int leftStart = currVert - 2;
@@ -486,7 +489,14 @@ public class MeshUtil : MonoBehaviour
 
         float angle = GetAngle(d0, d1);
 
-        if (Mathf.Abs(angle) == Mathf.PI) continue;
+        if (Mathf.Abs(angle) == Mathf.PI)
+        {
+          ++cornerIterator;
+          if (cornerIterator >= cornerPoints.Count)
+            break;
+          cornerPoint = cornerPoints[cornerIterator];
+          continue;
+        }
 
         float halfSegmentThickness = createParams.width * 0.5f;
 
