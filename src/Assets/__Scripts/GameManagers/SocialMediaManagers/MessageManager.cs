@@ -282,8 +282,8 @@ public class MessageManager : MonoBehaviour, ABTestable
 
         // Default to earliest message first unless grant
         if (IsMessageGrant(a.requestType))
-            return b.sentTime > a.sentTime ? 1 : -1;
-        return b.sentTime > a.sentTime ? -1 : 1;
+            return b.sentTime.CompareTo(a.sentTime);
+        return a.sentTime.CompareTo(b.sentTime);
     }
 
     int GetMessageTypePriority(MessageData.RequestType type)
@@ -323,8 +323,8 @@ public class MessageManager : MonoBehaviour, ABTestable
 
         if (appFriendsList.Length + nonAppFriendsList.Length > 0)
         {
-            Array.Sort(appFriendsList, RandomSort);
-            Array.Sort(nonAppFriendsList, RandomSort);
+            ShuffleIDs(appFriendsList);
+            ShuffleIDs(nonAppFriendsList);
             int index = 0;
             for (index = 0; index < numFriends; index++)
             {
@@ -421,9 +421,15 @@ public class MessageManager : MonoBehaviour, ABTestable
         return _whitelistedCurrencyHash.Contains(currency) || _whitelistedLocaleHash.Contains(locale);
     }
 
-    private int RandomSort(string a, string b)
+    private void ShuffleIDs(string[] ids)
     {
-        return (UnityEngine.Random.value).CompareTo(0.5f);
+        for (int i = ids.Length - 1; i > 0; --i)
+        {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            string temp = ids[i];
+            ids[i] = ids[j];
+            ids[j] = temp;
+        }
     }
 
     void OnMessageRecipientsSelected(List<string> friendIDs)
