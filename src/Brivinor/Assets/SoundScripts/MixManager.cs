@@ -48,7 +48,8 @@ public class MixManager : MonoBehaviour
 		}
 		else
 		{
-			AkSoundEngine.WakeupFromSuspend();
+			if (!isUserMusicPlaying)
+				AkSoundEngine.WakeupFromSuspend();
 			AkSoundEngine.PostEvent("Resume_All_Global", this.gameObject);
 		}
 	}
