@@ -102,6 +102,8 @@ public class ShooterCharacter : MonoBehaviour {
 
     public void OnFeverInactive() {
         _feverActive = false;
+        StopCoroutine("WaitAndPlayPowerAnimation");
+        PlayActivePowerAnimation();
     }
     
     public void OnMasterPowerActive() {
