@@ -729,8 +729,11 @@ public class PegManager : PeggleSerializableManager, ABTestable {
 			}
 		}
 
-		// Append the default pegs we removed to the default pegs list
-		_defaultPegs.AddRange(tempDefaultPegs);
+		// Append the default pegs we reset to the default pegs list, if not already there
+		foreach (var peg in tempDefaultPegs) {
+			if (!_defaultPegs.Contains(peg))
+				_defaultPegs.Add(peg);
+		}
 	}
 
 	/// <summary>
