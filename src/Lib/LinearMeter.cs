@@ -140,7 +140,7 @@ public abstract class LinearMeter : MonoBehaviour
 		}
 		
 		int tempNActiveThresholds = GetNumberOfActivatedThresholds(points);
-		if(tempNActiveThresholds < _nActiveThresholds)
+		if(tempNActiveThresholds < _nActiveThresholds || _nActiveThresholds >= _thresholds.Length-1)
 		{
 			Reset();
 		}
