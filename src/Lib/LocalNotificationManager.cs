@@ -125,6 +125,10 @@ public class LocalNotificationManager : MonoBehaviour
 
 	private LocalNotificationManager() 
 	{
+	}
+	
+	void Awake()
+	{
 		GetAndroidLocalNotificationPlugin();
 		RegisterForEvents();
 	}
