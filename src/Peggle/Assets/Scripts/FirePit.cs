@@ -203,6 +203,7 @@ public class FirePit : PegglePhysicsComponent, ABTestable
 			// Update visuals
 			int spriteIndex = ballKillLimit - _ballsLeftToKill;
 			_spriteColor.a = _collisionsEnabled ? 1f : 0.25f;
+			_sprite.color = _spriteColor;
 			_sprite.SetSprite(spriteIDs[spriteIndex]);
 			
 			if (_fxObject != null)
