@@ -45,6 +45,8 @@ public class FreeBallMeter : LinearMeter
 		
 		UpdateText(false);
 
+		Managers.boardManager.OnStateChanged -= OnBoardStateChanged;
+		Managers.feverManager.OnFeverStateChanged -= OnFeverStateChanged;
 		Managers.boardManager.OnStateChanged += OnBoardStateChanged;
 		Managers.feverManager.OnFeverStateChanged += OnFeverStateChanged;
 	}
