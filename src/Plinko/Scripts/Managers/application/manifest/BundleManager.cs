@@ -279,11 +279,12 @@ public class BundleManager : MonoBehaviour {
         for (int i = 0; i < downloadCount; i++) {
             DownloadInfo downloadInfo = _downloadQueue[i];
             if (downloadInfo.bundleInfo.key == bundleInfo.key) {
-                _downloadQueue.RemoveAt(i);
-                break;
+                downloadInfo.priority = HighDownloadPriority;
+                downloadInfo.ensureDownload = true;
             }
         }
 
+        SortDownloads();
         StartCoroutine(DownloadCoroutine());
     }
 
@@ -402,7 +403,7 @@ public class BundleManager : MonoBehaviour {
 
         int levelCount = levelInfos.Count; // Cache for safety
         for (int i = 0; i < levelCount; i++) {
-            _levelToBundleKeyMap.Add(levelInfos[i].sceneName, key);
+            _levelToBundleKeyMap[levelInfos[i].sceneName] = key;
         }
 
         if (OnManifestDownloaded != null) {
@@ -491,6 +492,7 @@ public class BundleManager : MonoBehaviour {
 
     public void SuspendDownload() {
         StopAllCoroutines();
+        _downloading = false;
         if (_currentDownload != null) {
             _currentDownload.Dispose();
             _currentDownload = null;
