@@ -81,7 +81,7 @@ public class Bucket : PegglePhysicsComponent, ABTestable
         closedBucketPoints.Add(new SexyVector2(0f, -6f));
         closedBucketPoints.Add(new SexyVector2(0f, -1f));
         closedBucketPoints.Add(new SexyVector2(_lipOffsetProportion, -0.3f));
-        closedBucketPoints.Add(new SexyVector2(-0.12f, -0.3f));
+        closedBucketPoints.Add(new SexyVector2(1f - _lipOffsetProportion, -0.3f));
         closedBucketPoints.Add(new SexyVector2(1f, -1f));
         closedBucketPoints.Add(new SexyVector2(1f, -6f));
 
