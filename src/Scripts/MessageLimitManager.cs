@@ -37,7 +37,7 @@ public class MessageCountTracker
 	public void CopyData(MessageCountTracker trackerToCopy)
 	{
 		this.lastResetTimeString = trackerToCopy.lastResetTimeString;
-		this.serializableData = trackerToCopy.serializableData.GetRange(0, trackerToCopy.serializableData.Count);
+		this.serializableData = trackerToCopy.serializableData.ConvertAll(d => new MessageCountDatum { requestTypeString = d.requestTypeString, friendID = d.friendID, value = d.value });
 		this.SyncData();
 	}
 
