@@ -110,7 +110,13 @@ public abstract class PegglePhysicsComponent : PeggleSerializable {
 		_collisionsEnabled = !_collisionsEnabled;
 
 		if (_collisionsEnabled) {
-			AddShapeIfCollisionsEnabled(world);
+			if (_physShape == null) {
+				CreatePhysicsObject(world);
+				_physicsDirty = false;
+			}
+			else {
+				AddShapeIfCollisionsEnabled(world);
+			}
 		}
 		else {
 			RemoveShape(world);
