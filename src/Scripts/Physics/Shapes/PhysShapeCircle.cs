@@ -346,19 +346,20 @@ public class PhysShapeCircle : PhysShape
 				{
 					PhysShapeLine testObject = (PhysShapeLine) object_i;
 
-					bool isCollide = testObject.CheckCollision(position, velocity, mRadius, ref t, out intersectPos, out normalBounce, out tangentBounce, true);
+					float lineT = t;
+					bool isCollide = testObject.CheckCollision(position, velocity, mRadius, ref lineT, out intersectPos, out normalBounce, out tangentBounce, true);
 					if (isCollide)
 					{
-						position_to_intersect = intersectPos;
-						normal_to_intersect = normalBounce;
-						perp_to_intersect = tangentBounce;
-						
 						if (testObject.CollisionResponseDisabled())
 						{
 							mShapeContainer.HandleCollision(this, testObject, 0f);
 						}
 						else
 						{
+							t = lineT;
+							position_to_intersect = intersectPos;
+							normal_to_intersect = normalBounce;
+							perp_to_intersect = tangentBounce;
 							angularVelocity_to_intersect = new SexyVector2(0, 0);
 							collidedObject = testObject;
 						}
