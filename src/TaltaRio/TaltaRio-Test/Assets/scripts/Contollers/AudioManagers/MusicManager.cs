@@ -207,6 +207,9 @@ public class MusicManager : MonoBehaviour {
 
 			ShotReset();
 
+			if ( CurrentMusicState == MusicStates.PointOfLoss)
+				return;
+
 			CurrentMusicState++;
 
 			if ( CurrentMusicState == MusicStates.Boss_Evil_Ode )
@@ -586,7 +589,7 @@ public void UpdateMusicState(SoundManager.AudioStates _currentState)
 		else
 		{
 			newNote = 0;
-			while(currentScale[newNote] < currentNote) newNote++;
+			while(newNote < currentScale.Count - 1 && currentScale[newNote] < currentNote) newNote++;
 		}
 		
 		return currentScale[newNote];
