@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 public class GameDataTunables
@@ -138,7 +139,7 @@ public class GameDataTunables
 
         if ((breadcrumb != null) && breadcrumb.ContainsKey(pathParts[PathLength - 1]))
         {
-            return breadcrumb[pathParts[PathLength - 1]].ToString();
+            return Convert.ToString(breadcrumb[pathParts[PathLength - 1]], CultureInfo.InvariantCulture);
         }
         else
         {
@@ -194,7 +195,7 @@ public class GameDataTunables
         }
 
         float floatVal;
-        bool result = float.TryParse(floatStr, out floatVal);
+        bool result = float.TryParse(floatStr, NumberStyles.Float, CultureInfo.InvariantCulture, out floatVal);
 
         if (result)
         {
