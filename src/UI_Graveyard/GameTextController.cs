@@ -32,15 +32,18 @@ public class GameTextController : MonoBehaviour
 	
 	private Transform _transform;
 	
+	private float _prefabScale;
+	
 	private void Awake()
 	{
 		_textMesh = GetComponent<tk2dTextMesh>();
+		_prefabScale = transform.localScale.x; // assumes scale is (x, x, 1)
 	}
 	
 	public void Activate(string text, Vector3 position, float displayTime, ObjectPoolManager.PoolType poolType)
 	{
 		_transform = gameObject.transform;
-		initialScale = _transform.localScale.x; // assumes scale is (x, x, 1)
+		initialScale = _prefabScale;
 		
 		_poolType = poolType;
 		followTransform = null;
