@@ -246,11 +246,15 @@ public class IACCatalogManager : MonoBehaviour, ABTestable
                 
                 if(item.ContainsKey("title")){
                     titles = item["title"] as Dictionary<string, object>;
-                    title = titles[locale].ToString();
+                    object localizedTitle;
+                    if(titles.TryGetValue(locale, out localizedTitle))
+                        title = localizedTitle.ToString();
                 }
                 if(item.ContainsKey("description")){
                     descriptions = item["description"] as Dictionary<string, object>;
-                    description = descriptions[locale].ToString();
+                    object localizedDescription;
+                    if(descriptions.TryGetValue(locale, out localizedDescription))
+                        description = localizedDescription.ToString();
                 }
 
                 string productId = item["id"].ToString();
