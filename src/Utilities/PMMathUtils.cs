@@ -33,7 +33,7 @@ public class PMMathUtils
 
         for (int i = 0; i < count; i++)
         {
-            totalWeight += weightFunction(list[i]);
+            totalWeight += Mathf.Max(weightFunction(list[i]), 0.0f);
         }
 
         float randomResult = UnityEngine.Random.Range(0.0f, totalWeight);
