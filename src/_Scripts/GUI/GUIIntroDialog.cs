@@ -106,7 +106,7 @@ public class GUIIntroDialog : MonoBehaviour
 			}
 			else
 			{
-				objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height / objectiveIconPlaceholder.aspectRatio), 
+				objectiveIconPlaceholder.SetDimensions((int)(objectiveIconPlaceholder.height * objectiveIconPlaceholder.aspectRatio), 
 				                                       objectiveIconPlaceholder.height);
 			}
 		}
