@@ -465,7 +465,7 @@ public class AdsMediatorManager : MonoBehaviour
 		}
 		else
 		{
-			IMediator mediator = GetMediator(type);
+			IMediator mediator = type == MediatorType.Auto ? null : GetMediator(type);
 			if (mediator != null)
 			{
 				return mediator.CanShowRewardVideo();
@@ -553,7 +553,7 @@ public class AdsMediatorManager : MonoBehaviour
 		}
 		else
 		{
-			IMediator mediator = GetMediator(type);
+			IMediator mediator = type == MediatorType.Auto ? null : GetMediator(type);
 			if (mediator != null)
 			{
 				return mediator.ShowRewardVideo();
