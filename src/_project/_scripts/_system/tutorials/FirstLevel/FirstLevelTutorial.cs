@@ -177,6 +177,7 @@ public class FirstLevelTutorial : MonoBehaviour, ABTestable
         {
             string stringValue = variables[ABTestVariableFUETutorialType];
             ABTestManager.TryConvertValueAbsolute(stringValue, ref useActiveInputTutorial);
+            Managers.objectivesManager.loopHighlight = useActiveInputTutorial;
         }
     }
     #endregion
