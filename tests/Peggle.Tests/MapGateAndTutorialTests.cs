@@ -30,6 +30,9 @@ public class MapGateAndTutorialTests
 
             // The friends' GrantCrew requests, accepted in the message center, fill the gate.
             Game.Execute("link pegglex://facebook");
+            // Back from the background within the poll interval, the messages are the ones already fetched.
+            Game.Execute("device pause");
+            Game.Execute("device resume");
             Game.Execute("click MessagesButton");
             Game.Execute("click MessageCenterDialog/SelectAllButton");
             Game.Execute("click MessageCenterDialog/AcceptButton");

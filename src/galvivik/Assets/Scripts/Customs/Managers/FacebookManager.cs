@@ -399,10 +399,15 @@ public class FacebookManager : MonoBehaviour
 		}
 		else
 		{
-			fbUserFriends = new Dictionary<string, object>();
 			object data;
 			dict.TryGetValue("data", out data);
 			List<object> friends = data as List<object>;
+			if (friends == null)
+			{
+				PDebug.LogError("Bad data received from FB /me/friends");
+				return;
+			}
+			fbUserFriends = new Dictionary<string, object>();
 			fbAllFriendIds.Clear();
 			fbAppFriendIds.Clear();
 			fbNonAppFriendIds.Clear();
@@ -473,11 +478,11 @@ public class FacebookManager : MonoBehaviour
 		string FriendsList = string.Empty;
 		if(appFriends)
 		{
-			FriendsList = string.Join(",", GetFBAppFriendsIds());
+			FriendsList = string.Join(",", GetFBAppFriendsIds() ?? new string[0]);
 		}
 		else
 		{
-			FriendsList = string.Join(",", GetFBNonAppFriendsIds());
+			FriendsList = string.Join(",", GetFBNonAppFriendsIds() ?? new string[0]);
 		}
 		PDebug.Log ("Facebook > " + title);
 		PDebug.Log ("Facebook > " + message);
@@ -621,7 +626,7 @@ public class FacebookManager : MonoBehaviour
 					}
 					else // Just put the friend data into the result, whatever that is
 					{
-						param1 = (string)data;
+						param1 = data.ToString();
 						param2 = true;
 					}
 				}
@@ -723,7 +728,7 @@ public class FacebookManager : MonoBehaviour
 					"COMPLETE",
 					appRequestType.ToString(),
 					requestId,
-					recipients.ToString(),
+					recipientList,
 					false);
 				MetricsManager.telemetry_rloc = appRequestTelemetryLocation;
 				MetricsManager.telemetry_revt = "SEND";
@@ -731,7 +736,7 @@ public class FacebookManager : MonoBehaviour
 				MetricsManager.telemetry_rslt = "COMPLETE";
 				MetricsManager.telemetry_rtyp = appRequestType.ToString();
 				MetricsManager.telemetry_rqid = requestId;
-				MetricsManager.telemetry_rqrid = recipients.ToString();
+				MetricsManager.telemetry_rqrid = recipientList;
 				MetricsManager.SendCopernicusSocialData();
 			}
 			else
@@ -858,7 +863,7 @@ public class FacebookManager : MonoBehaviour
 		PDebug.Log(result.Text);
 		var dict = (Dictionary<string, object>)MiniJSON.Json.Deserialize(result.Text);
 		
-		if (dict == null)
+		if (dict == null || !dict.ContainsKey("data"))
 		{
 			PDebug.LogError("Bad data received from FB /me/apprequests");
 		}
@@ -883,6 +888,7 @@ public class FacebookManager : MonoBehaviour
 				appRequests.Add(new MessageData ((string)appRequest["id"], requestType, (string)sendingFriend["name"], (string)sendingFriend["id"], dateData));
 			}
 			
+			_cachedMessages = appRequests;
 			if (_requestMessagesCallback != null)
 			{
 				_requestMessagesCallback(appRequests);
