@@ -237,7 +237,7 @@ public class PhysShapePoly : PhysShape {
     mRight = mBottom = -mLeft;
 
     for ( var i = 0; i < mPoints.Count; i++ ) {
-      SexyVector2 v = mPoints[i];
+      SexyVector2 v = mPoints[i] + new SexyVector2( mx, my );
 
       if ( v.x < mLeft ) mLeft = v.x;
       if ( v.x > mRight ) mRight = v.x;
