@@ -10,6 +10,9 @@ public class NimbleBridge_Persona : SafeHandle
 	static extern void NimbleBridge_IdentityPersona_dispose(NimbleBridge_Persona wrapper);
 
 	[DllImport("NimbleCInterface")]
+	static extern void NimbleBridge_IdentityPersona_dispose(System.IntPtr wrapper);
+
+	[DllImport("NimbleCInterface")]
 	static extern bool NimbleBridge_IdentityPersona_isNull(NimbleBridge_Persona wrapper);
 
 	[DllImport("NimbleCInterface")]
@@ -140,7 +143,7 @@ public class NimbleBridge_Persona : SafeHandle
 
 	protected override bool ReleaseHandle()
 	{
-		NimbleBridge_IdentityPersona_dispose(this);
+		NimbleBridge_IdentityPersona_dispose(handle);
 		return true;
 	}
 
