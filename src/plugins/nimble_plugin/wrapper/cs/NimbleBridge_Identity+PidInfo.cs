@@ -7,6 +7,9 @@ public class NimbleBridge_PidInfo : SafeHandle
 	static extern void NimbleBridge_IdentityPidInfo_dispose(NimbleBridge_PidInfo wrapper);
 
 	[DllImport("NimbleCInterface")]
+	static extern void NimbleBridge_IdentityPidInfo_dispose(IntPtr wrapper);
+
+	[DllImport("NimbleCInterface")]
 	static extern bool NimbleBridge_IdentityPidInfo_isNull(NimbleBridge_PidInfo wrapper);
 
 	[DllImport("NimbleCInterface")]
@@ -67,7 +70,7 @@ public class NimbleBridge_PidInfo : SafeHandle
 
 	protected override bool ReleaseHandle()
 	{
-		NimbleBridge_IdentityPidInfo_dispose(this);
+		NimbleBridge_IdentityPidInfo_dispose(handle);
 		return true;
 	}
 
