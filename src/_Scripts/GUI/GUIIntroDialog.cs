@@ -634,7 +634,7 @@ public class GUIIntroDialog : MonoBehaviour
 	{
 		// Restore original depth and parent.
 		CharacterAnimation characterAnim = Managers.objectRegistry.primaryShooter.character.GetCharacterAnimation();
-		if (characterAnim != null && _originalCharacterPos != Vector3.zero)
+		if (characterAnim != null && characterAnim.transform.parent.parent == characterPlaceholder.transform)
 		{
 			characterAnim.SetRenderQueue(-1); 
 			Transform charTransform = characterAnim.transform.parent.transform;
