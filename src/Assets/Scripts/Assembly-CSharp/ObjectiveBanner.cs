@@ -52,7 +52,7 @@ public class ObjectiveBanner : MonoBehaviour
 		}
 		else
 		{
-			icon.SetDimensions((int)(icon.height / icon.aspectRatio), icon.height);
+			icon.SetDimensions((int)(icon.height * icon.aspectRatio), icon.height);
 		}
 		
 		Managers.cameraFXManager.ShadeLevel(slideInTime, shadeColor);
