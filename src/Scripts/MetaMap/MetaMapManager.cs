@@ -328,12 +328,12 @@ public class MetaMapManager : MonoBehaviour
     }
 
     private static int SortMapNodeByLevelIndex(MetaMapNode a, MetaMapNode b) {
-        return (a.GetLevelSceneIndex() < b.GetLevelSceneIndex()) ? -1 : 1;
+        return a.GetLevelSceneIndex().CompareTo(b.GetLevelSceneIndex());
     }
 
     private static int SortCrewGateByLevelIndex(MetaMapCrewGate a, MetaMapCrewGate b) {
         LevelManager lm = SharedManagers.levelManager;
-        return (lm.GetLevelIndex(a.unlockedLevelName) < lm.GetLevelIndex(b.unlockedLevelName)) ? -1 : 1;
+        return lm.GetLevelIndex(a.unlockedLevelName).CompareTo(lm.GetLevelIndex(b.unlockedLevelName));
     }
 
     public MetaMapCrewGate GetCrewGateForLevel(string levelName) {
