@@ -7,6 +7,9 @@ public class NimbleBridge_UserInfo : SafeHandle
 	static extern void NimbleBridge_IdentityUserInfo_dispose(NimbleBridge_UserInfo wrapper);
 
 	[DllImport("NimbleCInterface")]
+	static extern void NimbleBridge_IdentityUserInfo_dispose(IntPtr wrapper);
+
+	[DllImport("NimbleCInterface")]
 	static extern bool NimbleBridge_IdentityUserInfo_isNull(NimbleBridge_UserInfo wrapper);
 
 	[DllImport("NimbleCInterface")]
@@ -36,7 +39,7 @@ public class NimbleBridge_UserInfo : SafeHandle
 
 	protected override bool ReleaseHandle()
 	{
-		NimbleBridge_IdentityUserInfo_dispose(this);
+		NimbleBridge_IdentityUserInfo_dispose(handle);
 		return true;
 	}
 

@@ -22,6 +22,9 @@ public class NimbleBridge_MigrationLogoutResolver : SafeHandle
 	static extern void NimbleBridge_MigrationLogoutResolver_dispose(NimbleBridge_MigrationLogoutResolver wrapper);
 
 	[DllImport("NimbleCInterface")]
+	static extern void NimbleBridge_MigrationLogoutResolver_dispose(IntPtr wrapper);
+
+	[DllImport("NimbleCInterface")]
 	static extern System.IntPtr NimbleBridge_MigrationLogoutResolver_getStillLoggedInAuthenticatorIds(NimbleBridge_MigrationLogoutResolver wrapper);
 
 	[DllImport("NimbleCInterface")]
@@ -44,7 +47,7 @@ public class NimbleBridge_MigrationLogoutResolver : SafeHandle
 
 	protected override bool ReleaseHandle()
 	{
-		NimbleBridge_MigrationLogoutResolver_dispose(this);
+		NimbleBridge_MigrationLogoutResolver_dispose(handle);
 		return true;
 	}
 

@@ -18,6 +18,9 @@ public class NimbleBridge_PendingMigrationResolver : SafeHandle
 	static extern void NimbleBridge_PendingMigrationResolver_dispose(NimbleBridge_PendingMigrationResolver wrapper);
 
 	[DllImport("NimbleCInterface")]
+	static extern void NimbleBridge_PendingMigrationResolver_dispose(IntPtr wrapper);
+
+	[DllImport("NimbleCInterface")]
 	static extern string NimbleBridge_PendingMigrationResolver_getMigrationSourceAuthenticatorId(NimbleBridge_PendingMigrationResolver wrapper);
 
 	[DllImport("NimbleCInterface")]
@@ -40,7 +43,7 @@ public class NimbleBridge_PendingMigrationResolver : SafeHandle
 
 	protected override bool ReleaseHandle()
 	{
-		NimbleBridge_PendingMigrationResolver_dispose(this);
+		NimbleBridge_PendingMigrationResolver_dispose(handle);
 		return true;
 	}
 
