@@ -1,4 +1,4 @@
-// The level objectives of issue 6 (StyleShotObjective, DropTheThingObjective, ClearBoardObjective), each counted
+// The level objectives (StyleShotObjective, DropTheThingObjective, ClearBoardObjective), each counted
 // through the calls the game makes: StyleShotsManager.AddStyleShot, a droppable thing falling off the board, pegs touched,
 // on a level of Host's level scene.
 using System;

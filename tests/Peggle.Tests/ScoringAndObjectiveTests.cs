@@ -1,4 +1,4 @@
-// The scoring and board pieces of issue 11 on the host's levels (Boards.All): the multiplier and the fever meter as
+// The scoring and board pieces on the host's levels (Boards.All): the multiplier and the fever meter as
 // orange pegs are hit, bricks, the bumper and the inner wall hit by shots, the four objectives that the boards' pieces
 // make active, each ending its level done, and the zoom on hold.
 using System.Collections.Generic;
