@@ -44,7 +44,7 @@ public static class AdColony
 
     public static bool IsVideoAvailable(string zone_id)
     {
-        return AdsAvailable && AdsLaterFrame.Online && zone_id != null && _zones.Contains(zone_id);
+        return AdsAvailable && AdsNetwork.Online && zone_id != null && _zones.Contains(zone_id);
     }
 
     public static bool IsV4VCAvailable(string zone_id)

@@ -29,7 +29,7 @@ public static class Supersonic
     {
         EngineLoop.NextFrame(() =>
         {
-            if (!_initialized || !AdsLaterFrame.Online)
+            if (!_initialized || !AdsNetwork.Online)
             {
                 SupersonicEvents.ISInitFail(_initialized ? "No internet connection" : "Supersonic.init() was not called");
                 return;
@@ -42,7 +42,7 @@ public static class Supersonic
     {
         EngineLoop.NextFrame(() =>
         {
-            if (!_initialized || !AdsLaterFrame.Online)
+            if (!_initialized || !AdsNetwork.Online)
             {
                 SupersonicEvents.RVInitFail(_initialized ? "No internet connection" : "Supersonic.init() was not called");
                 return;
@@ -66,7 +66,7 @@ public static class Supersonic
     {
         EngineLoop.NextFrame(() =>
         {
-            _interstitialLoaded = AdsAvailable && AdsLaterFrame.Online;
+            _interstitialLoaded = AdsAvailable && AdsNetwork.Online;
             if (_interstitialLoaded)
             {
                 SupersonicEvents.ISLoaded();
@@ -92,7 +92,7 @@ public static class Supersonic
     {
         EngineLoop.NextFrame(() =>
         {
-            if (AdsAvailable && AdsLaterFrame.Online)
+            if (AdsAvailable && AdsNetwork.Online)
             {
                 SupersonicEvents.RVAdCredited(CreditsPerAd);
             }
@@ -107,7 +107,7 @@ public static class Supersonic
     {
         EngineLoop.NextFrame(() =>
         {
-            if (!AdsLaterFrame.Online)
+            if (!AdsNetwork.Online)
             {
                 SupersonicEvents.GetOWCreditsFailed("No internet connection");
                 return;

@@ -16,7 +16,7 @@ public static class Upsight
         ContentRequests.Add(placementID);
         EngineLoop.NextFrame(() =>
         {
-            if (!AdsAvailable || !AdsLaterFrame.Online || NextReward == null)
+            if (!AdsAvailable || !AdsNetwork.Online || NextReward == null)
             {
                 return;
             }
