@@ -1,5 +1,5 @@
-// Part of the EA Endure stand-in: the folder that stands in for the save server, and the frame hook that answers on a
-// later frame. The server keeps one JSON file an account and bucket:
+// Part of the EA Endure stand-in: the folder that stands in for the save server. The server keeps one JSON file an
+// account and bucket:
 //   <Application.persistentDataPath>/EndureServer/<bucket>/<account id>.json
 // A test can write such a file to play "another device saved first".
 using System;

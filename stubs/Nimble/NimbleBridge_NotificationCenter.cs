@@ -1,5 +1,5 @@
 // Stand-in for EA Nimble's NimbleBridge_NotificationCenter: listeners registered by notification name; the stand-in
-// SDK posts its notifications from its later-frame work (NimbleLater). A listener whose component has been destroyed
+// SDK posts its notifications, some on a later frame (EngineLoop.NextFrame). A listener whose component has been destroyed
 // is dropped.
 using System.Collections.Generic;
 
