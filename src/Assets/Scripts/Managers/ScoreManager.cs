@@ -89,15 +89,15 @@ public class ScoreManager : PeggleSerializableManager, ABTestable
 	private void InitStarThresholds()
 	{
 		if (starThreshold1 <= 0) {
-			starThreshold1 = 100000;
+			starThreshold1 = DefaultStarThreshold1;
 		}
 		if (starThreshold2 <= 0) {
-			starThreshold2 = 200000;
+			starThreshold2 = DefaultStarThreshold2;
 		} else if (starThreshold2 < starThreshold1) {
 			starThreshold2 = starThreshold1 + StarThresholdRoundUpValue;
 		}
 		if (starThreshold3 <= 0) {
-			starThreshold3 = 300000;
+			starThreshold3 = DefaultStarThreshold3;
 		} else if (starThreshold3 < starThreshold2) {
 			starThreshold3 = starThreshold2 + StarThresholdRoundUpValue;
 		}
