@@ -113,7 +113,7 @@ public class MeshUtil : MonoBehaviour
     float hh = h / 2;
 
     // calculate increment we should step
-    float increment = 1.0f / (float) (pathSpaces);
+    float increment = 1.0f / pathSpaces;
 
     Vector3[] corners = new Vector3[2 + 2 * pathSpaces];
     Color32[] colors = new Color32[2 + 2 * pathSpaces];

@@ -434,8 +434,8 @@ public class PhysShapeCircle : PhysShape
 
 		if (mIsSliding)
 		{
-			mvx *= (float) (1 - mSlideDrag * inDt);
-			mvy *= (float) (1 - mSlideDrag * inDt);
+			mvx *= 1 - mSlideDrag * inDt;
+			mvy *= 1 - mSlideDrag * inDt;
 		}
 		
 		return result;

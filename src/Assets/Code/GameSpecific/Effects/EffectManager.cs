@@ -78,7 +78,7 @@ public class EffectManager : MonoBehaviour
         effectTransform.position = position;
         effectTransform.localScale = localScale.HasValue ? localScale.Value : Vector3.one;
 
-		float particleDuration = (float)(effect.particleSystem.duration + effect.particleSystem.startDelay);
+		float particleDuration = effect.particleSystem.duration + effect.particleSystem.startDelay;
 		if ( forceDuration > 0.0f )
 		{
 			particleDuration = forceDuration;
@@ -106,7 +106,7 @@ public class EffectManager : MonoBehaviour
 		{
 			if (parentMB != null)
 			{
-				float particleDuration = (float)(ps.duration + ps.startDelay);
+				float particleDuration = ps.duration + ps.startDelay;
 				if ( forceDurationEnabled )
 				{
 					particleDuration = forceDuration;

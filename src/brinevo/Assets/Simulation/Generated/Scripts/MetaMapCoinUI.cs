@@ -53,11 +53,11 @@ public class MetaMapCoinUI : MonoBehaviour
 									saleTimer.SetActive(true);
 
 									double currentTimestamp = new System.DateTime(1970, 1, 1).Subtract(System.DateTime.UtcNow).TotalSeconds * -1;
-									int time_remaining = (int)((long)saleEndTimeStamp - (long)currentTimestamp);
+									int time_remaining = (int)(saleEndTimeStamp - (long)currentTimestamp);
 									int h = (time_remaining / 3600);
-									time_remaining -= (int)(h * (1 * 3600));
+									time_remaining -= h * 3600;
 									int m = time_remaining / 60;
-									time_remaining -= (int)(m * (1 * 60));
+									time_remaining -= m * 60;
 									int s = time_remaining;
 
 									if (timeLabel != null)
