@@ -26,9 +26,9 @@ public class MessageCountTracker
 		this.serializableData = new List<MessageCountDatum>();
 		this.lastResetTimeString = DateTime.UtcNow.ToString();
 		MessageData.RequestType[] allTypes = MessageData.AllTypes;
-		int num = allTypes.Length;
-		this._messageCountByTypeAndFriend = new Dictionary<MessageData.RequestType, Dictionary<string, MessageCountDatum>>(num);
-		for (int i = 0; i < num; i++)
+		int typeCount = allTypes.Length;
+		this._messageCountByTypeAndFriend = new Dictionary<MessageData.RequestType, Dictionary<string, MessageCountDatum>>(typeCount);
+		for (int i = 0; i < typeCount; i++)
 		{
 			this._messageCountByTypeAndFriend.Add(allTypes[i], new Dictionary<string, MessageCountDatum>());
 		}
@@ -72,8 +72,8 @@ public class MessageCountTracker
 	public void Clear(bool includeSerializable = true)
 	{
 		MessageData.RequestType[] allTypes = MessageData.AllTypes;
-		int num = allTypes.Length;
-		for (int i = 0; i < num; i++)
+		int typeCount = allTypes.Length;
+		for (int i = 0; i < typeCount; i++)
 		{
 			this._messageCountByTypeAndFriend[allTypes[i]].Clear();
 		}
@@ -88,14 +88,12 @@ public class MessageCountTracker
 
 	public bool CheckForReset()
 	{
-		DateTime dateTime = DateTime.UtcNow;
-		bool flag2;
-		flag2 = DateTime.TryParse(lastResetTimeString,
+		DateTime lastReset;
+		bool parsed = DateTime.TryParse(lastResetTimeString,
 			System.Globalization.CultureInfo.CurrentCulture,
 			System.Globalization.DateTimeStyles.None,
-			out dateTime);
-		bool flag = flag2;
-		if (!flag || dateTime.AddHours((double)MessageLimitManager.hoursBetweenMessageLimitResets) < DateTime.UtcNow)
+			out lastReset);
+		if (!parsed || lastReset.AddHours(MessageLimitManager.hoursBetweenMessageLimitResets) < DateTime.UtcNow)
 		{
 			this.Clear(true);
 			return true;
@@ -152,22 +150,22 @@ public class MessageCountTracker
 	public void DumpCurrentData()
 	{
 		MessageData.RequestType[] allTypes = MessageData.AllTypes;
-		int num = allTypes.Length;
-		for (int i = 0; i < num; i++)
+		int typeCount = allTypes.Length;
+		for (int i = 0; i < typeCount; i++)
 		{
 			string typeName = allTypes[i].ToString();
 			PDebug.Log("Starting type " + typeName);
-			Dictionary<string, MessageCountDatum> dictionary = this._messageCountByTypeAndFriend[allTypes[i]];
-			foreach (string current in dictionary.Keys)
+			Dictionary<string, MessageCountDatum> countsByFriend = this._messageCountByTypeAndFriend[allTypes[i]];
+			foreach (string friendID in countsByFriend.Keys)
 			{
 				PDebug.Log(string.Concat(new object[]
 				{
 					"Type ",
 					typeName,
 					" friendID ",
-					current,
+					friendID,
 					" count ",
-					dictionary[current].value
+					countsByFriend[friendID].value
 				}));
 			}
 		}
@@ -259,16 +257,16 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 		this._acceptedMessagesTracker = new MessageCountTracker();
 		if (GameDataTunables.IsGameDataTunablesEnabled())
 		{
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
-			Dictionary<string, int> dictionary2 = new Dictionary<string, int>();
-			Dictionary<string, int> dictionary3 = new Dictionary<string, int>();
-			GameDataTunables.GetMessageSettings(ref dictionary, ref dictionary2, ref dictionary3, ref this.maxMessagesShown, ref this.totalGrantsAcceptedPerDayCap, ref this.totalRequestsAcceptedPerDayCap);
-			foreach (string current in dictionary.Keys)
+			Dictionary<string, int> capsByName = new Dictionary<string, int>();
+			Dictionary<string, int> expirationsByName = new Dictionary<string, int>();
+			Dictionary<string, int> perFriendDailyByName = new Dictionary<string, int>();
+			GameDataTunables.GetMessageSettings(ref capsByName, ref expirationsByName, ref perFriendDailyByName, ref this.maxMessagesShown, ref this.totalGrantsAcceptedPerDayCap, ref this.totalRequestsAcceptedPerDayCap);
+			foreach (string typeName in capsByName.Keys)
 			{
-				MessageData.RequestType requestType = (MessageData.RequestType)Enum.Parse(typeof(MessageData.RequestType), current, true);
-				this._messageCapsByType[requestType] = dictionary[current];
-				this._messageExpirationsByType[requestType] = dictionary2[current];
-				this._messagesPerFriendDailyByType[requestType] = dictionary3[current];
+				MessageData.RequestType requestType = (MessageData.RequestType)Enum.Parse(typeof(MessageData.RequestType), typeName, true);
+				this._messageCapsByType[requestType] = capsByName[typeName];
+				this._messageExpirationsByType[requestType] = expirationsByName[typeName];
+				this._messagesPerFriendDailyByType[requestType] = perFriendDailyByName[typeName];
 			}
 		}
 		this.LoadData();
@@ -294,12 +292,11 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 
 	public void ApplyABTestVariables(Dictionary<string, string> variables)
 	{
-		foreach (string text in variables.Keys)
+		foreach (string key in variables.Keys)
 		{
-			string valueString = variables[text];
+			string valueString = variables[key];
 			int intVal = 0;
-			string text2 = text;
-			switch (text2)
+			switch (key)
 			{
 				case "message_cap_grant_life":
 					{
@@ -343,64 +340,64 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 
 	public List<MessageData> ApplyHardMessageFilter(List<MessageData> incomingMessages)
 	{
-		List<MessageData> list = new List<MessageData>();
+		List<MessageData> rejected = new List<MessageData>();
 		int count = incomingMessages.Count;
-		Dictionary<MessageData.RequestType, int> dictionary = new Dictionary<MessageData.RequestType, int>();
+		Dictionary<MessageData.RequestType, int> keptCountByType = new Dictionary<MessageData.RequestType, int>();
 		PersistedDataManager instance = PersistedDataManager.instance;
-		bool flag = string.IsNullOrEmpty(instance.GetCrewGateName()) || instance.IsCrewGateCompleted();
+		bool crewGateDone = string.IsNullOrEmpty(instance.GetCrewGateName()) || instance.IsCrewGateCompleted();
 		for (int i = 0; i < count; i++)
 		{
 			MessageData messageData = incomingMessages[i];
-			int num = 0;
+			int cap = 0;
 			if (this._messageCapsByType.ContainsKey(messageData.requestType))
 			{
-				num = this._messageCapsByType[messageData.requestType];
+				cap = this._messageCapsByType[messageData.requestType];
 			}
-			bool flag2 = num > 0;
-			int maxValue = 0;
+			bool hasCap = cap > 0;
+			int expirationDays = 0;
 			if (this._messageExpirationsByType.ContainsKey(messageData.requestType))
 			{
-				maxValue = this._messageExpirationsByType[messageData.requestType];
+				expirationDays = this._messageExpirationsByType[messageData.requestType];
 			}
-			bool flag3 = maxValue > 0;
-			int num2 = 0;
-			bool flag4 = dictionary.TryGetValue(messageData.requestType, out num2);
-			if (!flag4)
+			bool expires = expirationDays > 0;
+			int keptCount = 0;
+			bool seenType = keptCountByType.TryGetValue(messageData.requestType, out keptCount);
+			if (!seenType)
 			{
-				dictionary[messageData.requestType] = 0;
+				keptCountByType[messageData.requestType] = 0;
 			}
-			if ((messageData.requestType == MessageData.RequestType.GrantCrew && flag) || (flag3 && messageData.sentTime.AddDays((double)maxValue) < DateTime.Now) || (flag2 && num2 >= num))
+			if ((messageData.requestType == MessageData.RequestType.GrantCrew && crewGateDone) || (expires && messageData.sentTime.AddDays(expirationDays) < DateTime.Now) || (hasCap && keptCount >= cap))
 			{
-				list.Add(messageData);
+				rejected.Add(messageData);
 			}
 			else
 			{
-				dictionary[messageData.requestType]++;
+				keptCountByType[messageData.requestType]++;
 			}
 		}
-		return list;
+		return rejected;
 	}
 
 	public List<MessageData> ApplySoftMessageFilter(List<MessageData> allMessages)
 	{
 		this.CheckForReset();
 		this._temporaryTracker.CopyData(this._acceptedMessagesTracker);
-		List<MessageData> list = new List<MessageData>();
+		List<MessageData> accepted = new List<MessageData>();
 		allMessages.Sort(new Comparison<MessageData>(this.MessagePrioritizeGrantSort));
-		int num = LifeManager.CalculateMaxLives() - LifeManager.instance.GetLifeCount();
-		int num2 = 0;
+		int livesToFill = LifeManager.CalculateMaxLives() - LifeManager.instance.GetLifeCount();
+		int crewToFill = 0;
 		MetaMapCrewGate crewGateForLevel = MetaMapManager.instance.GetCrewGateForLevel(PersistedDataManager.instance.GetCrewGateName());
 		if (crewGateForLevel != null)
 		{
-			num2 = crewGateForLevel.GetEmptyFriendSlotCount();
+			crewToFill = crewGateForLevel.GetEmptyFriendSlotCount();
 		}
-		PDebug.Log("MessageLimitManager - need-based filters: lives to fill " + num + ", crew to fill " + num2);
-		int num3 = 0;
+		PDebug.Log("MessageLimitManager - need-based filters: lives to fill " + livesToFill + ", crew to fill " + crewToFill);
+		int shownCount = 0;
 		int count = allMessages.Count;
 		for (int i = 0; i < count; i++)
 		{
 			MessageData messageData = allMessages[i];
-			bool flag = false;
+			bool accept = false;
 			if (this.CanAcceptMessage(messageData, this._temporaryTracker))
 			{
 				if (this._limitByNeed)
@@ -409,54 +406,54 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 					{
 					case MessageData.RequestType.GrantLife:
 					case MessageData.RequestType.ReturnLife:
-						if (num > 0)
+						if (livesToFill > 0)
 						{
-							flag = true;
-							num--;
+							accept = true;
+							livesToFill--;
 						}
 						break;
 					case MessageData.RequestType.GrantCrew:
-						if (num2 > 0)
+						if (crewToFill > 0)
 						{
-							flag = true;
-							num2--;
+							accept = true;
+							crewToFill--;
 						}
 						break;
 					default:
-						flag = true;
+						accept = true;
 						break;
 					}
 				}
 				else
 				{
-					flag = true;
+					accept = true;
 				}
 			}
-			if (flag)
+			if (accept)
 			{
-				list.Add(messageData);
+				accepted.Add(messageData);
 				this._temporaryTracker.IncrementMessageCount(messageData.requestType, messageData.senderID);
-				num3++;
-				if (num3 >= this.maxMessagesShown)
+				shownCount++;
+				if (shownCount >= this.maxMessagesShown)
 				{
 					break;
 				}
 			}
 		}
-		PDebug.Log("MessageLimitManager - " + list.Count + " messages passed the soft filter");
-		return list;
+		PDebug.Log("MessageLimitManager - " + accepted.Count + " messages passed the soft filter");
+		return accepted;
 	}
 
 	private int MessagePrioritizeGrantSort(MessageData a, MessageData b)
 	{
-		bool flag = MessageManager.IsMessageGrant(a.requestType);
-		bool flag2 = MessageManager.IsMessageGrant(b.requestType);
+		bool aIsGrant = MessageManager.IsMessageGrant(a.requestType);
+		bool bIsGrant = MessageManager.IsMessageGrant(b.requestType);
 		int result;
-		if (flag && !flag2)
+		if (aIsGrant && !bIsGrant)
 		{
 			result = -1;
 		}
-		else if (flag2 && !flag)
+		else if (bIsGrant && !aIsGrant)
 		{
 			result = 1;
 		}
@@ -487,11 +484,11 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 		}
 		if (this._messagesPerFriendDailyByType.ContainsKey(message.requestType))
 		{
-			int num = this._messagesPerFriendDailyByType[message.requestType];
-			if (num > 0)
+			int perFriendDailyLimit = this._messagesPerFriendDailyByType[message.requestType];
+			if (perFriendDailyLimit > 0)
 			{
 				int acceptedMessageCount = tracker.GetAcceptedMessageCount(message.requestType, message.senderID);
-				if (acceptedMessageCount >= num)
+				if (acceptedMessageCount >= perFriendDailyLimit)
 				{
 					return false;
 				}
@@ -522,7 +519,7 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 
 	public void LoadData()
 	{
-		bool flag = false;
+		bool loaded = false;
 		try
 		{
 			if (File.Exists(MessageLimitManager.PersistedDataFile))
@@ -534,7 +531,7 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 				}
 				if (this._acceptedMessagesTracker != null)
 				{
-					flag = true;
+					loaded = true;
 					PDebug.Log("Loaded data from " + MessageLimitManager.PersistedDataFile);
 				}
 				else
@@ -553,7 +550,7 @@ public class MessageLimitManager : MonoBehaviour , ABTestable
 			this._acceptedMessagesTracker = new MessageCountTracker();
 			PDebug.LogError("MessageLimitManager - Failed to load data (read exception) from " + MessageLimitManager.PersistedDataFile);
 		}
-		if (flag)
+		if (loaded)
 		{
 			this._acceptedMessagesTracker.SyncData();
 		}
