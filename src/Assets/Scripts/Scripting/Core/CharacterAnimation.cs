@@ -64,10 +64,10 @@ public class CharacterAnimation : MonoBehaviour
 
 	public float Play(CharacterAnimation.State state)
 	{
-		string text = null;
+		string clipName = null;
 		if (this.isBossCharacter)
 		{
-			text = this.GetBossAnimationName(state);
+			clipName = this.GetBossAnimationName(state);
 		}
 		else
 		{
@@ -75,66 +75,66 @@ public class CharacterAnimation : MonoBehaviour
 			{
 			case CharacterAnimation.State.Unknown:
 				PDebug.LogWarning("Trying to play Unknown animation state");
-				text = this.shooterIdleClip.name;
+				clipName = this.shooterIdleClip.name;
 				break;
 			case CharacterAnimation.State.ShooterIdle:
-				text = this.shooterIdleClip.name;
+				clipName = this.shooterIdleClip.name;
 				break;
 			case CharacterAnimation.State.ShooterIdleVariation:
 			{
-				int num = UnityEngine.Random.Range(0, this.shooterIdleVariationClips.Length);
-				text = this.shooterIdleVariationClips[num].name;
+				int clipIndex = UnityEngine.Random.Range(0, this.shooterIdleVariationClips.Length);
+				clipName = this.shooterIdleVariationClips[clipIndex].name;
                 break;
 			}
             case CharacterAnimation.State.ShooterActivePower:
-				text = this.shooterActivePowerClip.name;
+				clipName = this.shooterActivePowerClip.name;
 				break;
 			case CharacterAnimation.State.ShooterNervous:
-				text = this.shooterNervousClip.name;
+				clipName = this.shooterNervousClip.name;
 				break;
 			case CharacterAnimation.State.ShooterExcited:
 				if (this.shooterExcitedClip == null)
 				{
-					text = this.feverExcitedClip.name;
+					clipName = this.feverExcitedClip.name;
 				}
 				else
 				{
-					text = this.shooterExcitedClip.name;
+					clipName = this.shooterExcitedClip.name;
 				}
 				break;
 			case CharacterAnimation.State.ShooterDisappointed:
 			{
 				if (this.shooterDisappointedClip == null)
 				{
-					int num2 = UnityEngine.Random.Range(0, this.feverDisappointedClips.Length);
-					text = this.feverDisappointedClips[num2].name;
+					int clipIndex = UnityEngine.Random.Range(0, this.feverDisappointedClips.Length);
+					clipName = this.feverDisappointedClips[clipIndex].name;
 				}
 				else
 				{
-					text = this.shooterDisappointedClip.name;
+					clipName = this.shooterDisappointedClip.name;
 				}
 				break;
 			}
 			case CharacterAnimation.State.FeverIdle:
-				text = this.feverIdleClip.name;
+				clipName = this.feverIdleClip.name;
 				break;
 			case CharacterAnimation.State.FeverExcited:
-				text = this.feverExcitedClip.name;
+				clipName = this.feverExcitedClip.name;
 				break;
 			case CharacterAnimation.State.FeverDisappointed:
 			{
-				int num3 = UnityEngine.Random.Range(0, this.feverDisappointedClips.Length);
-				text = this.feverDisappointedClips[num3].name;
+				int clipIndex = UnityEngine.Random.Range(0, this.feverDisappointedClips.Length);
+				clipName = this.feverDisappointedClips[clipIndex].name;
                 break;
 			}
 			case CharacterAnimation.State.FeverNervous:
-				text = this.feverNervousClip.name;
+				clipName = this.feverNervousClip.name;
 				break;
 			}
 		}
-		this._animation.Play(text, PlayMode.StopAll);
+		this._animation.Play(clipName, PlayMode.StopAll);
 		this._state = state;
-		AnimationState animationState = this._animation[text];
+		AnimationState animationState = this._animation[clipName];
 		return animationState.length / animationState.speed;
 	}
 
@@ -144,19 +144,19 @@ public class CharacterAnimation : MonoBehaviour
 		{
 			return this.shooterActivePowerClip.name;
 		}
-		bool flag = Managers.playerScoreManager.runningTotalScore > Managers.bossScoreManager.runningTotalScore;
-		if (flag && Managers.bossBattleManager.aiTurnsRemaining <= 1)
+		bool playerAhead = Managers.playerScoreManager.runningTotalScore > Managers.bossScoreManager.runningTotalScore;
+		if (playerAhead && Managers.bossBattleManager.aiTurnsRemaining <= 1)
 		{
 			return this.bossAngryLastShotClip.name;
 		}
-		if (flag && Managers.bossBattleManager.aiTurnsTaken >= 1)
+		if (playerAhead && Managers.bossBattleManager.aiTurnsTaken >= 1)
 		{
 			return this.bossAngryClip.name;
 		}
 		if (state == CharacterAnimation.State.ShooterIdleVariation)
 		{
-			int num = UnityEngine.Random.Range(0, this.shooterIdleVariationClips.Length);
-			return this.shooterIdleVariationClips[num].name;
+			int clipIndex = UnityEngine.Random.Range(0, this.shooterIdleVariationClips.Length);
+			return this.shooterIdleVariationClips[clipIndex].name;
 		}
 		return this.shooterIdleClip.name;
 	}

@@ -101,8 +101,8 @@ public class CoinFlip : MonoBehaviour, ABTestable
 		}
 		else
 		{
-			float num = this.outcomeProbabilityCallback();
-			this._outcome = (UnityEngine.Random.value < num);
+			float successProbability = this.outcomeProbabilityCallback();
+			this._outcome = (UnityEngine.Random.value < successProbability);
 		}
 	}
 
@@ -152,16 +152,16 @@ public class CoinFlip : MonoBehaviour, ABTestable
 
 	public void ApplyABTestVariables(Dictionary<string, string> variables)
 	{
-		foreach (string current in variables.Keys)
+		foreach (string key in variables.Keys)
 		{
-			string text = variables[current];
-			switch (current)
+			string valueString = variables[key];
+			switch (key)
 			{
 			case ABTestVariableCoinFlipSuccessRate:
-				ABTestManager.TryConvertValueAbsolute(text, ref this.successRate, MinCoinFlipSuccessRate);
+				ABTestManager.TryConvertValueAbsolute(valueString, ref this.successRate, MinCoinFlipSuccessRate);
 				break;
 			case ABTestVariableCoinFlipSuccessRateZeroBalls:
-				ABTestManager.TryConvertValueAbsolute(text, ref this.successRateZeroBalls, MinCoinFlipSuccessRate);
+				ABTestManager.TryConvertValueAbsolute(valueString, ref this.successRateZeroBalls, MinCoinFlipSuccessRate);
 				break;
 			}
 		}
