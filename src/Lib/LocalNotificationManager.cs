@@ -76,12 +76,12 @@ public class LocalNotificationManager : MonoBehaviour
 			// This space intentionally left blank
 		}
 		
-		public iOSNotificationData(string content, int badgeNum, string ringtonName, string action, int numericCategory, int waitTimeInSeconds)
+		public iOSNotificationData(string content, int badgeNum, string ringtoneName, string action, int numericCategory, int waitTimeInSeconds)
 			: base(numericCategory)
 		{
 			this.content = content;
 			this.badgeNum = badgeNum;
-			this.ringtoneName = ringtonName;
+			this.ringtoneName = ringtoneName;
 			this.action = action;
 			this.waitTimeInSeconds = waitTimeInSeconds;
 		}

@@ -54,7 +54,7 @@ public class LocalizationManager
 	}
 
 	/// <summary>The locale of the string table, e.g. "en_US".</summary>
-	public string currentLocal
+	public string currentLocale
 	{
 		get { return _locale; }
 	}

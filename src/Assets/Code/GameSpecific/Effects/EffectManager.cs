@@ -294,9 +294,9 @@ public class EffectManager : MonoBehaviour
 
 	// This blows up the pegs that we pass in at the same time, it is potentially very dangerous. activationDelay is 
 	// so that the first explosion can be delayed to align with pusle or something.
-	public void ExplodePegs(List<Peg> pegs, float activationDelay, Action onBeginCallback = null, Action onEndCallback = null, int numbeOfCollisions = 2)
+	public void ExplodePegs(List<Peg> pegs, float activationDelay, Action onBeginCallback = null, Action onEndCallback = null, int numberOfCollisions = 2)
 	{
-		StartCoroutine(ExplodePegsCoroutine(pegs, activationDelay, onBeginCallback, onEndCallback, numbeOfCollisions));
+		StartCoroutine(ExplodePegsCoroutine(pegs, activationDelay, onBeginCallback, onEndCallback, numberOfCollisions));
 	}
 	
 	// Pretty much only pegs you pass in just in case something bad happens

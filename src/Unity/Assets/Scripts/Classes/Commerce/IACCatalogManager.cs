@@ -242,7 +242,7 @@ public class IACCatalogManager : MonoBehaviour, ABTestable
                 string title = null;
                 string description = null;
                 
-                string locale = SharedManagers.localizationManager.currentLocal;
+                string locale = SharedManagers.localizationManager.currentLocale;
                 
                 if(item.ContainsKey("title")){
                     titles = item["title"] as Dictionary<string, object>;
