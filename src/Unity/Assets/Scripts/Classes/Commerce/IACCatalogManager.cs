@@ -242,15 +242,19 @@ public class IACCatalogManager : MonoBehaviour, ABTestable
                 string title = null;
                 string description = null;
                 
-                string locale = SharedManagers.localizationManager.currentLocal;
+                string locale = SharedManagers.localizationManager.currentLocale;
                 
                 if(item.ContainsKey("title")){
                     titles = item["title"] as Dictionary<string, object>;
-                    title = titles[locale].ToString();
+                    object localizedTitle;
+                    if(titles.TryGetValue(locale, out localizedTitle))
+                        title = localizedTitle.ToString();
                 }
                 if(item.ContainsKey("description")){
                     descriptions = item["description"] as Dictionary<string, object>;
-                    description = descriptions[locale].ToString();
+                    object localizedDescription;
+                    if(descriptions.TryGetValue(locale, out localizedDescription))
+                        description = localizedDescription.ToString();
                 }
 
                 string productId = item["id"].ToString();
