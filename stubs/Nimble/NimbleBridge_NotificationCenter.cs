@@ -1,6 +1,6 @@
 // Stand-in for EA Nimble's NimbleBridge_NotificationCenter: listeners registered by notification name; the stand-in
-// SDK posts its notifications, some on a later frame (EngineLoop.NextFrame). A listener whose component has been destroyed
-// is dropped.
+// SDK posts its notifications, some on a later frame (EngineLoop.NextFrame). A listener whose component has been
+// destroyed is dropped.
 using System.Collections.Generic;
 
 public static class NimbleBridge_NotificationCenter

@@ -110,13 +110,7 @@ public abstract class PegglePhysicsComponent : PeggleSerializable {
 		_collisionsEnabled = !_collisionsEnabled;
 
 		if (_collisionsEnabled) {
-			if (_physShape == null) {
-				CreatePhysicsObject(world);
-				_physicsDirty = false;
-			}
-			else {
-				AddShapeIfCollisionsEnabled(world);
-			}
+			AddPhysicsToWorld(world);
 		}
 		else {
 			RemoveShape(world);
