@@ -94,7 +94,7 @@ public class IACProductCatalog {
 
         foreach(KeyValuePair<string, IACProduct> kvp in _catalog){
             IACProduct item = kvp.Value;
-            if(item.GetSkuIdentifierUnsafe(true) == physicalSkuIdentifier){
+            if(item.GetSkuIdentifierUnsafe(false) == physicalSkuIdentifier){
                 return item;
             }
         }
