@@ -280,7 +280,7 @@ public class FirePit : PegglePhysicsComponent, ABTestable
 		_ballsLeftToKill = reader.ReadInt32();
 		
 		// If ball has been burned previously then update state now
-		if (_ballsLeftToKill > 0)
+		if (_ballsLeftToKill < ballKillLimit)
 		{
 			UpdateStateAndVisuals();
 		}
