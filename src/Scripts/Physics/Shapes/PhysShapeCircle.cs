@@ -425,7 +425,7 @@ public class PhysShapeCircle : PhysShape
 			else if (collidedObject.GetObjType() != PhysCommon.PhysShapeType.ePhysShapeType_Circle)
 			{
 				// Collided in the middle of this given frame
-				DoLineCollision(ref velocity, collidedObject, normal_to_intersect, position_to_intersect, perp_to_intersect, out angularVelocity_to_intersect, t);
+				DoLineCollision(ref velocity, collidedObject, normal_to_intersect, position_to_intersect, perp_to_intersect, ref angularVelocity_to_intersect, t);
 			}
 
 			t = remainingTime - t;
@@ -652,10 +652,8 @@ public class PhysShapeCircle : PhysShape
 	/// <param name='io_Intersect'>
 	/// the position in which the collision intersects at
 	/// </param>
-	protected void DoLineCollision(ref SexyVector2 io_dir, PhysShape io_CollideObj, SexyVector2 io_Normal, SexyVector2 io_Intersect, SexyVector2 io_Velocity, out SexyVector2 io_AngularVel, float dt)
+	protected void DoLineCollision(ref SexyVector2 io_dir, PhysShape io_CollideObj, SexyVector2 io_Normal, SexyVector2 io_Intersect, SexyVector2 io_Velocity, ref SexyVector2 io_AngularVel, float dt)
 	{
-		io_AngularVel = new SexyVector2();
-		
 		mCollideNormal = io_Normal;
 		
 		if(mCollisionResponseDisabled && io_CollideObj.GetIsDestructible())
