@@ -578,7 +578,7 @@ public class AdsMediatorManager : MonoBehaviour
 			bool canShow = CanShowOfferWall(type);
 			if (canShow)
 			{
-				_um.StartRewardVideos();
+				_um.StartOfferWall();
 			}
 		}
 		else
