@@ -53,7 +53,7 @@ public class NimbleBridge_PendingMigrationResolver : SafeHandle
 	/// <returns>
 	///   ID of the source authenticator involved in account migration operation.
 	/// </returns>
-	private string NimbleBridge_PendingMigrationResolver_getMigrationSourceAuthenticatorId()
+	public string GetMigrationSourceAuthenticatorId()
 	{
 		return NimbleBridge_PendingMigrationResolver_getMigrationSourceAuthenticatorId(this);
 	}
@@ -64,7 +64,7 @@ public class NimbleBridge_PendingMigrationResolver : SafeHandle
 	/// <returns>
 	///   ID of the target authenticator involved in account migration operation.
 	/// </returns>
-	private string NimbleBridge_PendingMigrationResolver_getMigrationTargetAuthenticatorId()
+	public string GetMigrationTargetAuthenticatorId()
 	{
 		return NimbleBridge_PendingMigrationResolver_getMigrationTargetAuthenticatorId(this);
 	}
@@ -80,7 +80,7 @@ public class NimbleBridge_PendingMigrationResolver : SafeHandle
 	///   (2) Failure - Account export failed,
 	///   (3) Timeout - Operation timed out.
 	/// </param>
-	private void NimbleBridge_PendingMigrationResolver_resume(NimbleBridge_Authenticator.Callback callback)
+	public void Resume(NimbleBridge_Authenticator.Callback callback)
 	{
 		var callbackConverter = new NimbleBridge_Authenticator.CallbackConverter(callback);
 		IntPtr ptr = NimbleBridge_CallbackHelper.Get().AddCallback(callbackConverter);
