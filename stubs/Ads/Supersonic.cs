@@ -1,7 +1,8 @@
 // Stand-in for the Supersonic (ironSource) Unity SDK: interstitials, rewarded videos and the offer wall are available
 // while Supersonic.AdsAvailable is true and the network is up. Every answer comes on a later frame through
-// SupersonicEvents: init success/failure, interstitial loaded (or load failed), a rewarded video "plays" and credits
-// the player, the offer wall credits the player (offline: its credits could not be fetched).
+// SupersonicEvents: init success/failure, interstitial loaded (or load failed), a shown interstitial opens and closes
+// (not loaded: it fails to show), a rewarded video "plays" and credits the player (none left: it fails to show), the
+// offer wall credits the player (offline: its credits could not be fetched).
 // Test switch: Supersonic.AdsAvailable = false makes no ad available.
 using System.Collections.Generic;
 using UnityEngine;
@@ -85,6 +86,12 @@ public static class Supersonic
         {
             _interstitialLoaded = false;
             InterstitialsShown++;
+            SupersonicEvents.ISWillOpen();
+            EngineLoop.NextFrame(SupersonicEvents.ISDidClose);
+        }
+        else
+        {
+            EngineLoop.NextFrame(() => SupersonicEvents.ISShowFail("No interstitial loaded"));
         }
     }
 
@@ -98,6 +105,7 @@ public static class Supersonic
             }
             else
             {
+                SupersonicEvents.RVShowFail("No ads to show");
                 SupersonicEvents.RVNoMoreOffers();
             }
         });

@@ -185,6 +185,32 @@ public class ServiceTests
     }
 
     [Fact]
+    public void AVideoThatFailsToShowAnswersThePointOfLossDialog()
+    {
+        using TestWorld test = new TestWorld();
+        test.UseServerCopy();
+        int? result = null;
+        try
+        {
+            string[] logged = Play(() =>
+            {
+                LoseAllBalls();
+                SharedManagers.adsMediatorManager.OnRewardVideoResultChanged += (type, credit) => result = credit;
+                // The video was offered, but none is left when it is asked to play.
+                Supersonic.AdsAvailable = false;
+                Game.Execute("click AdsPopUpButton");
+            });
+            Assert.True(logged.Length == 0, string.Join("\n", logged));
+        }
+        finally
+        {
+            Supersonic.AdsAvailable = true;
+        }
+        Assert.Equal(-1, result);
+        Assert.Equal(new[] { "PointOfLossDialog", "AdsPopUpButton" }, DialogNames());
+    }
+
+    [Fact]
     public void CoinBuyingAtThePointOfLossSpendsCoins()
     {
         using TestWorld test = new TestWorld();

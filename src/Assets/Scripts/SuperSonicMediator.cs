@@ -45,6 +45,9 @@ public class SuperSonicMediator : IMediator
             SupersonicEvents.onISInitFailEvent += ISInitFail;
             SupersonicEvents.onISLoadedEvent += ISLoaded;
             SupersonicEvents.onISLoadedFailEvent += ISLoadedFail;
+            SupersonicEvents.onISShowFailEvent += ISShowFail;
+            SupersonicEvents.onISDidCloseEvent += ISDidClose;
+            SupersonicEvents.onISWillOpenEvent += ISWillOpen;
 
 
             Dictionary<string, object> dict = userInfo as Dictionary<string, object>;
@@ -65,6 +68,7 @@ public class SuperSonicMediator : IMediator
             SupersonicEvents.onRVInitFailEvent += RVInitFail;
             SupersonicEvents.onRVNoMoreOffersEvent += RVNoMoreOffers;
             SupersonicEvents.onRVAdCreditedEvent += RVAdCredited;
+            SupersonicEvents.onRVShowFailEvent += RVShowFail;
 
 
             Dictionary<string, object> dict = userInfo as Dictionary<string, object>;
@@ -106,6 +110,9 @@ public class SuperSonicMediator : IMediator
             SupersonicEvents.onISInitFailEvent -= ISInitFail;
             SupersonicEvents.onISLoadedEvent -= ISLoaded;
             SupersonicEvents.onISLoadedFailEvent -= ISLoadedFail;
+            SupersonicEvents.onISShowFailEvent -= ISShowFail;
+            SupersonicEvents.onISDidCloseEvent -= ISDidClose;
+            SupersonicEvents.onISWillOpenEvent -= ISWillOpen;
 
             hasInterstitials = false;
         }
@@ -116,6 +123,7 @@ public class SuperSonicMediator : IMediator
             SupersonicEvents.onRVInitFailEvent -= RVInitFail;
             SupersonicEvents.onRVNoMoreOffersEvent -= RVNoMoreOffers;
             SupersonicEvents.onRVAdCreditedEvent -= RVAdCredited;
+            SupersonicEvents.onRVShowFailEvent -= RVShowFail;
 
             hasRewardVideos = false;
 
@@ -248,7 +256,7 @@ public class SuperSonicMediator : IMediator
 
     private void ISShowFail(string info)
     {
-        PDebug.Log("ISLoadedFail: " + info);
+        PDebug.Log("ISShowFail: " + info);
 
         if (OnInterstitialStatusChanged != null)
         {
@@ -268,7 +276,7 @@ public class SuperSonicMediator : IMediator
 
     private void ISWillOpen()
     {
-        PDebug.Log("ISDidClose");
+        PDebug.Log("ISWillOpen");
 
         if (OnInterstitialStatusChanged != null)
         {
