@@ -328,6 +328,10 @@ namespace Host
         /// "(Clone)" of an instantiated prefab); prints a note when there is none.
         public static GameObject FindObject(string name)
         {
+            if (name.Length == 0)
+            {
+                throw new FormatException("tap NAME, click NAME");
+            }
             GameObject go = GameObject.Find(name);
             int slash = name.IndexOf('/', 1);
             if (go == null && slash > 0)

@@ -15,6 +15,8 @@ public class ExampleSessionTests
         string[] logged = Play(() =>
         {
             Game.Boot();
+            // A command without its object's name is a typing slip: a note, and the session goes on.
+            Assert.True(Game.Execute("tap"));
             foreach (string line in File.ReadAllLines(Path.Combine(TestWorld.RepoFolder("Host"), "example-session.txt")))
                 Game.Execute(line);
         });
