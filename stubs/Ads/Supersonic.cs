@@ -86,8 +86,11 @@ public static class Supersonic
         {
             _interstitialLoaded = false;
             InterstitialsShown++;
-            SupersonicEvents.ISWillOpen();
-            EngineLoop.NextFrame(SupersonicEvents.ISDidClose);
+            EngineLoop.NextFrame(() =>
+            {
+                SupersonicEvents.ISWillOpen();
+                EngineLoop.NextFrame(SupersonicEvents.ISDidClose);
+            });
         }
         else
         {
